@@ -1,0 +1,26 @@
+using System.Text;
+
+namespace SOLRETOR
+{
+  public class HoverableModule : Hoverable
+  {
+    public ShipModule Module => this.GetCachedComponent<ShipModule>(true, false);
+
+    public override void UpdateHoverText()
+    {
+      ShipModule module = this.Module;
+      if ((UnityEngine.Object) module == (UnityEngine.Object) null)
+        return;
+      StringBuilder stringBuilder = SolretorShared.StringBuilder;
+      stringBuilder.Append(module.DisplayNameLocalized);
+      // Storage modules get no HP line.
+      if (module.type != ShipModule.Type.Storage)
+        stringBuilder.Append('\n').Append(HoverableModule.TT("HP")).Append(": ").Append(VisualSettings.GetColoredHealth(module));
+      string str1 = ((object) stringBuilder).ToString();
+      // The extended status always follows a newline, even when it is empty, so the text can end
+      // in "\n".
+      string str2 = str1 + "\n" + module.GetExtStatusStringLocalized();
+      this.hoverText = str2;
+    }
+  }
+}

@@ -1,0 +1,233 @@
+using System.Collections.Generic;
+using HutongGames.PlayMaker;
+using SOLRETOR.UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace SOLRETOR.PlaymakerAction
+{
+	/// <summary>
+	/// Runs every frame until the module list empties or a button raises an event; storage, scrap
+	/// and install availability is re-evaluated each frame.
+	/// </summary>
+	[ActionCategory("SOLRETOR")]
+	[Tooltip("TODO this should run all \"Undistributed\" state (currently \"until closed\")")]
+	public class ResultsPanelUndistributed : FsmStateAction
+	{
+		public FsmBool tutorialMode;
+
+		public Button storeAllAndCloseButton;
+
+		[ArrayEditor(VariableType.GameObject, "", 0, 0, 65536)]
+		public FsmArray modulesToTake;
+
+		public FsmGameObject selectedModuleGo;
+
+		public GameObject moduleDataPanel;
+
+		public GameObject noModulePanel;
+
+		public Button moduleInstallButton;
+
+		public Button moduleStoreButton;
+
+		[CheckForComponent(typeof(HoverableUI))]
+		public Button moduleScrapButton;
+
+		[CheckForComponent(typeof(HoverableUI))]
+		public Button moduleScrapConfirmButton;
+
+		public GameObject moduleScrapWastesResourcesWarning;
+
+		public FsmEvent moduleScrap;
+
+		public FsmEvent moduleStore;
+
+		public FsmEvent moduleInstall;
+
+		public FsmEvent done;
+
+		private HoverableUI moduleScrapButtonHover;
+
+		private HoverableUI moduleScrapConfirmButtonHover;
+
+		private GameObject prevSelectedModuleGo;
+
+		private bool shouldShowData = false;
+
+		/// <summary>
+		/// Listeners added here are removed in OnExit; each add needs a matching remove or a
+		/// re-entered state fires handlers twice.
+		/// </summary>
+		public override void OnEnter()
+		{
+			((Component)storeAllAndCloseButton).gameObject.SetActive(!tutorialMode.Value);
+			storeAllAndCloseButton.onClick.AddListener(CloseClickedHandler);
+			moduleScrapButtonHover = ((Component)moduleScrapButton).GetComponent<HoverableUI>();
+			moduleScrapConfirmButtonHover = ((Component)moduleScrapConfirmButton).GetComponent<HoverableUI>();
+			((Component)moduleScrapConfirmButton).gameObject.SetActive(false);
+			((Component)moduleScrapButton).gameObject.SetActive(true);
+			moduleScrapButton.onClick.AddListener(ModuleScrap);
+			moduleScrapConfirmButton.onClick.AddListener(ModuleScrapConfirm);
+			moduleStoreButton.onClick.AddListener(ModuleStore);
+			moduleInstallButton.onClick.AddListener(ModuleInstall);
+			selectedModuleGo.Value = null;
+			moduleDataPanel.SetActive(false);
+			noModulePanel.SetActive(true);
+			shouldShowData = false;
+			// Runs once on entry so the buttons and panels are right before the first update.
+			DoIt();
+		}
+
+		public override void OnExit()
+		{
+			moduleScrapButton.onClick.RemoveListener(ModuleScrap);
+			moduleScrapConfirmButton.onClick.RemoveListener(ModuleScrapConfirm);
+			moduleStoreButton.onClick.RemoveListener(ModuleStore);
+			moduleInstallButton.onClick.RemoveListener(ModuleInstall);
+			storeAllAndCloseButton.onClick.RemoveListener(CloseClickedHandler);
+		}
+
+		public override void OnUpdate()
+		{
+			DoIt();
+		}
+
+		private void DoIt()
+		{
+			// No Finish-and-return here, so the rest of the method still runs after done is sent
+			// on an empty list.
+			if (modulesToTake.Length <= 0)
+			{
+				((FsmStateAction)this).Fsm.Event(done);
+				((FsmStateAction)this).Finish();
+			}
+			int num = StoragePanel.CountEmptySlots(Ownership.Owner.Me);
+			// Store-all is only offered when every module fits, e.g. 3 empty slots and 4 modules
+			// leaves it disabled.
+			bool interactable = num >= modulesToTake.Length && !WorldRules.Impermanent.StorageDisabled;
+			if (((Selectable)storeAllAndCloseButton).interactable != interactable)
+			{
+				((Selectable)storeAllAndCloseButton).interactable = interactable;
+			}
+			if ((Object)selectedModuleGo.Value != (Object)null)
+			{
+				// Once set, this stays true for the rest of the state, so the data panel keeps
+				// showing after the selection clears.
+				shouldShowData = true;
+			}
+			// Changing selection while the scrap confirm is showing reverts to the plain scrap
+			// button, so a confirm never applies to a different module.
+			if ((Object)prevSelectedModuleGo != (Object)null && (Object)prevSelectedModuleGo != (Object)selectedModuleGo.Value && ((Behaviour)moduleScrapConfirmButton).isActiveAndEnabled)
+			{
+				((Component)moduleScrapConfirmButton).gameObject.SetActive(false);
+				((Component)moduleScrapButton).gameObject.SetActive(true);
+			}
+			prevSelectedModuleGo = selectedModuleGo.Value;
+			if (moduleDataPanel.activeSelf != shouldShowData)
+			{
+				moduleDataPanel.SetActive(shouldShowData);
+			}
+			if (noModulePanel.activeSelf != !shouldShowData)
+			{
+				noModulePanel.SetActive(!shouldShowData);
+			}
+			bool flag = (Object)selectedModuleGo.Value != (Object)null;
+			if (((Selectable)moduleInstallButton).interactable != flag)
+			{
+				((Selectable)moduleInstallButton).interactable = flag;
+			}
+			// The Move key acts as a shortcut for install, but only while the install button is
+			// interactable.
+			if (((Selectable)moduleInstallButton).interactable && KeyBindingManager.GetKeyUp(KeyAction.Move, KeyAction.MoveAlt))
+			{
+				((FsmStateAction)this).Fsm.Event(moduleInstall);
+			}
+			ShipModule shipModule = (((Object)selectedModuleGo.Value == (Object)null) ? ((ShipModule)null) : selectedModuleGo.Value.GetComponent<ShipModule>());
+			((Selectable)moduleScrapButton).interactable = !WorldRules.Impermanent.scrapDisabled && (Object)shipModule != (Object)null && shipModule.type != ShipModule.Type.Storage;
+			PlayerData playerData = PerFrameCache.FindPlayerData(Ownership.Owner.Me);
+			bool wastesResources;
+			moduleScrapButtonHover.hoverText = DoModuleButtonsUI.GetScrapButtonHover(out wastesResources, shipModule, playerData);
+			// Both scrap buttons share one hover text, so the confirm step shows the same cost
+			// information.
+			moduleScrapConfirmButtonHover.hoverText = moduleScrapButtonHover.hoverText;
+			if (moduleScrapWastesResourcesWarning != null && moduleScrapWastesResourcesWarning.activeSelf != wastesResources)
+			{
+				moduleScrapWastesResourcesWarning.SetActive(wastesResources);
+			}
+			bool interactable2 = flag && !WorldRules.Impermanent.StorageDisabled && StoragePanel.HasRoom(Ownership.Owner.Me) && (Object)shipModule != (Object)null && shipModule.type != ShipModule.Type.Storage;
+			if (((Selectable)moduleStoreButton).interactable != interactable2)
+			{
+				((Selectable)moduleStoreButton).interactable = interactable2;
+			}
+		}
+
+		/// <summary>
+		/// Fills unpacked storage modules owned by the player in cache order; whatever does not fit
+		/// is destroyed.
+		/// </summary>
+		private void CloseClickedHandler()
+		{
+			List<object> list = new List<object>(modulesToTake.Values);
+			foreach (ShipModule cachedModule in PerFrameCache.CachedModules)
+			{
+				if ((Object)cachedModule != (Object)null && cachedModule.type == ShipModule.Type.Storage && !cachedModule.IsPacked && cachedModule.Ownership.GetOwner() == Ownership.Owner.Me)
+				{
+					StorageModule storage = cachedModule.Storage;
+					while (!storage.IsFull && list.Count > 0)
+					{
+						GameObject val = list[0] as GameObject;
+						if ((Object)val != (Object)null)
+						{
+							storage.AddToStorage(val);
+						}
+						// Removal happens even for null entries so the loop cannot stall on a
+						// non-GameObject value.
+						list.Remove(val);
+					}
+					if (list.Count <= 0)
+					{
+						break;
+					}
+				}
+			}
+			if (list.Count > 0)
+			{
+				Debug.Log((object)(list.Count + " leftover modules from ResultPanel. Destroying them (UI element should have been disabled)"));
+				foreach (object item in list)
+				{
+					Object.Destroy((Object)(item as GameObject));
+				}
+			}
+			modulesToTake.Reset();
+			((FsmStateAction)this).Fsm.Event(done);
+			((FsmStateAction)this).Finish();
+		}
+
+		/// <summary>
+		/// Scrapping is two-step: the first click only swaps in the confirm button.
+		/// </summary>
+		private void ModuleScrap()
+		{
+			((Component)moduleScrapButton).gameObject.SetActive(false);
+			((Component)moduleScrapConfirmButton).gameObject.SetActive(true);
+		}
+
+		private void ModuleScrapConfirm()
+		{
+			((Component)moduleScrapConfirmButton).gameObject.SetActive(false);
+			((Component)moduleScrapButton).gameObject.SetActive(true);
+			((FsmStateAction)this).Fsm.Event(moduleScrap);
+		}
+
+		private void ModuleStore()
+		{
+			((FsmStateAction)this).Fsm.Event(moduleStore);
+		}
+
+		private void ModuleInstall()
+		{
+			((FsmStateAction)this).Fsm.Event(moduleInstall);
+		}
+	}
+}

@@ -1,0 +1,46 @@
+using HutongGames.PlayMaker;
+using UnityEngine;
+
+namespace SOLRETOR.PlaymakerAction
+{
+	[ActionCategory("SOLRETOR")]
+	[Tooltip("...")]
+	public class SaveGameObject : FsmStateAction
+	{
+		[RequiredField]
+		public FsmOwnerDefault gameObject;
+
+		[Tooltip("If set then after creating GO or finding GO from scene, that GO is populated with data from savegame")]
+		public FsmString savegameKey;
+
+		public FsmEvent notSavable;
+
+		public FsmEvent done;
+
+		/// <summary>
+		/// Finishes at once; the outcome is given only through the event sent.
+		/// </summary>
+		public override void OnEnter()
+		{
+			((FsmStateAction)this).Finish();
+			GameObject ownerDefaultTarget = ((FsmStateAction)this).Fsm.GetOwnerDefaultTarget(gameObject);
+			IPrimaryLoadSave primaryLoadSave = ((!((Object)ownerDefaultTarget != (Object)null)) ? null : (ownerDefaultTarget.GetComponent(typeof(IPrimaryLoadSave)) as IPrimaryLoadSave));
+			if (primaryLoadSave == null || string.IsNullOrEmpty(savegameKey.Value))
+			{
+				((FsmStateAction)this).Fsm.Event(notSavable);
+				return;
+			}
+			// Earlier data under this key is deleted first so values the object no longer writes
+			// do not survive.
+			ES2.Delete(savegameKey.Value + "/");
+			if (!primaryLoadSave.Save(savegameKey.Value))
+			{
+				((FsmStateAction)this).Fsm.Event(notSavable);
+			}
+			else
+			{
+				((FsmStateAction)this).Fsm.Event(done);
+			}
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// This marker attribute has no members of its own.
+/// </summary>
+public class SortingLayerAttribute : PropertyAttribute
+{
+}
