@@ -191,7 +191,7 @@ public class CameraController : MonoBehaviour {
     }
   }
 
-  public void SetTargetPosition(Vector3 newPos, bool noSmoothing) {
+  public void SetTargetPosition(Vector3 newPos, bool noSmoothing = false) {
     targetPosition.x = newPos.x;
     targetPosition.y = newPos.y;
     if (noSmoothing) {
@@ -199,7 +199,7 @@ public class CameraController : MonoBehaviour {
     }
   }
 
-  public void SetTargetZoom(float newOrthoSize, bool noSmoothing) {
+  public void SetTargetZoom(float newOrthoSize, bool noSmoothing = false) {
     targetZoom = newOrthoSize;
     if (noSmoothing) {
       targetCamera.orthographicSize = newOrthoSize;

@@ -17,7 +17,7 @@ namespace SOLRETOR {
 		/// Clamps at zero and returns true while at zero, so it keeps reporting true until
 		/// restarted.
 		/// </summary>
-		public bool Update (float speedMultiplier)
+		public bool Update (float speedMultiplier = 1f)
 		{
 			value = Mathf.Max(0f, value - Time.deltaTime * speedMultiplier);
 			return value <= 0f;

@@ -86,7 +86,7 @@ namespace SOLRETOR
 						pos.y = SolretorRandom.Range(collider2D.offset.y - collider2D.size.y * 0.5f + 1,
 											   collider2D.offset.y + collider2D.size.y * 0.5f - 1);
 					}
-					crew.MoveTo(pos, ignoreHazards: true);
+					crew.MoveTo(pos, updateRoleToo: true);
 				}
 			}
 
@@ -166,9 +166,9 @@ namespace SOLRETOR
 		{
 			Crewmember crew = Crewmember;
 			if (crew.CurrentCmd != Crewmember.Command.FightFire && SeeFire(crew, out Vector2 firePos, seeAllShip)
-				&& crew.CanAcceptCommand(Crewmember.Command.FightFire, firePos))
+				&& crew.CanAcceptCommand(Crewmember.Command.FightFire, firePos, null))
 			{
-				crew.FightFire(firePos, seeAllShip: seeAllShip);
+				crew.FightFire(firePos, updateRoleToo: seeAllShip);
 			}
 			return crew.CurrentCmd == Crewmember.Command.FightFire;
 		}
@@ -176,20 +176,20 @@ namespace SOLRETOR
 		bool CheckEnemy(bool seeAllShip)
 		{
 			Crewmember crew = Crewmember;
-			// When not attacking, it looks for any enemy, or only enemies on foes' ships if
-			// seeAllShip is false. While already attacking, it switches only to a closer enemy
-			// that faces the same ship.
+			// When not attacking, it looks for any enemy, or only enemies in sight if seeAllShip
+			// is false. While already attacking, it switches only to a closer enemy in sight on
+			// the same ship.
 			if (crew.CurrentCmd != Crewmember.Command.Attack)
 			{
-				Crewmember target = crew.FindClosestEnemyCrew(onlyFacedToSameShip: false, onlyIfOnFoesShip: !seeAllShip);
+				Crewmember target = crew.FindClosestEnemyCrew(inWeaponRange: false, inSight: !seeAllShip, sameShip: false);
 				if (target != null && crew.CanAcceptCommand(Crewmember.Command.Attack, target.gameObject))
 				{
-					crew.Attack(target.gameObject, seeAllShip: seeAllShip);
+					crew.Attack(target.gameObject, updateRoleToo: seeAllShip);
 				}
 			}
 			else
 			{
-				Crewmember target = crew.FindClosestEnemyCrew(onlyFacedToSameShip: true, onlyIfOnFoesShip: true);
+				Crewmember target = crew.FindClosestEnemyCrew(inWeaponRange: false, inSight: true, sameShip: true);
 				if (target != null && crew.TargetCrew != target)
 				{
 					crew.Attack(target.gameObject);
@@ -210,13 +210,13 @@ namespace SOLRETOR
 					    && crew.TargetModule.NeedsRepairs && crew.TargetModule.IsCrewRepairable
 					    && crew.TargetModule.IsRepairableNow)
 					{
-						crew.Repair(crew.TargetModule, ignoreResources: false);
+						crew.Repair(crew.TargetModule, instant: false);
 					}
 				}
 				else if (RoleShouldRepair(crew, out IRepairable repairable)
 						 && crew.CanAcceptCommand(Crewmember.Command.Repair, repairable.gameObject))
 				{
-					crew.Repair(repairable, ignoreResources: false, seeAllShip: true);
+					crew.Repair(repairable, instant: false, updateRoleToo: true);
 				}
 			}
 			return crew.CurrentCmd == Crewmember.Command.Repair;

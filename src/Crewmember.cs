@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using HutongGames.PlayMaker;
+using Tooltip = UnityEngine.TooltipAttribute;
 
 namespace SOLRETOR
 {
@@ -557,13 +558,13 @@ namespace SOLRETOR
 		public HandWeapon HandWeapon { get { return this.GetCachedComponentInChildren<HandWeapon>("Hand pos"); } }
 
 		public enum Anim { None = 0, Stand = 1, Sit = 2, Walk = 3, Fly = 4, Sleep = 5, EnteringShip = 6, Die = 7,
-			GunStand = 11, GunWalk = 13, Attack = 14, GunStandReload = 15, GunWalkReload = 16,
+			GunStand = 11, GunStack = 12, GunWalk = 13, Attack = 14, GunStandReload = 15, GunWalkReload = 16,
 			StandWork = 21, SitWork = 22,
 			Repair = 31,
 			FightFire = 41
 		}
 
-		public void SetAnim(Anim anim, float speed)
+		public void SetAnim(Anim anim, float speed = 1f)
 		{
 			Animator a = Animator;
 			if (a != null)
@@ -678,7 +679,7 @@ namespace SOLRETOR
 			return !IsDead && Ownership.GetOwner() == Ownership.Owner.Me;
 		}
 
-		public void Idle(bool updateRoleToo)
+		public void Idle(bool updateRoleToo = false)
 		{
 			// Commands reach the FSM through global PlayMaker variables that are set just before
 			// the event is sent. The values must be written first, because the FSM reads them when
@@ -687,7 +688,7 @@ namespace SOLRETOR
 			Fsm.SendEvent("cmd idle");
 		}
 
-		public void MoveTo(Vector2 targetWorldPos, bool updateRoleToo)
+		public void MoveTo(Vector2 targetWorldPos, bool updateRoleToo = false)
 		{
 			BubbleState = CrewStatusVisualizers.BubbleState.AutoMove;
 			HutongGames.PlayMaker.FsmVariables.GlobalVariables.GetFsmVector2("cmd target pos").Value = targetWorldPos;
@@ -695,7 +696,7 @@ namespace SOLRETOR
 			Fsm.SendEvent("cmd moveto");
 		}
 
-		public void Attack(GameObject targetGo, bool updateRoleToo)
+		public void Attack(GameObject targetGo, bool updateRoleToo = false)
 		{
 			BubbleState = CrewStatusVisualizers.BubbleState.AutoAttack;
 			HutongGames.PlayMaker.FsmVariables.GlobalVariables.GetFsmGameObject("cmd target GO").Value = targetGo;
@@ -703,7 +704,7 @@ namespace SOLRETOR
 			Fsm.SendEvent("cmd attack");
 		}
 
-		public void Operate(IOperatable target, bool instant, bool updateRoleToo)
+		public void Operate(IOperatable target, bool instant = false, bool updateRoleToo = false)
 		{
 			if (!instant)
 			{
@@ -759,7 +760,7 @@ namespace SOLRETOR
 			return Role.None;
 		}
 
-		public void Repair(IRepairable target, bool instant, bool updateRoleToo)
+		public void Repair(IRepairable target, bool instant = false, bool updateRoleToo = false)
 		{
 			if (!instant)
 			{
@@ -1318,7 +1319,7 @@ namespace SOLRETOR
 					// The speech bubble picks its variant from whether the other crew's display
 					// name contains "i".
 					bool isFemale = other.displayName.Contains("i");
-					BubbleState = isFemale ? CrewStatusVisualizers.BubbleState.Femalk : CrewStatusVisualizers.BubbleState.Malk;
+					BubbleState = isFemale ? CrewStatusVisualizers.BubbleState.SocialLove : CrewStatusVisualizers.BubbleState.SocialRandom;
 				}
 			}
 		}

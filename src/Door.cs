@@ -1,5 +1,6 @@
 using System;
 using HutongGames.PlayMaker;
+using Tooltip = UnityEngine.TooltipAttribute;
 using HutongGames.PlayMaker.Actions;
 using UnityEngine;
 

@@ -30,7 +30,7 @@ namespace SOLRETOR
         /// The given dictionary is used as is, not copied, so later changes by either side are
         /// shared.
         /// </summary>
-        public GoLinker(Dictionary<string, string> pathMap, string fsmState)
+        public GoLinker(Dictionary<string, string> pathMap, string fsmState = null)
         {
             this.pathMap = pathMap;
             pathMapList = new Dictionary<string, List<string>>();

@@ -1,6 +1,7 @@
 using System;
 using HutongGames.Extensions;
 using HutongGames.PlayMaker;
+using Tooltip = UnityEngine.TooltipAttribute;
 using SOLRETOR.PlaymakerAction;
 using SOLRETOR.UI;
 using UnityEngine;

@@ -36,7 +36,7 @@ namespace SOLRETOR {
 
 		public void Update() {
 			var lr = LineRenderer;
-			if (lr == null || start == null || end == null)
+			if (lr == null || this.start == null || this.end == null)
 				return;
 			
 			lr.enabled = true;
@@ -45,7 +45,7 @@ namespace SOLRETOR {
 				positions = new Vector3[5];
 
 			// activeSelf means a reflection under an inactive parent still counts.
-			bool hasReflection = reflection != null && reflection.gameObject.activeSelf;
+			bool hasReflection = this.reflection != null && this.reflection.gameObject.activeSelf;
 
 			// With reflection and segments the layout is start, start segment, reflection, end
 			// segment, end. numPoints / 2 picks the middle: 1 of 3, 2 of 5.

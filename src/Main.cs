@@ -3,8 +3,6 @@ using System;
 using UnityStandardAssets.ImageEffects;
 using UnityEngine.Events;
 using HutongGames.PlayMaker;
-using GoogleAnalytics;
-using CompleteProject;
 
 namespace SOLRETOR
 {

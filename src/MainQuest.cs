@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Events;
 using HutongGames.PlayMaker;
-using PlayFab.Utils;
+using Tooltip = UnityEngine.TooltipAttribute;
 using System.Security.Cryptography;
 using System;
 using UnityEngine.Networking;

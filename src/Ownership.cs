@@ -15,6 +15,7 @@ namespace SOLRETOR
 
 			Me,
 			Enemy,
+			Nobody, // not a real owner: PerFrameCache lookups take it as any owner
 		}
 
 		[UnityEngine.SerializeField] protected Owner owner;

@@ -122,7 +122,7 @@ namespace SOLRETOR
 			}
 		}
 
-		public EnoughResourcesCheckResult CheckHasEnough(PlayerData pd, float mult)
+		public EnoughResourcesCheckResult CheckHasEnough(PlayerData pd, float mult = 1f)
 		{
 			if (pd == null)
 			{
@@ -596,7 +596,7 @@ namespace SOLRETOR
 		/// Drops the oldest reasons in one batch once the count is over the limit.
 		/// reasonsToRemoveIfOverMax must not be more than the count.
 		/// </summary>
-		public void PruneChangeReasons(int maxCount, int reasonsToRemoveIfOverMax)
+		public void PruneChangeReasons(int maxCount = 30, int reasonsToRemoveIfOverMax = 10)
 		{
 			// only allow this number of reasons
 			if (changeReasons.Count > maxCount)

@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using Its;
-using Savegames;
-
 using HutongGames.PlayMaker;
+using Tooltip = UnityEngine.TooltipAttribute;
 
 namespace SOLRETOR
 {

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-using Its;
-using Savegames;
-
 namespace SOLRETOR
 {
 	/// <summary>

@@ -31,7 +31,7 @@ namespace SOLRETOR
         /// Returns true if storeShieldModules is null, and at least one shield generator was found.
         /// </summary>
         /// <param name="requireTurnedOnAndWorking">If true, this only takes into account on and working generators</param>
-        public bool HasGenerators(List<ShipModule> storeShieldModules, bool requireTurnedOnAndWorking)
+        public bool HasGenerators(List<ShipModule> storeShieldModules = null, bool requireTurnedOnAndWorking = false)
         {
             bool anyFound = false;
             if (storeShieldModules != null)

@@ -304,7 +304,7 @@ namespace SOLRETOR
         DamageToken.AddDamage(d.shipDmg, this, hitPos);
       }
       var fire = Fire;
-      if (fire != null && d.fireChanceLevel != WorldRules.Percent.P0)
+      if (fire != null && d.fireChanceLevel != ShootAtDamageDealer.FireChanceLevel.None)
       {
         float percent = WorldRules.GetFireChancePercent(d.fireChanceLevel) * 0.01f;
         fire.SetFireAt(hitPos, d.damageAreaRadius, percent);

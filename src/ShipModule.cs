@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using HutongGames.PlayMaker;
+using Tooltip = UnityEngine.TooltipAttribute;
 using UnityEngine;
 
 namespace SOLRETOR

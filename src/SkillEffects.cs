@@ -28,7 +28,7 @@ public abstract class SkillEffects {
 	/// With inverse, a bonus shrinks the value, e.g. 3 points at 5% gives 0.85; large bonuses can
 	/// reach 0 or below.
 	/// </summary>
-	public float EffectiveSkillMultiplier(ShipModule m, bool inverse) {
+	public float EffectiveSkillMultiplier(ShipModule m, bool inverse = true) {
 		float bonusPerc = EffectiveSkillBonusPercent(m) * 0.01f;
 		return inverse ? 1f - bonusPerc : 1f + bonusPerc;
 	}

@@ -36,7 +36,7 @@ namespace SOLRETOR {
 
 			// A skill multiplier of 2 halves the load time used for animation speed, e.g. 20 s
 			// reload gives 10 s.
-			var skillMult = module.TurnedOnAndIsWorking ? WorldRules.WarpSkillEffects.EffectiveSkillMultiplier(module) : 1.0f;
+			var skillMult = module.TurnedOnAndIsWorking ? WorldRules.WarpSkillEffects.EffectiveSkillMultiplier(module, false) : 1.0f;
 			var actualReloadInterval = reloadInterval / skillMult;
 
 			// The timer starts at the full interval; skill instead speeds up its ticking in

@@ -44,7 +44,7 @@ public class WeaponModule : MonoBehaviourExtended, IHasModule, ILoadSave {
 	public bool HasTarget { get {                   return TrackedTargetObj != null || TargetPos.sqrMagnitude != 0;                     } }
 	public bool HoldingFire { get {                   PlayerData pd = PerFrameCache.FindPlayerData(Module.Ownership.GetOwner()); return pd != null && pd.holdFire;                     } }
 	public float SecondsSinceLastTargetSwitch { get; private set;}
-	public void SetTarget(Vector3 targetPosition, GameObject trackedTargetObject) {
+	public void SetTarget(Vector3 targetPosition, GameObject trackedTargetObject = null) {
 		TargetPos = targetPosition; TrackedTargetObj = trackedTargetObject;
 		SecondsSinceLastTargetSwitch = 0;
 	}

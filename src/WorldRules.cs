@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using ConditionalExpression;
-using SOLRETOR.FleetAI;
 using UnityEngine;
 
 namespace SOLRETOR

@@ -1,5 +1,6 @@
 namespace SOLRETOR.PlaymakerAction {
 	using HutongGames.PlayMaker;
+	using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 	using UnityEngine;
 
 	[ActionCategory("SOLRETOR")]

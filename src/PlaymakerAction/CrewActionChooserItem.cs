@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using HutongGames.PlayMaker;
-using SOLRETOR.UI.UISkin;
 using UnityEngine;
-using BubbleState = CrewStatusVisualizers.BubbleState;
-using ItemInHand = Crewmember.ItemInHand;
+using BubbleState = SOLRETOR.CrewStatusVisualizers.BubbleState;
+using ItemInHand = SOLRETOR.Crewmember.ItemInHand;
 using Cursor = SOLRETOR.UI.UISkin.Cursor;
 using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 

@@ -1,7 +1,7 @@
 using HutongGames.PlayMaker;
 using UnityEngine;
-using _ = Crewmember;
-using ItemInHand = Crewmember.ItemInHand;
+using _ = SOLRETOR.Crewmember;
+using ItemInHand = SOLRETOR.Crewmember.ItemInHand;
 using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 #pragma warning disable 414
 

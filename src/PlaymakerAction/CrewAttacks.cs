@@ -1,6 +1,6 @@
 using HutongGames.PlayMaker;
 using UnityEngine;
-using WorldRules = Vars.WorldRules;
+using WorldRules = SOLRETOR.WorldRules;
 using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 #pragma warning disable 414
 
@@ -38,7 +38,7 @@ namespace SOLRETOR.PlaymakerAction {
       if (weapon == null) {
         return;
       }
-      float multi = WorldRules.HandWeaponSkillEffects.EffectiveSkillMultiplier(crew, report: false);
+      float multi = WorldRules.HandWeaponSkillEffects.EffectiveSkillMultiplier(crew, inverse: false);
       // A higher skill multiplier narrows the spread. For example, default 10 degrees with multi 2
       // gives accDeg 5, so the offset falls within ±2.5 degrees.
       float accDeg = WorldRules.CrewHandWeaponDefaultAngleDeg / multi;

@@ -1,8 +1,8 @@
 using HutongGames.PlayMaker;
 using UnityEngine;
-using _ = Fire;
-using BubbleState = CrewStatusVisualizers.BubbleState;
-using ItemInHand = Crewmember.ItemInHand;
+using _ = SOLRETOR.Fire;
+using BubbleState = SOLRETOR.CrewStatusVisualizers.BubbleState;
+using ItemInHand = SOLRETOR.Crewmember.ItemInHand;
 using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 #pragma warning disable 414
 
@@ -68,7 +68,7 @@ namespace SOLRETOR.PlaymakerAction {
           // and the chosen event carries the flow on.
           if (fire.FightFireAt(firePos.Value, crew) <= 0) {
             Vector2 targetFirePosition;
-            if (fire.FindClosest(out targetFirePosition, firePos.Value, criticalOnly: 2)) {
+            if (fire.FindClosest(out targetFirePosition, firePos.Value, feelRange: 2)) {
               firePos.Value = targetFirePosition;
               Fsm.Event(doneButThereIsMore);
             } else {

@@ -28,7 +28,7 @@ namespace SOLRETOR.PlaymakerAction {
 
             // Stop if target can't be found
             if (this.prevTargetGo.Value == null) {
-                this.crew.Idle(withHiding: true);
+                this.crew.Idle(updateRoleToo: true);
                 return;
             }
 
@@ -57,7 +57,7 @@ namespace SOLRETOR.PlaymakerAction {
                     this.crew.Repair(dt);
                 } else {
                     // The target doesn't exist anymore
-                    this.crew.Idle(withHiding: true);
+                    this.crew.Idle(updateRoleToo: true);
 					return;
                 }
             }

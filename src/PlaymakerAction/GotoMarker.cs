@@ -1,6 +1,7 @@
 using HutongGames.PlayMaker;
+using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 using SOLRETOR.UI;
-using Element = ModuleUIGridElement;
+using Element = SOLRETOR.ModuleUIGridElement;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -1,11 +1,13 @@
 using System.Collections.Generic;
 using HutongGames.PlayMaker;
+using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 using SOLRETOR.UI;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace SOLRETOR.PlaymakerAction
 {
+	using Selectable = UnityEngine.UI.Selectable;
 	/// <summary>
 	/// Runs every frame until the module list empties or a button raises an event; storage, scrap
 	/// and install availability is re-evaluated each frame.

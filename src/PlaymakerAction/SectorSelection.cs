@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using HutongGames.PlayMaker;
+using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -92,7 +93,7 @@ namespace SOLRETOR.PlaymakerAction
 			uiItems = SolretorUtil.RebuildUiList<Sector, Button>(buttonContainer.transform, buttonProto, sectors, delegate(Button ui, Sector sector)
 			{
 				((Component)ui).gameObject.SetActive(true);
-				((Selectable)ui).interactable = true;
+				((UnityEngine.UI.Selectable)ui).interactable = true;
 				((Object)ui).name = sector.DisplayNameLocalized;
 				// Index i is locked once it is past the completed count, e.g. 2 completed sectors
 				// unlock indices 0 to 2.

@@ -1,4 +1,5 @@
 using HutongGames.PlayMaker;
+using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 using SOLRETOR.UI;
 using System.Collections.Generic;
 using UnityEngine;
@@ -159,7 +160,7 @@ namespace SOLRETOR.PlaymakerAction
 				if (ship.AI != null) {
 					// Runs one decision pass outside the AI's own schedule, and it works even
 					// while the AI is disabled.
-					ship.AI.ThinkAndCommand (WorldRules.ShipAiDoOnceActionsToConsider, sendCommands:true);
+					ship.AI.ThinkAndCommand (WorldRules.ShipAiDoOnceActionsToConsider, actionExecutionIsInstant:true);
 				}
 				break;
 			case Action.RemoveRepairOfficerRoles:
@@ -243,8 +244,7 @@ namespace SOLRETOR.PlaymakerAction
 		static void StopGardeningAndResearch(Ship ship)
 		{
 			bool stuffStopped = false;
-			// Crew are idled before being unassigned, with distress mode allowed, so they leave
-			// the spot even during combat.
+			// Crew are idled, their role updated too, before being unassigned.
 			foreach (ShipModule module in ship.Modules) {
 				if (module != null) {
 					if (module.type == ShipModule.Type.Garden || module.type == ShipModule.Type.ResearchLab) {
@@ -255,7 +255,7 @@ namespace SOLRETOR.PlaymakerAction
 							}
 							foreach (CrewAssignmentSpot spot in module.operatorSpots) {
 								if (spot.assignedCrewmember != null) {
-									spot.assignedCrewmember.Idle (allowInDistressMode: true);
+									spot.assignedCrewmember.Idle (updateRoleToo: true);
 									spot.UnassignCrew ();
 									stuffStopped = true;
 								}

@@ -3,6 +3,7 @@ namespace SOLRETOR.PlaymakerAction {
 	using System;
 	using System.Collections.Generic;
 	using HutongGames.PlayMaker;
+	using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 	using UnityEngine;
 	using UnityEngine.UI;
 	using UnityEngine.EventSystems;
@@ -136,7 +137,7 @@ namespace SOLRETOR.PlaymakerAction {
 				var spawnList1 = toShip.GetTaskAreas(Ship.TaskArea.DefaultInitialMoveTo);
 				// With no default move-to area, the crewmember stays at the spawn position.
 				if (spawnList1.Count > 0) {
-					crew.MoveTo(spawnList1.RandomElement().position, doEffect: true);
+					crew.MoveTo(spawnList1.RandomElement().position, updateRoleToo: true);
 				}
 
 				storeSelectedCrewmember.Value = null;

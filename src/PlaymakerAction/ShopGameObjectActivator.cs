@@ -1,5 +1,6 @@
 namespace SOLRETOR.PlaymakerAction {
 	using HutongGames.PlayMaker;
+	using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 	using UnityEngine;
 	using UnityEngine.UI;
 	using SOLRETOR;
@@ -89,7 +90,7 @@ namespace SOLRETOR.PlaymakerAction {
 				return;
 			}
 
-			var sel = go.GetComponent<Selectable>();
+			var sel = go.GetComponent<UnityEngine.UI.Selectable>();
 			if (sel != null) {
 				if (sel.interactable != show) {
 					sel.interactable = show;

@@ -3,6 +3,7 @@ namespace SOLRETOR.PlaymakerAction {
 	using System;
 	using System.Collections.Generic;
 	using HutongGames.PlayMaker;
+	using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 	using UnityEngine;
 	using UnityEngine.UI;
 	using UnityEngine.EventSystems;

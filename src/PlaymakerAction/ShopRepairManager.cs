@@ -1,6 +1,7 @@
 namespace SOLRETOR.PlaymakerAction {
 	using System.Collections.Generic;
 	using HutongGames.PlayMaker;
+	using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 	using UnityEngine;
 	using UnityEngine.UI;
 	using UnityEngine.Assertions;

@@ -1,5 +1,6 @@
 using System.Linq;
 using HutongGames.PlayMaker;
+using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 using System.Collections.Generic;
 using SOLRETOR.UI;
 using UnityEngine;

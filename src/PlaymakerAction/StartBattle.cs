@@ -1,4 +1,5 @@
 using HutongGames.PlayMaker;
+using Tooltip = HutongGames.PlayMaker.TooltipAttribute;
 using SOLRETOR.UI;
 using System;
 using UnityEngine;
@@ -46,7 +47,7 @@ namespace SOLRETOR.PlaymakerAction
                 ShipAction.Do(pd.Flagship, ShipAction.Action.ResetWeaponLoadProgress);
             }
 
-            var instantiatedGOs = InstantiateFromPool.DoIt(
+            var instantiatedGOs = InstantiateFromPool.DoIt<Ship>(
                 Array.ConvertAll(shipPrefabs.Values, a => (UnityEngine.GameObject)a), 
                 allowDuplicateShips.Value, 
                 (PlayerDatas.Instance == null) ? null : PlayerDatas.Instance.transform,

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UECore;
 using UnityEngine.UI;
 
 namespace SOLRETOR.UI

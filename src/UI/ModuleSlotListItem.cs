@@ -1,8 +1,6 @@
 using SOLRETOR;
 using UnityEngine;
 using UnityEngine.UI;
-using SOLRETOR.Util;
-using SOLRETOR.ObjectPool;
 
 namespace SOLRETOR.UI
 {

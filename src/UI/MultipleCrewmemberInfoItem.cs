@@ -167,16 +167,16 @@ namespace SOLRETOR.UI
 			weaponHui.hoverText = c.handWeaponPrefab != null ? c.handWeaponPrefab.DisplayNameLocalized : string.Empty;
 
 			// skills
-			CrewDataSubpanel.DoSkill(skillBridge,     c, WorldRules.BridgeSkillEffects,     addBonusPercent: true);
-			CrewDataSubpanel.DoSkill(skillSensor,     c, WorldRules.SensorSkillEffects,     addBonusPercent: true);
-			CrewDataSubpanel.DoSkill(skillGunnery,    c, WorldRules.GunnerySkillEffects,    addBonusPercent: true);
-			CrewDataSubpanel.DoSkill(skillShield,     c, WorldRules.ShieldSkillEffects,     addBonusPercent: true);
-			CrewDataSubpanel.DoSkill(skillRepair,     c, WorldRules.RepairSkillEffects,     addBonusPercent: true);
-			CrewDataSubpanel.DoSkill(skillFirefight,  c, WorldRules.FightFireSkillEffects,  addBonusPercent: true);
-			CrewDataSubpanel.DoSkill(skillHandweapon, c, WorldRules.HandWeaponSkillEffects, addBonusPercent: true);
-			CrewDataSubpanel.DoSkill(skillGarden,     c, WorldRules.GardenSkillEffects,     addBonusPercent: true);
-			CrewDataSubpanel.DoSkill(skillScience,    c, WorldRules.ScienceSkillEffects,    addBonusPercent: true);
-			CrewDataSubpanel.DoSkill(skillWarp,       c, WorldRules.WarpSkillEffects,       addBonusPercent: true);
+			CrewDataSubpanel.DoSkill(skillBridge,     c, WorldRules.BridgeSkillEffects,     crewIsMine: true);
+			CrewDataSubpanel.DoSkill(skillSensor,     c, WorldRules.SensorSkillEffects,     crewIsMine: true);
+			CrewDataSubpanel.DoSkill(skillGunnery,    c, WorldRules.GunnerySkillEffects,    crewIsMine: true);
+			CrewDataSubpanel.DoSkill(skillShield,     c, WorldRules.ShieldSkillEffects,     crewIsMine: true);
+			CrewDataSubpanel.DoSkill(skillRepair,     c, WorldRules.RepairSkillEffects,     crewIsMine: true);
+			CrewDataSubpanel.DoSkill(skillFirefight,  c, WorldRules.FightFireSkillEffects,  crewIsMine: true);
+			CrewDataSubpanel.DoSkill(skillHandweapon, c, WorldRules.HandWeaponSkillEffects, crewIsMine: true);
+			CrewDataSubpanel.DoSkill(skillGarden,     c, WorldRules.GardenSkillEffects,     crewIsMine: true);
+			CrewDataSubpanel.DoSkill(skillScience,    c, WorldRules.ScienceSkillEffects,    crewIsMine: true);
+			CrewDataSubpanel.DoSkill(skillWarp,       c, WorldRules.WarpSkillEffects,       crewIsMine: true);
 
 			// Speed
 			moveSpeed.text = c.moveSpeed.ToString("0.0");
@@ -185,13 +185,13 @@ namespace SOLRETOR.UI
 			ResourceValueGroup cpd = c.ConsumedPerDistance;
 			// Each prev* field is passed by ref so DoConsumerItem can compare the new value with
 			// the last one shown.
-			CrewDataSubpanel.DoConsumerItem(fuelConsGo,       fuelCons,       cpd.fuel,       ref prevFuel,        reverseAnimDir: false);
-			CrewDataSubpanel.DoConsumerItem(organicsConsGo,   organicsCons,   cpd.organics,   ref prevOrganics,    reverseAnimDir: false);
-			CrewDataSubpanel.DoConsumerItem(explosivesConsGo, explosivesCons, cpd.explosives, ref prevExpl,         reverseAnimDir: false);
-			CrewDataSubpanel.DoConsumerItem(exoticsConsGo,    exoticsCons,    cpd.exotics,    ref prevExotics,     reverseAnimDir: false);
-			CrewDataSubpanel.DoConsumerItem(syntheticsConsGo, syntheticsCons, cpd.synthetics, ref prevSynth,       reverseAnimDir: false);
-			CrewDataSubpanel.DoConsumerItem(metalsConsGo,     metalsCons,     cpd.metals,     ref prevMetals,      reverseAnimDir: false);
-			CrewDataSubpanel.DoConsumerItem(creditsConsGo,    creditsCons,    cpd.credits,    ref prevCredits,     reverseAnimDir: false);
+			CrewDataSubpanel.DoConsumerItem(fuelConsGo,       fuelCons,       cpd.fuel,       ref prevFuel,        longText: false);
+			CrewDataSubpanel.DoConsumerItem(organicsConsGo,   organicsCons,   cpd.organics,   ref prevOrganics,    longText: false);
+			CrewDataSubpanel.DoConsumerItem(explosivesConsGo, explosivesCons, cpd.explosives, ref prevExpl,         longText: false);
+			CrewDataSubpanel.DoConsumerItem(exoticsConsGo,    exoticsCons,    cpd.exotics,    ref prevExotics,     longText: false);
+			CrewDataSubpanel.DoConsumerItem(syntheticsConsGo, syntheticsCons, cpd.synthetics, ref prevSynth,       longText: false);
+			CrewDataSubpanel.DoConsumerItem(metalsConsGo,     metalsCons,     cpd.metals,     ref prevMetals,      longText: false);
+			CrewDataSubpanel.DoConsumerItem(creditsConsGo,    creditsCons,    cpd.credits,    ref prevCredits,     longText: false);
 
 			// not consuming if off
 			bool notCons = !c.IsConsumingPerDistance && !cpd.IsEmpty;

@@ -1,6 +1,6 @@
 namespace SOLRETOR.UI
 {
-    using Ownership;
+    using static Ownership;
     using SOLRETOR;
     using SOLRETOR.PlaymakerAction;
     using System;

@@ -251,7 +251,7 @@ namespace SOLRETOR.UI
 			{
 				return;
 			}
-			playerData.Fuel.Add((float)num, Localization.tt("resource conversion"));
+			playerData.Fuel.Add(num, Localization.tt("resource conversion"));
 			playerResource.DistributeSurplus(true);
 		}
 

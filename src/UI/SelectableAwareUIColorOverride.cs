@@ -9,7 +9,7 @@ namespace SOLRETOR.UI
 		private void Start()
 		{
 			this.graphic = base.GetComponent<MaskableGraphic>();
-			this.selectable = base.GetComponentInParent<Selectable>();
+			this.selectable = base.GetComponentInParent<UnityEngine.UI.Selectable>();
 			// The alpha is read once here, so later changes to the graphic's alpha are
 			// overwritten.
 			this.storedAlpha = this.graphic.color.a;
@@ -44,7 +44,7 @@ namespace SOLRETOR.UI
 
 		private MaskableGraphic graphic;
 
-		private Selectable selectable;
+		private UnityEngine.UI.Selectable selectable;
 
 		private Color lastUiColor;
 

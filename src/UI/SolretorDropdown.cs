@@ -10,7 +10,7 @@ namespace SOLRETOR.UI
 	/// A dropdown whose items are its direct children. When closed, only the selected child is
 	/// shown; when open, all children are shown and can be clicked.
 	/// </summary>
-	public class SolretorDropdown : Selectable, ISubmitHandler, IPointerClickHandler, IEventSystemHandler
+	public class SolretorDropdown : UnityEngine.UI.Selectable, ISubmitHandler, IPointerClickHandler, IEventSystemHandler
 	{
 		[Serializable]
 		public class ValueChangedEvent : UnityEvent<int>

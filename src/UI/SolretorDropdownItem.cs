@@ -10,7 +10,7 @@ namespace SOLRETOR.UI
 	/// Item for SolretorDropdown. It raises onClick on a left click or on submit and leaves the
 	/// interactable check to the dropdown.
 	/// </summary>
-	public class SolretorDropdownItem : Selectable, ISubmitHandler, IPointerClickHandler, IEventSystemHandler
+	public class SolretorDropdownItem : UnityEngine.UI.Selectable, ISubmitHandler, IPointerClickHandler, IEventSystemHandler
 	{
 		[Serializable]
 		public class ClickedEvent : UnityEvent

@@ -49,6 +49,9 @@ namespace SOLRETOR.UI
 
             CrewAttack,
             CrewAttackR,
+
+            Target,
+            Map,
         }
 
         public enum CursorHotspot
