@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -13,6 +15,10 @@ namespace Tests
     public abstract class GameTest : IDisposable
     {
         protected readonly string dataPath;
+        /// <summary>
+        /// The errors and exceptions the game logged during the test.
+        /// </summary>
+        protected readonly List<string> errors = new List<string>();
 
         protected GameTest()
         {
@@ -20,10 +26,17 @@ namespace Tests
             Directory.CreateDirectory(dataPath);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath);
             Player.Reset();
+            Application.logMessageReceived += Collect;
+        }
+
+        void Collect(string message, string stackTrace, LogType type)
+        {
+            if (type == LogType.Error || type == LogType.Exception) errors.Add(message);
         }
 
         public void Dispose()
         {
+            Application.logMessageReceived -= Collect;
             Player.Reset();
             Directory.Delete(dataPath, true);
         }

@@ -10,14 +10,10 @@ namespace Tests
         [Fact]
         public void StartUpActionsPrepareTheGame()
         {
-            int errors = 0;
-            Application.LogCallback count = (m, s, type) => { if (type == LogType.Error || type == LogType.Exception) errors++; };
-            Application.logMessageReceived += count;
             GameObject mainGo = Program.StartGame();
             RunFrames(10);
-            Application.logMessageReceived -= count;
 
-            Assert.Equal(0, errors);
+            Assert.Empty(errors);
             Assert.Same(mainGo.GetComponent<Main>(), Main.Instance);
             Assert.Equal("Main menu", mainGo.GetComponent<PlayMakerFSM>().ActiveStateName);
             Assert.Equal(GameVersionManager.AppVersion, GameVersionManager.SaveVersion);

@@ -1,0 +1,47 @@
+using SOLRETOR;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests
+{
+    public class FrameworkTests : GameTest
+    {
+        static Ship NewShip(string name)
+        {
+            var ship = new GameObject(name).AddComponent<Ship>();
+            var shield = new GameObject("Shield");
+            shield.transform.SetParent(ship.transform);
+            ship.shield = shield.AddComponent<Shield>();
+            return ship;
+        }
+
+        static ModuleSlotRoot NewSlotRoot(Ship ship, GameObject slotPrefab)
+        {
+            var rootGo = new GameObject("Slot root");
+            rootGo.transform.SetParent(ship.transform);
+            var slot = new GameObject("slot");
+            slot.transform.SetParent(rootGo.transform);
+            slot.AddComponent<Instantiate>().prefab = slotPrefab;
+            return rootGo.AddComponent<ModuleSlotRoot>();
+        }
+
+        [Fact]
+        public void SlotRootsRegisterWithTheirShipAndFollowAMove()
+        {
+            var first = NewShip("First");
+            var second = NewShip("Second");
+            var root = NewSlotRoot(first, Player.NewPrefab("Slot"));
+            RunFrames(1);
+            Assert.Equal(new[] { root }, first.ModuleSlotRoots);
+            Assert.Equal("Slot", root.SlotCreator.Instance.name);
+            Assert.Same(root.SlotCreator.transform, root.SlotCreator.Instance.transform.parent);
+
+            root.transform.SetParent(second.transform);
+            RunFrames(1);
+            Assert.Empty(first.ModuleSlotRoots);
+            Assert.Equal(new[] { root }, second.ModuleSlotRoots);
+            Assert.Empty(errors);
+        }
+    }
+}
