@@ -1,7 +1,9 @@
-// Stand-in for the GOG Galaxy stats-and-achievements component that src/GogGalaxyManager.cs adds after sign-in (not in src/).
 using Galaxy.Api;
 using UnityEngine;
 
+/// <summary>
+/// Added by GogGalaxyManager once the user is signed in; sends achievements to Galaxy.
+/// </summary>
 public class GogGalaxyStatsAndAchievements : MonoBehaviour
 {
 	/// <summary>
