@@ -1,0 +1,32 @@
+using SOLRETOR;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests
+{
+    public class EngineTests : GameTest
+    {
+        [Fact]
+        public void CollisionSpawnsThePrefabWhereTheBodyIs()
+        {
+            var wall = new GameObject("Wall");
+            wall.transform.position = new Vector3(3f, 0f, 0f);
+            wall.AddComponent<BoxCollider2D>();
+
+            var rock = new GameObject("Rock");
+            rock.AddComponent<CircleCollider2D>();
+            rock.AddComponent<Rigidbody2D>().velocity = new Vector2(5f, 0f);
+            var spawner = rock.AddComponent<SpawnOnCollision2D>();
+            spawner.prefabToSpawn = Player.NewPrefab("Sparks");
+            spawner.location = SpawnOnCollision2D.Location.ThisTransform;
+
+            RunFrames(60);
+
+            var sparks = GameObject.Find("Sparks(Clone)");
+            Assert.NotNull(sparks);
+            Assert.InRange(sparks.transform.position.x, 1f, 3f);
+            Assert.Empty(errors);
+        }
+    }
+}
