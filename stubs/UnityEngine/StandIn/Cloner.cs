@@ -141,6 +141,28 @@ namespace UnityEngine.StandIn
             }
         }
 
+        // As the engine's serializer leaves them: a serialized array, list, string or [Serializable] class is
+        // never null (classes to a depth of 7).
+        internal static void FillSerializedNulls(object o, int depth)
+        {
+            foreach (FieldInfo f in Fields(o.GetType()))
+            {
+                if (f.GetValue(o) != null) continue;
+                Type t = f.FieldType;
+                object v = null;
+                if (t == typeof(string)) v = "";
+                else if (t.IsArray && t.GetArrayRank() == 1) v = Array.CreateInstance(t.GetElementType(), 0);
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
+                else if (depth < 7 && t.IsClass && t.IsSerializable && !typeof(Object).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly
+                    && t.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    v = Activator.CreateInstance(t);
+                    FillSerializedNulls(v, depth + 1);
+                }
+                if (v != null) f.SetValue(o, v);
+            }
+        }
+
         static bool Serialized(object v)
         {
             if (v == null) return true;

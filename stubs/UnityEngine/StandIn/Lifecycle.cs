@@ -98,6 +98,7 @@ namespace UnityEngine.StandIn
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                 if (r.m_Type0 != null && go.GetComponent(r.m_Type0) == null && !r.m_Type0.IsAbstract) AddComponent(go, r.m_Type0);
             Component c = (Component)Activator.CreateInstance(type, true);
+            if (type.Assembly != typeof(Lifecycle).Assembly) Cloner.FillSerializedNulls(c, 0);
             go.Attach(c);
             if (c is MonoBehaviour mb) Scene.behaviours.Add(mb);
             return c;
