@@ -38,5 +38,34 @@ namespace Tests
             Assert.Equal(new[] { item.gameObject }, stored);
             Assert.Empty(errors);
         }
+    
+        [Fact]
+        public void FlyingFleetCountsTheDistanceForThePlayer()
+        {
+            var me = new GameObject("Me");
+            me.tag = "PlayerData";
+            me.AddComponent<Ownership>().SetOwner(Ownership.Owner.Me);
+            var pd = me.AddComponent<PlayerData>();
+            var flagship = new GameObject("Flagship");
+            flagship.tag = "IntViewShip";
+            flagship.AddComponent<Ownership>().SetOwner(Ownership.Owner.Me);
+            var shield = new GameObject("Shield");
+            shield.transform.SetParent(flagship.transform);
+            var ship = flagship.AddComponent<Ship>();
+            ship.shield = shield.AddComponent<Shield>();
+            var engine = NewModule("Engine");
+            engine.type = ShipModule.Type.Engine;
+            engine.transform.SetParent(flagship.transform);
+            var fleetGo = new GameObject("Player fleet");
+            var fleet = fleetGo.AddComponent<PlayerFleet>();
+            RunFrames(1);
+
+            fleet.FlyTo(null, new Vector2(30f, 0f));
+            RunFrames(60);
+
+            Assert.True(pd.distanceTravelled > 0f);
+            Assert.Equal(pd.distanceTravelled, fleetGo.transform.position.x, 3);
+            Assert.Empty(errors);
+        }
     }
 }
