@@ -31,7 +31,6 @@ namespace HutongGames.PlayMaker
         public FsmVariables Variables { get; } = new FsmVariables();
 
         public FsmState[] States { get; private set; } = new FsmState[0];
-        public FsmTransition[] GlobalTransitions { get; private set; } = new FsmTransition[0];
         public string StartState { get; set; }
 
         [field: NonSerialized] public FsmState ActiveState { get; private set; }
@@ -50,19 +49,12 @@ namespace HutongGames.PlayMaker
             return state;
         }
 
-        /// <summary>Adds "on eventName, from any state, go to toState".</summary>
-        public void AddGlobalTransition(string eventName, string toState)
-        {
-            GlobalTransitions = GlobalTransitions.Append(new FsmTransition { FsmEvent = FsmEvent.GetFsmEvent(eventName), ToState = toState }).ToArray();
-        }
-
         public FsmState GetState(string name) => States.FirstOrDefault(s => s.Name == name);
 
-        /// <summary>The state the active state's transition for this event leads to, else a global transition's.</summary>
+        /// <summary>The state the active state's transition for this event leads to.</summary>
         FsmState Target(string eventName)
         {
-            FsmTransition transition = ActiveState.Transitions.FirstOrDefault(t => t.EventName == eventName)
-                ?? GlobalTransitions.FirstOrDefault(t => t.EventName == eventName);
+            FsmTransition transition = ActiveState.Transitions.FirstOrDefault(t => t.EventName == eventName);
             if (transition == null) return null;
             FsmState state = GetState(transition.ToState);
             if (state == null) Debug.LogError(Name + " : no state named " + transition.ToState);

@@ -37,7 +37,6 @@ namespace HutongGames.PlayMaker
         }
 
         public virtual void Reset() { }
-        public virtual string ErrorCheck() => string.Empty;
         public virtual void OnEnter() { }
         public virtual void OnUpdate() { }
         public virtual void OnLateUpdate() { }

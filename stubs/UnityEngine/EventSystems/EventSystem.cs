@@ -55,15 +55,6 @@ namespace UnityEngine.EventSystems
 			selecting = false;
 		}
 
-		public bool IsPointerOverGameObject()
-		{
-			var data = new PointerEventData(this);
-			data.position = Input.mousePosition;
-			var hits = new List<RaycastResult>();
-			RaycastAll(data, hits);
-			return hits.Count > 0;
-		}
-
 		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
 		{
 			raycastResults.Clear();
