@@ -782,6 +782,7 @@ namespace SOLRETOR
 						TargetGo = target.gameObject;
 						Fsm.FsmVariables.GetFsmGameObject("spot").Value = spot.gameObject;
 						Fsm.SetState("Repair");
+						CurrentCmd = Command.Repair;
 						if (updateRoleToo)
 							role = Role.RepairOfficer;
 						break;

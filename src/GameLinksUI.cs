@@ -30,8 +30,8 @@ namespace SOLRETOR
         public static string ReplaceVersionPlaceholders(string template)
         {
             var os = GameVersionManager.ShortOsName;
-            // Builds not made by the build manager get "rc" appended to the version text.
-            var version = GameVersionManager.AppVersion + (GameVersionManager.MadeWithBuildManager ? string.Empty : "rc");
+            // Builds not made by the build manager get "+" appended to the version text.
+            var version = GameVersionManager.AppVersion + (GameVersionManager.MadeWithBuildManager ? string.Empty : "+");
             // Both markers are replaced wherever they occur; a template without them is returned
             // unchanged.
             return template.Replace("[version]", version).Replace("[os]", os);
@@ -105,7 +105,7 @@ namespace SOLRETOR
                     if (a.minor >= 1000)
                     {
                         a.minor = 0;
-                        if (a.major < 1000)
+                        if (a.major < 999)
                             a.major ++;
                         else
                             throw new Exception("Can't increase major version over 999!");

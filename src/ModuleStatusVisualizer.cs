@@ -70,7 +70,7 @@ public class ModuleStatusVisualizer : MonoBehaviourExtended {
 					(!notEnoughRepairers || notEnoughRepairers && module.EnoughRepairers) &&
 					(!notPowered || notPowered && module.IsPowered);
 				break;
-			case VisualizeIf.AnyConditionTrue:
+			case VisualizeIf.AnyConditionFalse:
 				// With no condition ticked this stays false.
 				active = false;
 				if(broken && module.HasFullHealth) active = true;
@@ -81,8 +81,8 @@ public class ModuleStatusVisualizer : MonoBehaviourExtended {
 				if(notEnoughRepairers && module.EnoughRepairers) active = true;
 				if(notPowered && module.IsPowered) active = true;
 				break;
-			case VisualizeIf.AnyConditionFalse:
-				// Each ticked condition is checked alone; the first failing one is enough.
+			case VisualizeIf.AnyConditionTrue:
+				// Each ticked condition is checked alone; the first one that holds is enough.
 				active = false;
 				if(broken && !module.HasFullHealth) active = true;
 				if(notEnoughPower && !module.EnoughPower) active = true;

@@ -148,7 +148,7 @@ namespace SOLRETOR
 			{
 				if (usedWarpLines.Contains(wl))
 					continue;
-				Destroy(wl);
+				Destroy(wl.gameObject);
 			}
 		}
 

@@ -1,22 +1,21 @@
 namespace SOLRETOR
 {
     /// <summary>
-    /// Layer masks of the project's physics layers, for the 2D overlap and ray queries. The layers
-    /// are: 8 Ship, 9 Module, 10 Module slot, 11 Crew, 12 Door, 13 Navigation, 14 Shield,
-    /// 15 Ship damage, 16 Kinetic, 17 Asteroids, 18 Clouds.
+    /// Layer masks of the project's physics layers (SolretorLayer), for the 2D overlap and ray
+    /// queries.
     /// </summary>
     public static class SolretorMask
     {
-        public const int Ship = 1 << 8;
-        public const int Module = 1 << 9;
-        public const int ModuleSlot = 1 << 10;
-        public const int Crew = 1 << 11;
-        public const int Door = 1 << 12;
-        public const int Navigation = 1 << 13;
-        public const int Shield = 1 << 14;
-        public const int ShipDamage = 1 << 15;
-        public const int Kinetic = 1 << 16;
-        public const int Asteroids = 1 << 17;
-        public const int Clouds = 1 << 18;
+        public const int Ship = 1 << (int)SolretorLayer.Ship;
+        public const int Module = 1 << (int)SolretorLayer.Module;
+        public const int ModuleSlot = 1 << (int)SolretorLayer.ModuleSlot;
+        public const int Crew = 1 << (int)SolretorLayer.Crew;
+        public const int Door = 1 << (int)SolretorLayer.Door;
+        public const int Navigation = 1 << (int)SolretorLayer.Navigation;
+        public const int Shield = 1 << (int)SolretorLayer.Shield;
+        public const int ShipDamage = 1 << (int)SolretorLayer.ShipDamage;
+        public const int Kinetic = 1 << (int)SolretorLayer.Kinetic;
+        public const int Asteroids = 1 << (int)SolretorLayer.Asteroids;
+        public const int Clouds = 1 << (int)SolretorLayer.Clouds;
     }
 }

@@ -313,15 +313,15 @@ namespace SOLRETOR
         }
 
         /// <summary>
-        /// This sums across every live crewmember in the cached list, and the owner argument is not
-        /// used to filter them. Null entries and dead crew are skipped, so an empty list yields 0.
+        /// Sums the live crewmembers of the given owner. Null entries and dead crew are skipped, so
+        /// an empty list yields 0.
         /// </summary>
         public int EffectiveCreditsBonus(Ownership.Owner owner)
         {
             var skillPoints = 0;
             foreach (var c in PerFrameCache.CachedCrewmembers)
             {
-                if (c != null && !c.IsDead)
+                if (c != null && !c.IsDead && c.Ownership.GetOwner() == owner)
                     skillPoints += EffectiveSkillPoints(c);
             }
             return skillPoints * creditsBonusPerSkillPoint;

@@ -71,10 +71,9 @@ namespace SOLRETOR
                 case Rotation.RandomRotation: inst.transform.rotation = Quaternion.Euler(0f, 0f, SolretorRandom.value * 360f); break;
                 case Rotation.CollisionNormal:
                     var collisionAngle = Vector2.Angle(new Vector2(1f, 0f), collision.contacts[0].normal);
-                    // The angle is doubled, so a normal at 30 degrees gives a rotation of 60.
                     // Vector2.Angle is unsigned, from 0 to 180, so normals pointing down give the
                     // same angle as those pointing up.
-                    inst.transform.rotation = Quaternion.Euler(0f, 0f, collisionAngle+collisionAngle);
+                    inst.transform.rotation = Quaternion.Euler(0f, 0f, collisionAngle);
                     break;
             }
 

@@ -46,11 +46,10 @@ namespace SOLRETOR {
 						highlighted.start = b;
 						highlighted.end = a;
 						highlighted.Update();
+						b = a; a = normal.start;
 					}
 				}
 
-				// Uses the endpoints read before any swap, so this frame's placement can point
-				// from the far star until the next Update.
 				transform.position = a.transform.position;
 				var dist = b.transform.position - a.transform.position;
 				transform.rotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(dist.y, dist.x) * Mathf.Rad2Deg);

@@ -1,7 +1,9 @@
+using System;
 using HutongGames.PlayMaker;
 using SOLRETOR;
 using SOLRETOR.PlaymakerAction;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
@@ -14,7 +16,7 @@ namespace Tests
             var go = new GameObject("Crewmember");
             go.AddComponent<PolyNavAgent>();
             var crew = go.AddComponent<Crewmember>();
-            var fsm = go.AddComponent<PlayMakerFSM>();
+            var fsm = crew.Fsm;
             fsm.Fsm.AddState("Walk", new CrewMoveToPosition
             {
                 targetPosition = new FsmVector2 { Value = new Vector2(2f, 0f) },
@@ -26,6 +28,45 @@ namespace Tests
 
             Assert.Equal("There", fsm.ActiveStateName);
             Assert.InRange(Vector2.Distance(crew.transform.position, new Vector2(2f, 0f)), 0f, 0.2f);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void InstantRepairSetsTheRepairCommand()
+        {
+            var tokenGo = new GameObject("Damage");
+            tokenGo.SetActive(false);
+            var token = tokenGo.AddComponent<DamageToken>();
+            token.repairSpot = new GameObject("Spot").AddComponent<CrewAssignmentSpot>();
+
+            var crewGo = new GameObject("Crewmember");
+            var crew = crewGo.AddComponent<Crewmember>();
+            var fsm = crew.Fsm;
+            fsm.Fsm.AddState("Repair");
+
+            crew.Repair(token, instant: true);
+
+            Assert.Equal("Repair", fsm.ActiveStateName);
+            Assert.Equal(Crewmember.Command.Repair, crew.CurrentCmd);
+        }
+
+        static void NewScientist(Ownership.Owner owner, int science)
+        {
+            var go = new GameObject("Scientist");
+            go.tag = "Crewmember";
+            go.AddComponent<Ownership>().SetOwner(owner);
+            go.AddComponent<Hoverable>();
+            go.AddComponent<Crewmember>().skills.science = science;
+        }
+
+        [Fact]
+        public void ResearchCreditsBonusCountsOnlyTheOwnersCrew()
+        {
+            NewScientist(Ownership.Owner.Me, 2);
+            NewScientist(Ownership.Owner.Enemy, 3);
+            RunFrames(1);
+
+            Assert.Equal(2, WorldRules.ScienceSkillEffects.EffectiveCreditsBonus(Ownership.Owner.Me));
             Assert.Empty(errors);
         }
     }

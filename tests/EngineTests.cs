@@ -28,5 +28,27 @@ namespace Tests
             Assert.InRange(sparks.transform.position.x, 1f, 3f);
             Assert.Empty(errors);
         }
+
+        [Fact]
+        public void CollisionNormalRotationFollowsTheNormal()
+        {
+            var floor = new GameObject("Floor");
+            floor.transform.position = new Vector3(0f, -3f, 0f);
+            floor.AddComponent<BoxCollider2D>();
+
+            var rock = new GameObject("Rock");
+            rock.AddComponent<CircleCollider2D>();
+            rock.AddComponent<Rigidbody2D>().velocity = new Vector2(0f, -5f);
+            var spawner = rock.AddComponent<SpawnOnCollision2D>();
+            spawner.prefabToSpawn = Player.NewPrefab("Sparks");
+            spawner.rotation = SpawnOnCollision2D.Rotation.CollisionNormal;
+
+            RunFrames(60);
+
+            var sparks = GameObject.Find("Sparks(Clone)");
+            Assert.NotNull(sparks);
+            Assert.Equal(90f, sparks.transform.eulerAngles.z, 1);
+            Assert.Empty(errors);
+        }
     }
 }

@@ -1,4 +1,6 @@
+using System.Reflection;
 using HutongGames.PlayMaker;
+using SOLRETOR;
 using SOLRETOR.PlaymakerAction;
 using UnityEngine;
 using Xunit;
@@ -18,6 +20,95 @@ namespace Tests
             Assert.Equal("Wait", fsm.ActiveStateName);
             RunFrames(1);
             Assert.Equal("Done", fsm.ActiveStateName);
+        }
+
+        [Fact]
+        public void BattleStatusWaitsForTheBattleEndDelay()
+        {
+            var fsm = new GameObject("POI FSM").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Battle", new CheckBattleStatus
+            {
+                checkForIntruders = new FsmBool { Value = false },
+                allEnemyShipsEscaped = FsmEvent.GetFsmEvent("escaped"),
+            }).AddTransition("escaped", "Over");
+            fsm.Fsm.AddState("Over");
+
+            RunFrames(60);
+            Assert.Equal("Battle", fsm.ActiveStateName);
+            RunFrames(150);
+            Assert.Equal("Over", fsm.ActiveStateName);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void StartFireAtRandomPosStoresItsSuccess()
+        {
+            var rules = new GameObject("World rules").AddComponent<WorldRules>();
+            typeof(WorldRules).GetField("fireLayersThatBurn", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(rules, (LayerMask)1);
+            var hull = new GameObject("Hull");
+            hull.AddComponent<BoxCollider2D>();
+            var fire = hull.AddComponent<Fire>();
+            fire.gridWidth = fire.gridHeight = 1;
+            fire.visualizer = hull.AddComponent<ParticleSystem>();
+
+            var success = new FsmBool();
+            var fsm = hull.AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Start", new StartFire
+            {
+                gameObject = new FsmOwnerDefault(),
+                firePos = new FsmVector3(),
+                randomPos = true,
+                storeSuccess = success,
+            });
+            RunFrames(1);
+
+            Assert.True(fire.IsOnFire());
+            Assert.True(success.Value);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void SettingCreditsToMaxLogsAboutCredits()
+        {
+            var me = new GameObject("Me");
+            me.tag = "PlayerData";
+            me.AddComponent<Ownership>().SetOwner(Ownership.Owner.Me);
+            me.AddComponent<PlayerData>().Credits = 7;
+            var fsm = new GameObject("Event").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Give", new UpdatePlayerData { onEnter = true, creditsOp = UpdatePlayerData.Operation.SetToMax });
+            RunFrames(1);
+
+            Assert.Equal(new[] { "Can't set credits to max" }, errors);
+        }
+
+        [Fact]
+        public void RandomNamesCanStartWithTheLastGod()
+        {
+            // Without Nemesis, "Nem" comes only from "Ne" + "mera", "mes" or "mis".
+            var others = new[] { "Nemera", "Nemes", "Nemis" };
+            GenerateRandomName.SetSeed(1);
+            var found = false;
+            for (int i = 0; i < 3000 && !found; i++)
+            {
+                var name = GenerateRandomName.Gen();
+                found = name.StartsWith("Nem") && System.Array.IndexOf(others, name) < 0;
+            }
+            Assert.True(found);
+        }
+
+        [Fact]
+        public void RandomNamesTakeUpToHalfPlusOneFromTheFirstGod()
+        {
+            // "Lib" is half of Liber plus one; with cuts of at most half only "Li" + "bus" gives it.
+            GenerateRandomName.SetSeed(1);
+            var found = false;
+            for (int i = 0; i < 3000 && !found; i++)
+            {
+                var name = GenerateRandomName.Gen();
+                found = name.StartsWith("Lib") && name != "Libus";
+            }
+            Assert.True(found);
         }
     }
 }

@@ -36,7 +36,7 @@ namespace SOLRETOR.PlaymakerAction
 				// gives 2.
 				customParams.Add( "play_time", (int)( sectorStats.realTimePassed / 60.0f ) );
 				customParams.Add( "battles_survived", playerData.battlesSurvived - sectorStats.startBattlesSurvived );
-				customParams.Add( "ships_destroyed", playerData.shipsDestroyed - sectorStats.startBattlesSurvived );
+				customParams.Add( "ships_destroyed", playerData.shipsDestroyed - sectorStats.startShipsDestroyed );
 				customParams.Add( "modules_found", playerData.modulesFound - sectorStats.startModulesFound );
 				customParams.Add( "planets_visited", playerData.planetsVisited - sectorStats.startPlanetsVisited );
 				customParams.Add( "fate_points", playerData.RepPoints - sectorStats.startRepPoints );

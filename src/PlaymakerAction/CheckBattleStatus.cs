@@ -69,9 +69,8 @@ namespace SOLRETOR.PlaymakerAction {
 			}
 
 			if (result != Result.None) {
-				// The events, loot change and counters run on every frame while the timer is
-				// within BattleEndDelay, not once; a delay of zero still runs them once.
-				if (afterBattleTimer <= WorldRules.BattleEndDelay) {
+				// The events, loot change and counters run once, after BattleEndDelay has passed.
+				if (afterBattleTimer >= WorldRules.BattleEndDelay) {
 					var playerData = PerFrameCache.FindPlayerData(Ownership.Owner.Me);
 					if (playerData != null && WorldRules.Instance) {
 						playerData.battleLoot = WorldRules.Instance.battleLootModifier.ApplyTo(playerData.battleLoot);

@@ -231,8 +231,8 @@ namespace SOLRETOR.PlaymakerAction
 					HandWeapon wb = cb.handWeaponPrefab;
 					// Range decides first; accuracy/10000 only breaks ties. Example: range 5 with
 					// accuracy 80 gives 5.008. A missing weapon counts as 0.
-					float da = (wa != null) ? (wa.farthestAttackDistance + wa.accuracy / 10000) : 0f;
-					float db = (wb != null) ? (wb.farthestAttackDistance + wb.accuracy / 10000) : 0f;
+					float da = (wa != null) ? (wa.farthestAttackDistance + wa.accuracy / 10000f) : 0f;
+					float db = (wb != null) ? (wb.farthestAttackDistance + wb.accuracy / 10000f) : 0f;
 					return -da.CompareTo (db);
 				}
 				case SortBy.HandWeaponSkill:	return - ca.GetSkill(Crewmember.Skill.HandWeapon).CompareTo	(cb.GetSkill(Crewmember.Skill.HandWeapon));

@@ -31,17 +31,15 @@ namespace SOLRETOR.PlaymakerAction
 	/// </summary>
 	public static string Gen()
 	{
-	    // Range is called with Length-1 as the upper bound, so the result depends on whether
-	    // SolretorRandom treats it as inclusive.
-	    int g1 = SolretorRandom.Range(0, gods.Length-1);
+	    int g1 = SolretorRandom.Range(0, gods.Length);
 	    int g2;
 	    do
 	    {
-		g2 = SolretorRandom.Range(0, gods.Length-1);
+		g2 = SolretorRandom.Range(0, gods.Length);
 	    } while (g2 == g1);
 	    // Lengths are about half the name, at least one character: Venus gives 1 to 3 characters
 	    // from the start, depending on the random offset.
-	    var part1length = Mathf.Max(1, gods[g1].Length/2 + SolretorRandom.Range(-1,1));
+	    var part1length = Mathf.Max(1, gods[g1].Length/2 + SolretorRandom.Range(-1,2));
 	    var part2length = Mathf.Max(1, gods[g2].Length/2 + SolretorRandom.Range(-1,2));
 	    var part1 = gods[g1].Substring(0, part1length);
 	    var part2 = gods[g2].Substring(gods[g2].Length - part2length, part2length);

@@ -119,7 +119,7 @@ namespace SOLRETOR.PlaymakerAction
 
                     // World units per screen pixel. With orthographicSize 10, a screen height of
                     // 1000 and uiScale 1, this gives 0.02.
-                    var unitsPerPixel = cam.orthographicSize / Screen.height * uiScale;
+                    var unitsPerPixel = 2 * cam.orthographicSize / Screen.height * uiScale;
 
                     // Update circle
                     var circle = aimCircle.Value as Image;

@@ -70,8 +70,8 @@ namespace SOLRETOR.PlaymakerAction
             {
                 // Converts the pixel radius into world units. Half the view height in world units
                 // equals orthographicSize, so 30 px with orthographicSize 10 on a 1080 px screen
-                // gives 30*10/1080 ≈ 0.28. This is half the scale of a full-height conversion.
-                float snapCircleRadius = snapCircleRadiusPixels.Value * cameraController.targetCamera.orthographicSize / cameraController.targetCamera.pixelHeight;
+                // gives 30*2*10/1080 ≈ 0.56.
+                float snapCircleRadius = snapCircleRadiusPixels.Value * 2 * cameraController.targetCamera.orthographicSize / cameraController.targetCamera.pixelHeight;
                 GameObject snapToPOI = null;
                 // Assigning to Vector2 drops z, so only the XY position is compared and stored.
                 Vector2 pos = cameraController.targetCamera.ScreenToWorldPoint(Input.mousePosition);

@@ -25,7 +25,7 @@ public override void OnUpdate() {
 }
 
 /// <summary>
-/// Compares layer indices, not bit masks; a missing target sends nullEvent and storeResult is never
+/// Compares layer indices, not bit masks; a missing target sends nullEvent and storeResult is not
 /// written.
 /// </summary>
 void Check() {
@@ -35,6 +35,7 @@ void Check() {
     foreach (var tmask in targetLayerMask) {
       if (tmask.Value == go.layer) { found = true; break; }
     }
+    storeResult.Value = found;
     Fsm.Event(found ? yesEvent : noEvent);
   } else {
     Fsm.Event(nullEvent);

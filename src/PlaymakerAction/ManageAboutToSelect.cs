@@ -77,14 +77,13 @@ namespace SOLRETOR.PlaymakerAction
 				}
 			}
 
-			// RemoveAt without stepping i back skips the element that slides into index i. That
-			// element is checked again on the next frame.
+			// i steps back after RemoveAt so the element that slides into index i is checked too.
 			for (int i = 0; i < aboutToBeSelected.Count; i++)
 			{
 				var c = aboutToBeSelected[i];
 				if (c != null && !cs.Exists(element => element == c))
 				{
-					aboutToBeSelected.RemoveAt(i);
+					aboutToBeSelected.RemoveAt(i--);
 					ExecuteEvents.Execute<IAboutToBeSelectedHandlers>(c.gameObject, null,
 						(x, y) => x.OnUnmarkAboutToBeSelected());
 				}

@@ -28,7 +28,7 @@ namespace SOLRETOR.PlaymakerAction
                     if (!randomPos.Value)
                         storeSuccess.Value = fire.SetFireAt(firePos.Value);
                     else
-                        fire.SetFireAtRandomPos();
+                        storeSuccess.Value = fire.SetFireAtRandomPos();
                 }
             }
 

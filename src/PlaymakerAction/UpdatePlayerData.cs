@@ -646,7 +646,7 @@ public class UpdatePlayerData:FsmStateAction
         switch (op)
         {
             case Operation.SetToMax:
-                Debug.LogError("Can't set repPoints to max");
+                Debug.LogError("Can't set credits to max");
                 return false;
             case Operation.SetToZero:
                 pd.Credits = 0;

@@ -74,7 +74,7 @@ namespace SOLRETOR.UI
             if (craftableModulePrefab != null)
             {
                 text.text = string.Format(Localization.TT("Craft {0}"), craftableModulePrefab.displayName);
-                hoverable.hoverText = Localization.tt(craftableModulePrefab.description);
+                hoverable.hoverText = Localization.TT(craftableModulePrefab.description);
                 avatarRenderer.sprite = craftableModulePrefab.image;
 
                 if (isUpgradeGroup.activeSelf)

@@ -1,11 +1,13 @@
 using System.Collections.Generic;
+using HutongGames.PlayMaker;
 using SOLRETOR;
+using SOLRETOR.PlaymakerAction;
 using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
-    public class GameClassTests : GameTest
+    public class ShipTests : GameTest
     {
         /// <summary>
         /// A module as its prefab holds it: with its outline.
@@ -65,6 +67,35 @@ namespace Tests
 
             Assert.True(pd.distanceTravelled > 0f);
             Assert.Equal(pd.distanceTravelled, fleetGo.transform.position.x, 3);
+            Assert.Empty(errors);
+        }
+
+        static GameObject NewVisualizer(ShipModule module, ModuleStatusVisualizer.VisualizeIf visualizeIf)
+        {
+            var go = new GameObject("Status " + visualizeIf);
+            go.transform.SetParent(module.transform);
+            var marker = new GameObject("Marker");
+            var visualizer = go.AddComponent<ModuleStatusVisualizer>();
+            visualizer.visualizeIf = visualizeIf;
+            visualizer.broken = true;
+            visualizer.visulizingGO = marker;
+            return marker;
+        }
+
+        [Fact]
+        public void AnyConditionVisualizersFollowTheBrokenStatus()
+        {
+            var module = new GameObject("Module").AddComponent<ShipModule>();
+            var outline = new GameObject("Outline");
+            outline.transform.SetParent(module.transform);
+            module.gameObject.AddComponent<OutlineHoverAndSelect>().outlineDrawer = outline.AddComponent<OutlineDrawer>();
+            var whenTrue = NewVisualizer(module, ModuleStatusVisualizer.VisualizeIf.AnyConditionTrue);
+            var whenFalse = NewVisualizer(module, ModuleStatusVisualizer.VisualizeIf.AnyConditionFalse);
+            RunFrames(1);
+
+            Assert.True(module.HasFullHealth);
+            Assert.False(whenTrue.activeSelf);
+            Assert.True(whenFalse.activeSelf);
             Assert.Empty(errors);
         }
     }
