@@ -242,13 +242,12 @@ namespace SOLRETOR
         }
 
         /// <summary>
-        /// Unlike the module version, crew skill is not included here; only the weapon's own
-        /// accuracy sets the spread.
+        /// As for modules, the holder's skill is added to the weapon's accuracy.
         /// </summary>
         public float GetShotSpreadAngle(HandWeapon hw)
         {
             //acc 29 will give max 1 deg, acc 0 will give max 30 deg
-            return Mathf.Max(30 - hw.accuracy, 0);
+            return Mathf.Max(30 - EffectiveAccuracy(hw.Holder, hw), 0);
         }
 
         public bool RoleUsesThisSkill(Crewmember.Role r)

@@ -69,5 +69,17 @@ namespace Tests
             Assert.Equal(2, WorldRules.ScienceSkillEffects.EffectiveCreditsBonus(Ownership.Owner.Me));
             Assert.Empty(errors);
         }
+
+        [Fact]
+        public void HandWeaponSkillNarrowsTheShotSpread()
+        {
+            var crew = new GameObject("Marine").AddComponent<Crewmember>();
+            crew.skills.handWeapon = 5;
+            var gun = new GameObject("Gun").AddComponent<HandWeapon>();
+            gun.transform.SetParent(crew.transform);
+            gun.accuracy = 10;
+
+            Assert.Equal(15f, WorldRules.HandWeaponSkillEffects.GetShotSpreadAngle(gun));
+        }
     }
 }
