@@ -7,15 +7,6 @@ namespace Tests
 {
     public class FrameworkTests : GameTest
     {
-        static Ship NewShip(string name)
-        {
-            var ship = new GameObject(name).AddComponent<Ship>();
-            var shield = new GameObject("Shield");
-            shield.transform.SetParent(ship.transform);
-            ship.shield = shield.AddComponent<Shield>();
-            return ship;
-        }
-
         static ModuleSlotRoot NewSlotRoot(Ship ship, GameObject slotPrefab)
         {
             var rootGo = new GameObject("Slot root");

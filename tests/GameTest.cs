@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using SOLRETOR;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -39,6 +40,42 @@ namespace Tests
             Application.logMessageReceived -= Collect;
             Player.Reset();
             Directory.Delete(dataPath, true);
+        }
+
+        /// <summary>
+        /// The player's data, as the scene holds it: tagged, with its owner.
+        /// </summary>
+        protected static PlayerData NewPlayerData()
+        {
+            var go = new GameObject("Me");
+            go.tag = "PlayerData";
+            go.AddComponent<Ownership>().SetOwner(Ownership.Owner.Me);
+            return go.AddComponent<PlayerData>();
+        }
+
+        /// <summary>
+        /// A ship as its prefab holds it: with its shield.
+        /// </summary>
+        protected static Ship NewShip(string name)
+        {
+            var ship = new GameObject(name).AddComponent<Ship>();
+            var shield = new GameObject("Shield");
+            shield.transform.SetParent(ship.transform);
+            ship.shield = shield.AddComponent<Shield>();
+            return ship;
+        }
+
+        /// <summary>
+        /// A module as its prefab holds it: with its outline.
+        /// </summary>
+        protected static ShipModule NewModule(string name)
+        {
+            var go = new GameObject(name);
+            var module = go.AddComponent<ShipModule>();
+            var outline = new GameObject("Outline");
+            outline.transform.SetParent(go.transform);
+            go.AddComponent<OutlineHoverAndSelect>().outlineDrawer = outline.AddComponent<OutlineDrawer>();
+            return module;
         }
 
         protected static void RunFrames(int frames)

@@ -71,10 +71,7 @@ namespace Tests
         [Fact]
         public void SettingCreditsToMaxLogsAboutCredits()
         {
-            var me = new GameObject("Me");
-            me.tag = "PlayerData";
-            me.AddComponent<Ownership>().SetOwner(Ownership.Owner.Me);
-            me.AddComponent<PlayerData>().Credits = 7;
+            NewPlayerData().Credits = 7;
             var fsm = new GameObject("Event").AddComponent<PlayMakerFSM>();
             fsm.Fsm.AddState("Give", new UpdatePlayerData { onEnter = true, creditsOp = UpdatePlayerData.Operation.SetToMax });
             RunFrames(1);

@@ -6,13 +6,6 @@ namespace Tests
 {
     public class ResourceTests : GameTest
     {
-        static PlayerData NewPlayerData()
-        {
-            var go = new GameObject("Me");
-            go.AddComponent<Ownership>().SetOwner(Ownership.Owner.Me);
-            return go.AddComponent<PlayerData>();
-        }
-
         [Fact]
         public void FractionalCostsNeedTheNextWholeUnit()
         {

@@ -9,19 +9,6 @@ namespace Tests
 {
     public class ShipTests : GameTest
     {
-        /// <summary>
-        /// A module as its prefab holds it: with its outline.
-        /// </summary>
-        static ShipModule NewModule(string name)
-        {
-            var go = new GameObject(name);
-            var module = go.AddComponent<ShipModule>();
-            var outline = new GameObject("Outline");
-            outline.transform.SetParent(go.transform);
-            go.AddComponent<OutlineHoverAndSelect>().outlineDrawer = outline.AddComponent<OutlineDrawer>();
-            return module;
-        }
-
         [Fact]
         public void StoredModulesArePackedUntilTheHoldIsFull()
         {
@@ -44,17 +31,10 @@ namespace Tests
         [Fact]
         public void FlyingFleetCountsTheDistanceForThePlayer()
         {
-            var me = new GameObject("Me");
-            me.tag = "PlayerData";
-            me.AddComponent<Ownership>().SetOwner(Ownership.Owner.Me);
-            var pd = me.AddComponent<PlayerData>();
-            var flagship = new GameObject("Flagship");
+            var pd = NewPlayerData();
+            var flagship = NewShip("Flagship");
             flagship.tag = "IntViewShip";
-            flagship.AddComponent<Ownership>().SetOwner(Ownership.Owner.Me);
-            var shield = new GameObject("Shield");
-            shield.transform.SetParent(flagship.transform);
-            var ship = flagship.AddComponent<Ship>();
-            ship.shield = shield.AddComponent<Shield>();
+            flagship.Ownership.SetOwner(Ownership.Owner.Me);
             var engine = NewModule("Engine");
             engine.type = ShipModule.Type.Engine;
             engine.transform.SetParent(flagship.transform);
@@ -85,10 +65,7 @@ namespace Tests
         [Fact]
         public void AnyConditionVisualizersFollowTheBrokenStatus()
         {
-            var module = new GameObject("Module").AddComponent<ShipModule>();
-            var outline = new GameObject("Outline");
-            outline.transform.SetParent(module.transform);
-            module.gameObject.AddComponent<OutlineHoverAndSelect>().outlineDrawer = outline.AddComponent<OutlineDrawer>();
+            var module = NewModule("Module");
             var whenTrue = NewVisualizer(module, ModuleStatusVisualizer.VisualizeIf.AnyConditionTrue);
             var whenFalse = NewVisualizer(module, ModuleStatusVisualizer.VisualizeIf.AnyConditionFalse);
             RunFrames(1);
