@@ -97,11 +97,11 @@ namespace Tests
             NewCamera(10f);
             // 54 px per world unit: the cursor is 5 units right of the weapon.
             Player.SetMousePosition(new Vector3(960f + 270f, 540f, 0f));
-            var moduleGo = new GameObject("Weapon");
-            moduleGo.AddComponent<Ownership>().SetOwner(Ownership.Owner.Enemy);
+            var module = NewModule("Weapon");
+            module.type = ShipModule.Type.Weapon;
+            module.Ownership.SetOwner(Ownership.Owner.Enemy);
+            var moduleGo = module.gameObject;
             moduleGo.AddComponent<PlayMakerFSM>();
-            moduleGo.AddComponent<ShipModule>().type = ShipModule.Type.Weapon;
-            moduleGo.AddComponent<OutlineHoverAndSelect>().outlineDrawer = new GameObject("Outline").AddComponent<OutlineDrawer>();
             var weapon = moduleGo.AddComponent<WeaponModule>();
             weapon.accuracy = 10;
             weapon.projectileOrBeamPrefab = new GameObject("Shell").AddComponent<Projectile>();
