@@ -107,5 +107,24 @@ namespace Tests
             }
             Assert.True(found);
         }
+
+        [Fact]
+        public void MarkedPopupIsHiddenAndTheAnswerStored()
+        {
+            var fsm = new GameObject("Quest").AddComponent<PlayMakerFSM>();
+            var hidden = new FsmBool();
+            fsm.Fsm.AddState("Mark", new MarkShouldHide { key = "intro" }).AddTransition("FINISHED", "Check");
+            fsm.Fsm.AddState("Check", new CheckIfShouldHide
+            {
+                key = "intro", storeShouldHide = hidden,
+                shouldShow = FsmEvent.GetFsmEvent("show"), shouldHide = FsmEvent.GetFsmEvent("hide"),
+            }).AddTransition("show", "Shown").AddTransition("hide", "Hidden");
+            fsm.Fsm.AddState("Shown");
+            fsm.Fsm.AddState("Hidden");
+            RunFrames(2);
+
+            Assert.Equal("Hidden", fsm.ActiveStateName);
+            Assert.True(hidden.Value);
+        }
     }
 }

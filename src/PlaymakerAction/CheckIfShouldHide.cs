@@ -19,7 +19,8 @@ namespace SOLRETOR.PlaymakerAction {
 		{
 			// Finished before the event is sent, so the action ends whichever event fires.
 			Finish();
-			if (ShouldHide(key.Value)) {
+			storeShouldHide.Value = ShouldHide(key.Value);
+			if (storeShouldHide.Value) {
 				Fsm.Event(shouldHide);
 			} else {
 				Fsm.Event(shouldShow);
