@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -6,7 +7,10 @@ using ES2StandIn;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using SOLRETOR;
+using SOLRETOR.PlaymakerAction;
+using SOLRETOR.UI;
 using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace Tests
@@ -69,6 +73,59 @@ namespace Tests
                 var download = server.Url + "?mode=download&webfilename=save.es2&webtag=score";
                 Assert.Equal(HttpStatusCode.NotFound, http.PostAsync(download, new ByteArrayContent(new byte[0])).Result.StatusCode);
             }
+        }
+
+        [Fact]
+        public void PlayerStateAndShipsComeBackFromTheSaveSlot()
+        {
+            var datasPrefab = Player.NewPrefab("PlayerDatas");
+            datasPrefab.tag = "PlayerDatas";
+            var mePrefab = Player.NewPrefab("Me");
+            mePrefab.tag = "PlayerData";
+            mePrefab.transform.SetParent(datasPrefab.transform);
+            mePrefab.AddComponent<Ownership>().SetOwner(Ownership.Owner.Me);
+            mePrefab.AddComponent<PlayerData>();
+            var shipPrefab = Player.NewPrefab("Flagship");
+            shipPrefab.tag = "IntViewShip";
+            var shieldPrefab = Player.NewPrefab("Shield");
+            shieldPrefab.transform.SetParent(shipPrefab.transform);
+            var shipProto = shipPrefab.AddComponent<Ship>();
+            shipProto.shield = shieldPrefab.AddComponent<Shield>();
+            shipProto.savegamePrefabId = 77;
+            var finder = new GameObject("Prefab finder").AddComponent<PrefabFinderFromPool>();
+            finder.pools = new[] { new GameObject("Ships").AddComponent<GameObjectPool>() };
+            finder.pools[0].items = new List<GameObject> { shipPrefab };
+            finder.playerDatasPrefab = datasPrefab.AddComponent<PlayerDatas>();
+            finder.sectorStatsPrefab = new GameObject("Sector stats") { tag = "Sector stats" }.AddComponent<SectorStats>();
+            finder.mainQuestPrefab = new GameObject("Main quest", typeof(PlayMakerFSM)) { tag = "Main quest" }.AddComponent<MainQuest>();
+            finder.comchannelTipPrefab = new GameObject("Comchannel tip", typeof(PlayMakerFSM)) { tag = "Comchannel tip" }.AddComponent<ComchannelTip>();
+            Player.RegisterResource("PrefabFinder", finder);
+            new GameObject("UI skin").AddComponent<UISkin>();
+            var datas = Object.Instantiate(datasPrefab);
+            var ship = Object.Instantiate(shipPrefab, datas.transform).GetComponent<Ship>();
+            ship.Ownership.SetOwner(Ownership.Owner.Me);
+            ship.displayName = "Hope";
+            var pd = datas.GetComponentInChildren<PlayerData>();
+            pd.Credits = 120;
+            pd.distanceTravelled = 42.5f;
+            pd.Fuel.Add(3, "found");
+            var fsm = new GameObject("Main FSM").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Save", new SavegameActions { action = new FsmEnum { Value = SavegameActions.Action.SaveGame } });
+            fsm.Fsm.AddState("Load", new SavegameActions { action = new FsmEnum { Value = SavegameActions.Action.LoadGame } });
+            RunFrames(2);
+            Object.Destroy(datas);
+            RunFrames(1);
+            fsm.SetState("Load");
+            RunFrames(2);
+
+            pd = PerFrameCache.FindPlayerData(Ownership.Owner.Me);
+            Assert.Equal(120, pd.Credits);
+            Assert.Equal(42.5f, pd.distanceTravelled);
+            Assert.Equal(3, pd.Fuel.Surplus);
+            ship = PerFrameCache.FindFlagship(Ownership.Owner.Me);
+            Assert.Equal("Hope", ship.displayName);
+            Assert.Same(PlayerDatas.Instance.transform, ship.transform.parent);
+            Assert.Empty(errors);
         }
     }
 }

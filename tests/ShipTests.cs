@@ -75,5 +75,63 @@ namespace Tests
             Assert.True(whenFalse.activeSelf);
             Assert.Empty(errors);
         }
+
+        [Fact]
+        public void SpawnedShipTakesItsStartingResourcesOnce()
+        {
+            var pd = NewPlayerData();
+            var ship = NewShip("Ship");
+            ship.Ownership.SetOwner(Ownership.Owner.Me);
+            var hold = NewModule("Hold");
+            hold.tag = "Module";
+            hold.type = ShipModule.Type.Container;
+            hold.transform.SetParent(ship.transform);
+            hold.unpackedGroup = new GameObject("Unpacked");
+            hold.unpackedGroup.transform.SetParent(hold.transform);
+            hold.gameObject.AddComponent<ContainerModule>().MaxFuel = 10;
+            var cargo = new GameObject("Starting resources");
+            cargo.transform.SetParent(ship.transform);
+            var resources = cargo.AddComponent<AddResourcesToShip>();
+            resources.fuel = new ProbabilityDistribution(4f);
+            resources.credits = new ProbabilityDistribution(50f);
+            RunFrames(1);
+            Assert.Equal(0, ship.Fuel);
+
+            RunFrames(5);
+
+            Assert.Equal(4, ship.Fuel);
+            Assert.Equal(50, pd.Credits);
+            Assert.True(resources == null);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void ShipAiSendsIdleCrewToOperateAFreeModule()
+        {
+            var ship = NewShip("Ship");
+            ship.Ownership.SetOwner(Ownership.Owner.Enemy);
+            ship.gameObject.AddComponent<ShipAI>();
+            var engine = NewModule("Engine");
+            engine.type = ShipModule.Type.Engine;
+            engine.transform.SetParent(ship.transform);
+            var spot = new GameObject("Spot").AddComponent<CrewAssignmentSpot>();
+            spot.transform.SetParent(engine.transform);
+            engine.operatorSpots = new[] { spot };
+            var crewGo = new GameObject("Crewmember");
+            crewGo.transform.SetParent(ship.transform);
+            var crew = crewGo.AddComponent<Crewmember>();
+            crew.Ownership.SetOwner(Ownership.Owner.Enemy);
+            crew.type = Crewmember.Type.Regular;
+            crew.Fsm.Fsm.AddState("Idle");
+            crew.Fsm.Fsm.AddState("Operate");
+            RunFrames(1);
+
+            ShipAction.Do(ship, ShipAction.Action.ShipAI_ThinkAndCommandOnce);
+
+            Assert.Equal(Crewmember.Command.Operate, crew.CurrentCmd);
+            Assert.Same(crew, spot.assignedCrewmember);
+            Assert.Equal("Operate", crew.Fsm.ActiveStateName);
+            Assert.Empty(errors);
+        }
     }
 }

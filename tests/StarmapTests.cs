@@ -1,4 +1,6 @@
+using HutongGames.PlayMaker;
 using SOLRETOR;
+using SOLRETOR.PlaymakerAction;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -43,6 +45,71 @@ namespace Tests
 
             Assert.Equal(b.gameObject, line.normal.start);
             Assert.Equal(10f, line.transform.position.x, 3);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void StarmapIsMadeFromItsTemplateWithRoutesTheFleetWarpsAlong()
+        {
+            var starPrefab = Player.NewPrefab("Star");
+            starPrefab.tag = "Star";
+            starPrefab.AddComponent<Star>();
+            var template = Player.NewPrefab("Starmap template");
+            var tpls = new StarTemplate[3];
+            for (int i = 0; i < 3; i++)
+            {
+                var tpl = Player.NewPrefab("Star template " + i);
+                tpl.transform.SetParent(template.transform);
+                tpl.transform.position = new Vector3(200f * i, 0f, 0f);
+                tpls[i] = tpl.AddComponent<StarTemplate>();
+                tpls[i].starPool = starPrefab;
+                if (i > 0) tpls[i - 1].links.Add(tpls[i]);
+            }
+            template.AddComponent<StarmapTemplate>();
+            var line = Player.NewPrefab("Warp line");
+            Player.NewPrefab("Normal").transform.SetParent(line.transform);
+            Player.NewPrefab("Highlighted").transform.SetParent(line.transform);
+            var warpLine = line.AddComponent<WarpLine>();
+            warpLine.normal = line.transform.GetChild(0).gameObject.AddComponent<LineRendererEndpoints>();
+            warpLine.highlighted = line.transform.GetChild(1).gameObject.AddComponent<LineRendererEndpoints>();
+            new GameObject("Visual settings").AddComponent<VisualSettings>().warpLinePrefab = warpLine;
+            var sector = new GameObject("Sector") { tag = Sector.TAG }.AddComponent<Sector>();
+            sector.warpLinesContainer = new GameObject("Warp lines").transform;
+            var fleet = new GameObject("Player fleet").AddComponent<PlayerFleet>();
+            new GameObject("Sector FSM").AddComponent<PlayMakerFSM>().Fsm.AddState("Create",
+                new CreateStarmapByTemplate { starmapTemplatePool = template, parentGameObject = sector.gameObject });
+            RunFrames(1);
+
+            var stars = sector.GetComponentsInChildren<Star>();
+            Assert.Equal(new[] { stars[1] }, stars[0].links);
+            Assert.Equal(new[] { stars[0], stars[2] }, stars[1].links);
+            fleet.WarpTo(stars[1].transform.position, stars[1].transform);
+            RunFrames(1);
+
+            var lines = sector.warpLinesContainer.GetComponentsInChildren<WarpLine>();
+            Assert.Equal(2, lines.Length);
+            Assert.All(lines, l => Assert.True(l.highlighted.gameObject.activeSelf));
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void PlacedStarsSpreadOverTheWidthOfATallMap()
+        {
+            var template = Player.NewPrefab("Starmap template").AddComponent<StarmapTemplate>();
+            template.mapWidth = 100;
+            template.mapHeight = 200;
+            var stars = new object[] { new GameObject("A"), new GameObject("B"), new GameObject("C") };
+            new GameObject("Sector FSM").AddComponent<PlayMakerFSM>().Fsm.AddState("Place", new PlaceStars
+            {
+                POIs = new FsmArray { Values = stars },
+                parentGameObject = new FsmGameObject(),
+                starmapTemplate = new FsmObject { Value = template },
+                minDistance = 0f,
+            });
+            RunFrames(1);
+
+            Assert.Contains(stars, s => ((GameObject)s).transform.position.x != 0f);
+            Assert.All(stars, s => Assert.InRange(((GameObject)s).transform.position.x, -50f, 50f));
             Assert.Empty(errors);
         }
     }

@@ -1,4 +1,6 @@
+using HutongGames.PlayMaker;
 using SOLRETOR;
+using SOLRETOR.PlaymakerAction;
 using SOLRETOR.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,6 +27,69 @@ namespace Tests
 
             Assert.True(animator.GetBool("on"));
             Assert.True(audio.GetComponent<AudioSource>().isPlaying);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void LowFuelReachesTheComchannelOnceWhileTipsAreOn()
+        {
+            NewPlayerData().Fuel.Add(3, "found");
+            var comtip = new GameObject("Comchannel tip").AddComponent<ComchannelTip>();
+            var fsm = comtip.Fsm;
+            fsm.Fsm.AddState(ComchannelTip.MAIN_STATE, new DequeueNextComtip
+            {
+                storeFsmEvent = new FsmString(), storeCustomTipText = new FsmString(), storeCustomTipHelpPage = new FsmString(),
+            }).AddTransition("low fuel", "Low fuel");
+            fsm.Fsm.AddState("Low fuel").AddTransition("click", ComchannelTip.MAIN_STATE);
+            var go = new GameObject("Warnings");
+            go.SetActive(false);
+            var warnings = go.AddComponent<WarningsVisualizer>();
+            foreach (var g in new[] { warnings.fuel, warnings.organics, warnings.explosives, warnings.exotics, warnings.synthetics, warnings.metals })
+            {
+                g.leak = new GameObject(); g.low = new GameObject(); g.almostFull = new GameObject();
+                g.full = new GameObject(); g.none = new GameObject();
+            }
+            warnings.intrudersOnBoard = warnings.intrudersIncoming = warnings.enemyShipsPresent = warnings.nukeIncoming = new GameObject();
+            warnings.bossWeaponGroup.group = new GameObject();
+            warnings.enemyWarpGroups = warnings.enemySelfDestructGroups = new WarningsVisualizer.EnemyWarpGroup[0];
+
+            // The warnings notify on every frame the fuel stays low.
+            Settings.ShowTips = false;
+            go.SetActive(true);
+            RunFrames(2);
+            var stateWhileOff = fsm.ActiveStateName;
+            Settings.ShowTips = true;
+            RunFrames(2);
+            Assert.Equal(ComchannelTip.MAIN_STATE, stateWhileOff);
+            Assert.Equal("Low fuel", fsm.ActiveStateName);
+            fsm.SendEvent("click");
+            RunFrames(3);
+            Assert.True(comtip.IsInMainState);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void SpawnedRisingTextRisesAboveTheUiFadesAndGoes()
+        {
+            var canvas = new GameObject("Canvas").AddComponent<UICanvas>();
+            canvas.textAboveUIContainer = new GameObject("Texts above UI").transform;
+            var fuel = new GameObject("Fuel");
+            fuel.transform.position = new Vector3(3, 4, 0);
+            var fsm = new GameObject("Event").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Tell", new SpawnRisingText
+            {
+                text = new FsmString { Value = "+5 fuel" }, color = new FsmColor { Value = Color.green },
+                target = new FsmGameObject { Value = fuel }, space = RisingText.Space.UI,
+            });
+            RunFrames(1);
+            var text = canvas.textAboveUIContainer.GetComponentInChildren<Text>();
+            RunFrames(45);
+
+            Assert.Equal("+5 fuel", text.text);
+            Assert.Equal(0.5f, text.color.a, 0.02f);
+            Assert.Equal(4f + 40f * 0.75f, text.transform.position.y, 1f);
+            RunFrames(50);
+            Assert.Equal(0, canvas.textAboveUIContainer.childCount);
             Assert.Empty(errors);
         }
     }

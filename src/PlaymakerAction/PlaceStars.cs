@@ -48,7 +48,7 @@ namespace SOLRETOR.PlaymakerAction
 					vector = InsideCircle(0f, starmapTemplate.mapHeight / 2f);
 					// Scales x by the aspect ratio. With width 40 and height 20, y spans −10 to 10
 					// and x spans −20 to 20.
-					vector.x *= starmapTemplate.mapWidth / starmapTemplate.mapHeight;
+					vector.x *= (float)starmapTemplate.mapWidth / starmapTemplate.mapHeight;
 					if (!TooClose(array, array.Length, vector) && !TooClose(array2, array2.Length, vector) && !TooClose(array3, i, vector))
 					{
 						break;

@@ -75,6 +75,7 @@ namespace UnityEngine
         public Transform Find(string n)
         {
             Transform t = this;
+            if (n.Length == 0) return t; // an empty path names the transform itself
             foreach (string part in n.Split('/'))
             {
                 Transform next = null;

@@ -22,7 +22,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             time = deltaTime = unscaledTime = unscaledDeltaTime = smoothDeltaTime = fixedTime = 0f;
-            frameCount = 0;
+            // frameCount goes on across scenes, as in Unity, so per-frame caches filled in the last scene are not reused.
             scale = 1f;
             fixedDeltaTime = 0.02f;
         }
