@@ -317,7 +317,7 @@ namespace SOLRETOR
 
         public float RepairTimePerPoint(Crewmember crew)
         {
-            return WorldRules.RepairSkillEffects.GetShipHpRepairTime(crew);
+            return WorldRules.RepairSkillEffects.GetShipHpRepairTime(crew, true);
         }
 
         public int GetDisplayLevelIndex(int forDamageValue)

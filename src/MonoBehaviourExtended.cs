@@ -38,8 +38,9 @@ namespace SOLRETOR
         }
 
         /// <summary>
-        /// The nearest component of type T on this object or a parent. The cached one is kept while
-        /// it is alive and still above this object, so a reparented child finds its new parent.
+        /// The nearest component of type T on this object or a parent, other than this one (so an
+        /// Ownership set to Inherit finds its father's). The cached one is kept while it is alive and
+        /// still above this object, so a reparented child finds its new parent.
         /// </summary>
         public T GetCachedComponentInParent<T>(bool includeInactive = false) where T : class
         {
@@ -48,6 +49,7 @@ namespace SOLRETOR
             if (!cachedParentComponents.TryGetValue(typeof(T), out c) || c == null || !IsSelfOrParent(c.transform))
             {
                 c = GetComponentInParent<T>(includeInactive) as Component;
+                if (c == this) c = transform.parent == null ? null : transform.parent.GetComponentInParent<T>(includeInactive) as Component;
                 if (c != null) cachedParentComponents[typeof(T)] = c;
                 else cachedParentComponents.Remove(typeof(T));
             }

@@ -233,6 +233,7 @@ namespace SOLRETOR
             effectDone = false;
 
             this.sourceWeapon = sourceWeapon;
+            target = targetObj != null ? targetObj.transform : null;
             float tempDepthMod = sourceWeapon != null ? sourceWeapon.CalculateHitSectorDepth(exactTargetDistance) : 0;
             // The distance is jittered by up to the weapon's hit sector depth either way; e.g. 10
             // with a depth of 2 gives something between 8 and 12. Without a weapon there is no

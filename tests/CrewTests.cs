@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using HutongGames.PlayMaker;
 using SOLRETOR;
 using SOLRETOR.PlaymakerAction;
@@ -80,6 +81,87 @@ namespace Tests
             gun.accuracy = 10;
 
             Assert.Equal(15f, WorldRules.HandWeaponSkillEffects.GetShotSpreadAngle(gun));
+        }
+
+        [Fact]
+        public void CrewRepairsADamageTokenAway()
+        {
+            var tokenGo = new GameObject("Damage");
+            tokenGo.AddComponent<Animator>();
+            var token = tokenGo.AddComponent<DamageToken>();
+            token.levels = new DamageToken.Level[0];
+            var spot = new GameObject("Spot").AddComponent<CrewAssignmentSpot>();
+            spot.transform.SetParent(tokenGo.transform);
+            token.repairSpot = spot;
+
+            var crew = new GameObject("Crewmember").AddComponent<Crewmember>();
+            crew.skills.repair = 1;
+            var fsm = crew.Fsm;
+            fsm.Fsm.AddState("Repair", new CrewRepairs
+            {
+                gameObject = new FsmOwnerDefault(),
+                targetSpot = new FsmGameObject { Value = spot.gameObject },
+            }).AddTransition("cmd idle", "Idle");
+            fsm.Fsm.AddState("Idle");
+
+            RunFrames(60);
+            Assert.Same(crew, spot.assignedCrewmember);
+
+            RunFrames(20 * 60);
+
+            Assert.True(tokenGo == null);
+            Assert.Equal("Idle", fsm.ActiveStateName);
+            Assert.Null(spot.assignedCrewmember);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void CrewPutsOutAFireOnItsShip()
+        {
+            var rules = new GameObject("World rules").AddComponent<WorldRules>();
+            typeof(WorldRules).GetField("fireLayersThatBurn", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(rules, (LayerMask)1);
+            var ship = NewShip("Ship");
+            ship.tag = "IntViewShip";
+            ship.gameObject.AddComponent<BoxCollider2D>();
+            var fire = ship.gameObject.AddComponent<Fire>();
+            fire.gridWidth = fire.gridHeight = 1;
+            fire.visualizer = ship.gameObject.AddComponent<ParticleSystem>();
+            Assert.True(fire.SetFireAt(Vector2.zero));
+
+            var crew = new GameObject("Crewmember").AddComponent<Crewmember>();
+            crew.transform.SetParent(ship.transform);
+            crew.skills.firefight = 1;
+            var fsm = crew.Fsm;
+            fsm.Fsm.AddState("Fight", new CrewFightsFire
+            {
+                gameObject = new FsmOwnerDefault(),
+                firePos = new FsmVector2 { Value = Vector2.zero },
+                allDone = FsmEvent.GetFsmEvent("all done"),
+            }).AddTransition("all done", "Done");
+            fsm.Fsm.AddState("Done");
+
+            RunFrames(30);
+            Assert.Equal("Fight", fsm.ActiveStateName);
+            RunFrames(60);
+
+            Assert.Equal("Done", fsm.ActiveStateName);
+            Assert.False(fire.IsOnFire());
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void HullRepairIsSpedUpWhileAllIsCalm()
+        {
+            var crew = new GameObject("Engineer").AddComponent<Crewmember>();
+            crew.skills.repair = 1;
+            var tokenGo = new GameObject("Damage");
+            tokenGo.SetActive(false);
+            var token = tokenGo.AddComponent<DamageToken>();
+            RunFrames(1);
+
+            var repairSkill = WorldRules.RepairSkillEffects;
+            Assert.Equal(repairSkill.GetShipHpRepairTime(crew) / repairSkill.accelTimeShipRepairSpeedup, token.RepairTimePerPoint(crew), 3);
         }
     }
 }

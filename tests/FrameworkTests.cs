@@ -34,5 +34,17 @@ namespace Tests
             Assert.Equal(new[] { root }, second.ModuleSlotRoots);
             Assert.Empty(errors);
         }
+
+        [Fact]
+        public void InheritedOwnerComesFromTheShip()
+        {
+            var ship = NewShip("Ship");
+            ship.Ownership.SetOwner(Ownership.Owner.Me);
+            var module = NewModule("Loot");
+            module.transform.SetParent(ship.transform);
+            module.Ownership.SetOwner(Ownership.Owner.Inherit);
+
+            Assert.Equal(Ownership.Owner.Me, module.Ownership.GetOwner());
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using SOLRETOR;
+using SOLRETOR.UI;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -76,6 +77,17 @@ namespace Tests
             outline.transform.SetParent(go.transform);
             go.AddComponent<OutlineHoverAndSelect>().outlineDrawer = outline.AddComponent<OutlineDrawer>();
             return module;
+        }
+
+        /// <summary>
+        /// A station as its prefab holds it: a POI with its shop and its starmap label.
+        /// </summary>
+        protected static Shop NewShop(string name)
+        {
+            var go = new GameObject(name);
+            go.AddComponent<WorldSpaceUIText>();
+            go.AddComponent<POI>();
+            return go.AddComponent<Shop>();
         }
 
         protected static void RunFrames(int frames)

@@ -112,5 +112,46 @@ namespace Tests
             Assert.All(stars, s => Assert.InRange(((GameObject)s).transform.position.x, -50f, 50f));
             Assert.Empty(errors);
         }
+
+        [Fact]
+        public void WarpModuleChargesAndTheFleetWarpsToTheLinkedStar()
+        {
+            var a = new GameObject("A") { tag = "Star" }.AddComponent<Star>();
+            var b = new GameObject("B") { tag = "Star" }.AddComponent<Star>();
+            b.transform.position = new Vector3(100f, 0f, 0f);
+            a.AddWarpLink(b);
+            var fleet = new GameObject("Player fleet").AddComponent<PlayerFleet>();
+            new GameObject("Visual settings").AddComponent<VisualSettings>().warpAnimStartEarlierSeconds = 0.5f;
+            NewPlayerData();
+            var flagship = NewShip("Flagship");
+            flagship.tag = "IntViewShip";
+            flagship.Ownership.SetOwner(Ownership.Owner.Me);
+            var hold = NewModule("Hold");
+            hold.tag = "Module";
+            hold.type = ShipModule.Type.Container;
+            hold.unpackedGroup = new GameObject("Unpacked");
+            hold.unpackedGroup.transform.SetParent(hold.transform);
+            hold.gameObject.AddComponent<ContainerModule>().MaxFuel = 10;
+            var warp = NewModule("Warp").gameObject.AddComponent<WarpModule>();
+            warp.Module.type = ShipModule.Type.Warp;
+            warp.activationFuel = 3;
+            warp.reloadInterval = 10f;
+            foreach (var module in new[] { hold, warp.Module }) module.BuyableAssignToShip(flagship);
+            RunFrames(1);
+            flagship.Fuel = 10;
+
+            new GameObject("Warp FSM").AddComponent<PlayMakerFSM>().Fsm.AddState("Warp",
+                new WarpAction { destinationGo = b.gameObject, distanceFromStar = 2f, instant = false });
+            RunFrames(15);
+            Assert.True(warp.Module.turnedOn);
+            Assert.True(fleet.GetWarpSourceStar().HasWarpLinkTo(b));
+            Assert.Equal(7, flagship.Fuel);
+            RunFrames(30);
+
+            Assert.Same(b, fleet.GetWarpSourceStar());
+            Assert.Equal(98f, fleet.transform.position.x, 3);
+            Assert.Equal(7, flagship.Fuel);
+            Assert.Empty(errors);
+        }
     }
 }

@@ -193,10 +193,10 @@ namespace SOLRETOR.PlaymakerAction {
 			}
 
 			var s = slider.Value as Slider;
-			// On entry the limits are not known yet, so a zero-amount simulation fetches them
-			// before placing the slider.
+			// On entry the limits are not known yet, so a simulation of the stored amount fetches
+			// them, and its flags, before placing the slider.
 			if (firstTime) {
-				rtm.DoTransaction(shop, buyer, 0, true);
+				rtm.DoTransaction(shop, buyer, transactionAmount, true);
 				lastMaxCanBuy = rtm.maxCanBuy;
 				lastMaxCanSell = rtm.maxCanSell;
 				s.value = ResourceToSlider(transactionAmount, -lastMaxCanSell, lastMaxCanBuy);
