@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using HutongGames.PlayMaker;
 using SOLRETOR;
 using SOLRETOR.PlaymakerAction;
@@ -118,11 +117,8 @@ namespace Tests
         [Fact]
         public void CrewPutsOutAFireOnItsShip()
         {
-            var rules = new GameObject("World rules").AddComponent<WorldRules>();
-            typeof(WorldRules).GetField("fireLayersThatBurn", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(rules, (LayerMask)1);
+            NewWorldRules(1);
             var ship = NewShip("Ship");
-            ship.tag = "IntViewShip";
             ship.gameObject.AddComponent<BoxCollider2D>();
             var fire = ship.gameObject.AddComponent<Fire>();
             fire.gridWidth = fire.gridHeight = 1;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using SOLRETOR;
 using SOLRETOR.UI;
 using UnityEngine;
@@ -55,15 +56,27 @@ namespace Tests
         }
 
         /// <summary>
-        /// A ship as its prefab holds it: with its shield.
+        /// A ship as its prefab holds it: tagged, with its shield; in the scene, or held as a prefab.
         /// </summary>
-        protected static Ship NewShip(string name)
+        protected static Ship NewShip(string name, bool prefab = false)
         {
-            var ship = new GameObject(name).AddComponent<Ship>();
-            var shield = new GameObject("Shield");
-            shield.transform.SetParent(ship.transform);
+            var go = prefab ? Player.NewPrefab(name) : new GameObject(name);
+            go.tag = "IntViewShip";
+            var shield = prefab ? Player.NewPrefab("Shield") : new GameObject("Shield");
+            shield.transform.SetParent(go.transform);
+            var ship = go.AddComponent<Ship>();
             ship.shield = shield.AddComponent<Shield>();
             return ship;
+        }
+
+        /// <summary>
+        /// The world rules, with fire burning on the given layers.
+        /// </summary>
+        protected static WorldRules NewWorldRules(LayerMask fireLayersThatBurn)
+        {
+            var rules = new GameObject("World rules").AddComponent<WorldRules>();
+            typeof(WorldRules).GetField("fireLayersThatBurn", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(rules, fireLayersThatBurn);
+            return rules;
         }
 
         /// <summary>

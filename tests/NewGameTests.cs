@@ -20,12 +20,8 @@ namespace Tests
         public void NewGameSpawnsTheChosenMothershipWithItsCrewAndPerks()
         {
             var pd = NewPlayerData();
-            var shipPrefab = Player.NewPrefab("Pioneer");
-            shipPrefab.tag = "IntViewShip";
-            var shield = Player.NewPrefab("Shield");
-            shield.transform.SetParent(shipPrefab.transform);
-            var ship = shipPrefab.AddComponent<Ship>();
-            ship.shield = shield.AddComponent<Shield>();
+            var ship = NewShip("Pioneer", prefab: true);
+            var shipPrefab = ship.gameObject;
             var startingCrew = shipPrefab.AddComponent<AddCrewToShip>();
             startingCrew.groups = new[] { new AddCrewToShip.Group { count = new ProbabilityDistribution(2f), pool = NewCrewPrefab("Engineer") } };
             // The perks screen stored the crew's seed and a name typed in; the prefab has its own seed again.

@@ -1,4 +1,3 @@
-using System.Reflection;
 using HutongGames.PlayMaker;
 using SOLRETOR;
 using SOLRETOR.PlaymakerAction;
@@ -43,9 +42,7 @@ namespace Tests
         [Fact]
         public void StartFireAtRandomPosStoresItsSuccess()
         {
-            var rules = new GameObject("World rules").AddComponent<WorldRules>();
-            typeof(WorldRules).GetField("fireLayersThatBurn", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(rules, (LayerMask)1);
+            NewWorldRules(1);
             var hull = new GameObject("Hull");
             hull.AddComponent<BoxCollider2D>();
             var fire = hull.AddComponent<Fire>();

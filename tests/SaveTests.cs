@@ -85,12 +85,8 @@ namespace Tests
             mePrefab.transform.SetParent(datasPrefab.transform);
             mePrefab.AddComponent<Ownership>().SetOwner(Ownership.Owner.Me);
             mePrefab.AddComponent<PlayerData>();
-            var shipPrefab = Player.NewPrefab("Flagship");
-            shipPrefab.tag = "IntViewShip";
-            var shieldPrefab = Player.NewPrefab("Shield");
-            shieldPrefab.transform.SetParent(shipPrefab.transform);
-            var shipProto = shipPrefab.AddComponent<Ship>();
-            shipProto.shield = shieldPrefab.AddComponent<Shield>();
+            var shipProto = NewShip("Flagship", prefab: true);
+            var shipPrefab = shipProto.gameObject;
             shipProto.savegamePrefabId = 77;
             var finder = new GameObject("Prefab finder").AddComponent<PrefabFinderFromPool>();
             finder.pools = new[] { new GameObject("Ships").AddComponent<GameObjectPool>() };

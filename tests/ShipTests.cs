@@ -33,7 +33,6 @@ namespace Tests
         {
             var pd = NewPlayerData();
             var flagship = NewShip("Flagship");
-            flagship.tag = "IntViewShip";
             flagship.Ownership.SetOwner(Ownership.Owner.Me);
             var engine = NewModule("Engine");
             engine.type = ShipModule.Type.Engine;

@@ -124,7 +124,6 @@ namespace Tests
             new GameObject("Visual settings").AddComponent<VisualSettings>().warpAnimStartEarlierSeconds = 0.5f;
             NewPlayerData();
             var flagship = NewShip("Flagship");
-            flagship.tag = "IntViewShip";
             flagship.Ownership.SetOwner(Ownership.Owner.Me);
             var hold = NewModule("Hold");
             hold.tag = "Module";
