@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using ES2StandIn;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
@@ -40,7 +41,7 @@ namespace Tests
         }
 
         [Fact]
-        public void DeleteFromWebRemovesTheSavedTag()
+        public async Task DeleteFromWebRemovesTheSavedTag()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -52,7 +53,7 @@ namespace Tests
                 var writer = ES2Writer.Create(new ES2Settings(ES2Settings.SaveLocation.Memory));
                 writer.Write(7, "score");
                 var upload = server.Url + "?mode=upload&webfilename=save.es2&webtag=score";
-                Assert.True(http.PostAsync(upload, new ByteArrayContent(writer.stream.ReadAllBytes())).Result.IsSuccessStatusCode);
+                Assert.True((await http.PostAsync(upload, new ByteArrayContent(writer.stream.ReadAllBytes()))).IsSuccessStatusCode);
 
                 var fsm = new GameObject("Web").AddComponent<PlayMakerFSM>();
                 fsm.Fsm.AddState("Delete", new DeleteFromWeb
@@ -71,7 +72,7 @@ namespace Tests
 
                 Assert.Equal("Done", fsm.ActiveStateName);
                 var download = server.Url + "?mode=download&webfilename=save.es2&webtag=score";
-                Assert.Equal(HttpStatusCode.NotFound, http.PostAsync(download, new ByteArrayContent(new byte[0])).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, (await http.PostAsync(download, new ByteArrayContent(new byte[0]))).StatusCode);
             }
         }
 
