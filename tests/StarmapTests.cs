@@ -1,6 +1,7 @@
 using HutongGames.PlayMaker;
 using SOLRETOR;
 using SOLRETOR.PlaymakerAction;
+using SOLRETOR.UI;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -48,8 +49,10 @@ namespace Tests
             Assert.Empty(errors);
         }
 
-        [Fact]
-        public void StarmapIsMadeFromItsTemplateWithRoutesTheFleetWarpsAlong()
+        /// <summary>
+        /// A starmap template of three stars in a row, each linked to the next.
+        /// </summary>
+        static GameObject NewStarmapTemplate()
         {
             var starPrefab = Player.NewPrefab("Star");
             starPrefab.tag = "Star";
@@ -66,6 +69,13 @@ namespace Tests
                 if (i > 0) tpls[i - 1].links.Add(tpls[i]);
             }
             template.AddComponent<StarmapTemplate>();
+            return template;
+        }
+
+        [Fact]
+        public void StarmapIsMadeFromItsTemplateWithRoutesTheFleetWarpsAlong()
+        {
+            var template = NewStarmapTemplate();
             var line = Player.NewPrefab("Warp line");
             Player.NewPrefab("Normal").transform.SetParent(line.transform);
             Player.NewPrefab("Highlighted").transform.SetParent(line.transform);
@@ -89,6 +99,52 @@ namespace Tests
             var lines = sector.warpLinesContainer.GetComponentsInChildren<WarpLine>();
             Assert.Equal(2, lines.Length);
             Assert.All(lines, l => Assert.True(l.highlighted.gameObject.activeSelf));
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void StartSectorGeneratesTheNewSectorsStarsAndPOIs()
+        {
+            var rules = NewWorldRules(0);
+            rules.loadingPrefab = Player.NewPrefab("Loading");
+            rules.playerFleetPrefab = Player.NewPrefab("Player fleet").AddComponent<PlayerFleet>();
+            rules.sectorStatsPrefab = Player.NewPrefab("Sector stats").AddComponent<SectorStats>();
+            var skin = new GameObject("UI skin").AddComponent<UISkin>();
+            var questPanel = Player.NewPrefab("Quest panel");
+            questPanel.tag = "Quest panel";
+            skin.questUIPrefab = questPanel.AddComponent<QuestPanelUI>();
+            foreach (var group in new[] { "Mission", "Minimap" }) Player.NewPrefab(group).transform.SetParent(questPanel.transform);
+            skin.questUIPrefab.missionGroup = questPanel.transform.GetChild(0).gameObject;
+            skin.questUIPrefab.intviewMinimapGroup = questPanel.transform.GetChild(1).gameObject;
+            var poiPrefab = Player.NewPrefab("Derelict");
+            poiPrefab.tag = "POI";
+            poiPrefab.AddComponent<WorldSpaceUIText>();
+            poiPrefab.AddComponent<POI>();
+
+            var sectorPrefab = Player.NewPrefab("Sector 1");
+            sectorPrefab.tag = Sector.TAG;
+            sectorPrefab.AddComponent<Sector>().warpLinesContainer = sectorPrefab.transform;
+            var sectorFsm = sectorPrefab.AddComponent<PlayMakerFSM>();
+            sectorFsm.Fsm.AddState("Idle").AddTransition("generate", "Stars");
+            sectorFsm.Fsm.AddState("Stars", new CreateStarmapByTemplate
+            {
+                starmapTemplatePool = NewStarmapTemplate(), parentGameObject = sectorPrefab,
+            }).AddTransition("FINISHED", "POIs");
+            sectorFsm.Fsm.AddState("POIs", new CreatePOIs
+            {
+                seed = sectorFsm.FsmVariables.GetFsmInt("seed"), minCount = 1, maxCount = 1, allowDuplicates = false,
+                placement = new FsmEnum { Value = CreatePOIs.Placement.AroundStars },
+                parentGameObject = sectorPrefab, minRadius = 10f, maxRadius = 20f, minDistance = 0f,
+                poiPrefabs = new FsmArray { Values = new object[] { poiPrefab } }, storeInstances = new FsmArray(),
+            });
+
+            new GameObject("Game FSM").AddComponent<PlayMakerFSM>().Fsm.AddState("Start sector",
+                new StartSector { levelSeed = 7, levelPrefab = sectorPrefab });
+            RunFrames(2);
+
+            var sector = Object.FindObjectOfType<Sector>();
+            Assert.Equal(3, sector.GetComponentsInChildren<Star>().Length);
+            Assert.Single(sector.GetComponentsInChildren<POI>());
             Assert.Empty(errors);
         }
 

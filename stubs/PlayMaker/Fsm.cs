@@ -70,8 +70,10 @@ namespace HutongGames.PlayMaker
             Enter(GetState(StartState));
         }
 
+        /// <summary>An event sent to an enabled FSM that has not started yet starts it first, then is taken.</summary>
         public void Event(FsmEvent fsmEvent)
         {
+            if (fsmEvent != null && !Started && FsmComponent != null && FsmComponent.isActiveAndEnabled) Start();
             if (fsmEvent == null || !Started || Finished || ActiveState == null) return;
             FsmState target = Target(fsmEvent.Name);
             if (target != null) Enter(target);
