@@ -73,6 +73,38 @@ namespace Tests
         }
 
         [Fact]
+        public void DraggingABoxSelectsTheShipsInIt()
+        {
+            NewCamera(5f);
+            var ships = new SOLRETOR.Selectable[3];
+            for (int i = 0; i < ships.Length; i++)
+            {
+                var ship = NewShip("Ship " + i);
+                ship.gameObject.layer = 8;
+                ship.transform.position = i < 2 ? new Vector3(i + 1f, 1f, 0f) : new Vector3(-3f, -3f, 0f);
+                ship.gameObject.AddComponent<BoxCollider2D>();
+                ships[i] = ship.gameObject.AddComponent<SOLRETOR.Selectable>();
+            }
+            var selection = FsmVariables.GlobalVariables.GetFsmArray("g selection");
+            var start = new FsmVector2 { Value = new Vector2(960f, 540f) };
+            var end = new FsmVector2 { Value = new Vector2(1920f, 1080f) };
+            var layers = new FsmInt[] { 8 };
+            var fsm = new GameObject("Selection FSM").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Drag", new ManageAboutToSelect { selection = selection, startScreenPos = start, endScreenPos = end, layerMask = layers })
+                .AddTransition("release", "Add");
+            fsm.Fsm.AddState("Add", new AddToSelection { selection = selection, startScreenPos = start, endScreenPos = end, layerMask = layers });
+            RunFrames(1);
+            Assert.True(ships[0].aboutToBeSelected && ships[1].aboutToBeSelected);
+
+            fsm.SendEvent("release");
+            RunFrames(1);
+            Assert.Equal(new object[] { ships[0].gameObject, ships[1].gameObject }, selection.Values);
+            Assert.True(ships[0].selected && ships[1].selected);
+            Assert.False(ships[2].selected || ships[0].aboutToBeSelected);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void MouseWorldPositionSnapsWithinTheRadiusInScreenPixels()
         {
             NewCamera(10f);
