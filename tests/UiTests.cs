@@ -31,6 +31,30 @@ namespace Tests
         }
 
         [Fact]
+        public void LogOpensForABadLineAndAnAutoOpenEntry()
+        {
+            var go = new GameObject("Log panel");
+            go.SetActive(false);
+            var log = go.AddComponent<StarmapLogPanelUI>();
+            log.text = go.AddComponent<Text>();
+            log.scrollRectForText = new GameObject("Scroll", typeof(RectTransform)).AddComponent<ScrollRect>();
+            log.expandToggle = new GameObject("Expand").AddComponent<Toggle>();
+            go.SetActive(true);
+            RunFrames(1);
+
+            StarmapLogPanelUI.AddLine(StarmapLogPanelUI.MsgType.Bad, "Hull breach");
+            Assert.True(log.expandToggle.isOn);
+            Assert.Equal(log.expandedHeight, ((RectTransform)log.scrollRectForText.transform).sizeDelta.y);
+
+            log.expandToggle.isOn = false;
+            new GameObject("POI FSM").AddComponent<PlayMakerFSM>().Fsm.AddState("Log",
+                new StarmapLogAddEntry { texts = new FsmString[] { "A derelict" }, autoOpen = true });
+            RunFrames(1);
+            Assert.True(log.expandToggle.isOn);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void LowFuelReachesTheComchannelOnceWhileTipsAreOn()
         {
             NewPlayerData().Fuel.Add(3, "found");

@@ -42,8 +42,13 @@ namespace SOLRETOR.UI
         }
 
 
+        /// <summary>
+        /// Expands the enabled panel; its expand toggle is its open state.
+        /// </summary>
         public static void Open()
         {
+            if (Instance != null)
+                Instance.expandToggle.isOn = true;
         }
 
 
