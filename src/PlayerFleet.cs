@@ -73,13 +73,15 @@ namespace SOLRETOR
 
         /// <summary>
         /// Stops the fleet, puts it under newParent at pos, and pans the camera there if the fleet
-        /// left the view.
+        /// left the view. The current encounter learns that the player warped away.
         /// </summary>
         public void WarpTo(Vector2 pos, Transform newParent)
         {
             transform.SetParent(newParent, true);
             SetPosition(pos);
             PanTo(false, false);
+            if (POI.Current != null)
+                POI.Current.NotifyThatPlayerWarped();
         }
 
         /// <summary>

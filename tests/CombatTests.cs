@@ -21,6 +21,34 @@ namespace Tests
         }
 
         [Fact]
+        public void WarpingOutOfABattleEndsItAsEscaped()
+        {
+            var pd = NewPlayerData();
+            NewShip("Raider").Ownership.SetOwner(Ownership.Owner.Enemy);
+            var star = new GameObject("Star") { tag = "Star" }.AddComponent<Star>();
+            star.transform.position = new Vector3(100f, 0f, 0f);
+            var fleet = new GameObject("Player fleet").AddComponent<PlayerFleet>();
+            var poiGo = new GameObject("Pirates");
+            poiGo.AddComponent<SOLRETOR.UI.WorldSpaceUIText>();
+            var poi = poiGo.AddComponent<POI>();
+            var fsm = poiGo.AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState(POI.BATTLE_CHECK_STATE_NAME, new CheckBattleStatus
+            {
+                checkForIntruders = false, playerWarped = FsmEvent.GetFsmEvent("player warped"),
+            }).AddTransition("player warped", "Escaped");
+            fsm.Fsm.AddState("Escaped");
+            SolretorMutexes.TryToLock(ref SolretorShared.eventLockHolder, poi);
+            RunFrames(1);
+
+            fleet.WarpTo(star.transform.position, star.transform);
+            RunFrames(200);
+
+            Assert.Equal("Escaped", fsm.ActiveStateName);
+            Assert.Equal(1, pd.playerShipEscapeCount);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void AttackedModuleIsHitByEachLoadedShot()
         {
             var mine = NewShip("Mine");

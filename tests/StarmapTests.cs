@@ -149,6 +149,29 @@ namespace Tests
         }
 
         [Fact]
+        public void SecondSectorEndWaitsForTheEventLock()
+        {
+            var fsm = new GameObject("Game FSM").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("End sector", new EndSector()).AddTransition("FINISHED", "Sector ended");
+            fsm.Fsm.AddState("Sector ended").AddTransition("next", "End sector");
+            RunFrames(70);
+            Assert.Equal("Sector ended", fsm.ActiveStateName);
+
+            var derelict = new GameObject("Derelict");
+            derelict.AddComponent<WorldSpaceUIText>();
+            var poi = derelict.AddComponent<POI>();
+            SolretorMutexes.TryToLock(ref SolretorShared.eventLockHolder, poi);
+            var sector = new GameObject("Sector 2").AddComponent<Sector>();
+            fsm.SendEvent("next");
+            RunFrames(70);
+
+            Assert.Equal("End sector", fsm.ActiveStateName);
+            Assert.Same(poi, SolretorShared.eventLockHolder);
+            Assert.True(sector != null);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void PlacedStarsSpreadOverTheWidthOfATallMap()
         {
             var template = Player.NewPrefab("Starmap template").AddComponent<StarmapTemplate>();

@@ -17,6 +17,7 @@ namespace SOLRETOR.PlaymakerAction
 
 		public override void OnEnter()
 		{
+			started = false;
 			// Only the FSM that takes the shared event lock may start the sector end; otherwise
 			// OnUpdate keeps retrying until the lock frees.
 			if (SolretorMutexes.TryToLock (ref SolretorShared.eventLockHolder, base.Fsm.FsmComponent))
