@@ -1,22 +1,45 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace SOLRETOR
 {
     /// <summary>
     /// A row of the controls settings: the key bound to keyAction, shown in the Text below it. The
-    /// bindings are kept in PlayerPrefs; KeyBindingManager reads them into its table.
+    /// bindings are kept in PlayerPrefs; KeyBindingManager reads them into its table. A click on
+    /// the row binds the next key pressed.
     /// </summary>
-    public class KeyBinding : MonoBehaviour
+    public class KeyBinding : MonoBehaviour, IPointerClickHandler
     {
         private const string PPKEY_PREFIX = "keyBinding.";
 
         public KeyAction keyAction;
         public KeyCode keyCode;
+        private bool waitingForKey;
 
         private void OnEnable()
         {
             UpdateNow();
+        }
+
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            waitingForKey = true;
+        }
+
+        private void Update()
+        {
+            if (!waitingForKey) return;
+            foreach (KeyCode key in System.Enum.GetValues(typeof(KeyCode)))
+            {
+                if (!Input.GetKeyDown(key)) continue;
+                waitingForKey = false;
+                keyCode = key;
+                Set(keyAction, keyCode);
+                KeyBindingManager.UpdateDictionary(this);
+                UpdateNow();
+                return;
+            }
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using SOLRETOR;
 using SOLRETOR.PlaymakerAction;
 using SOLRETOR.UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -54,6 +55,39 @@ namespace Tests
             Assert.Equal("W", shown.text);
             Assert.Equal(2f, ui.panKeySensitivity.value);
             Assert.Equal((5f + 2f) * Program.FrameTime * 5f, camera.targetPosition.y, 4);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void ClickedPanUpRowTakesTheUpArrowInPlaceOfW()
+        {
+            KeyBindingManager.ReadKeyBindings();
+            var camera = new GameObject("Camera").AddComponent<Camera>().gameObject.AddComponent<CameraController>();
+            camera.targetCamera = camera.GetComponent<Camera>();
+            camera.panOnScreenEdge = false;
+            camera.SetTargetZoom(5f, true);
+            var row = new GameObject("Pan up").AddComponent<KeyBinding>();
+            row.keyAction = KeyAction.PanUp;
+            var shown = row.gameObject.AddComponent<Text>();
+            RunFrames(1);
+
+            // The player clicks the row and presses the up arrow: it pans from then on, and W no longer does.
+            row.OnPointerClick(new PointerEventData(EventSystem.current));
+            Player.SetKey(KeyCode.UpArrow, true);
+            RunFrames(1);
+            float bound = camera.targetPosition.y;
+            RunFrames(1);
+            float panned = camera.targetPosition.y;
+            Player.SetKey(KeyCode.UpArrow, false);
+            Player.SetKey(KeyCode.W, true);
+            RunFrames(1);
+            Assert.True(panned > bound);
+            Assert.Equal(panned, camera.targetPosition.y);
+
+            // A new start reads the up arrow back into the row.
+            KeyBindingManager.ReadKeyBindings();
+            row.UpdateNow();
+            Assert.Equal("Up", shown.text);
             Assert.Empty(errors);
         }
     }
