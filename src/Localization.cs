@@ -44,7 +44,9 @@ public class Localization
 
 	public static string GetLocalizedText(string sourceWithContext)
 	{
-		return sourceWithContext;
+		LoadDictIdNeeded();
+		string text;
+		return dict.TryGetValue(sourceWithContext, out text) ? text : sourceWithContext;
 	}
 	
 	public static string Escape(string s)

@@ -1,3 +1,5 @@
+using System.IO;
+using System.Reflection;
 using HutongGames.PlayMaker;
 using SOLRETOR;
 using SOLRETOR.PlaymakerAction;
@@ -90,6 +92,32 @@ namespace Tests
             Assert.Equal(4f + 40f * 0.75f, text.transform.position.y, 1f);
             RunFrames(50);
             Assert.Equal(0, canvas.textAboveUIContainer.childCount);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void TextsComeFromTheLanguageTableInTheWorkingDirectory()
+        {
+            // A folder whose lang_base.txt has rows; the table is read once, so it is read again here and after.
+            var dict = typeof(Localization).GetField("dict", BindingFlags.NonPublic | BindingFlags.Static);
+            var shipped = Directory.GetCurrentDirectory();
+            File.WriteAllLines(Path.Combine(dataPath, "lang_base.txt"), new[] { "#id\tsource\ttranslation", "1\tStart game\tSpiel starten", "2\tship|ships\tSchiff|Schiffe" });
+            Directory.SetCurrentDirectory(dataPath);
+            dict.SetValue(null, null);
+            try
+            {
+                var text = new GameObject("Start button").AddComponent<Text>();
+                text.text = "Start game";
+                text.gameObject.AddComponent<LocalizedText>();
+                RunFrames(1);
+                Assert.Equal("Spiel starten", text.text);
+                Assert.Equal("3 Schiffe", Localization.TT(3, "ship|ships"));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(shipped);
+                dict.SetValue(null, null);
+            }
             Assert.Empty(errors);
         }
     }
