@@ -26,8 +26,8 @@ namespace SOLRETOR {
 		}
 
 		/// <summary>
-		/// Positive amounts buy, negative sell, zero does nothing but still counts as completed
-		/// when not simulating. With simulate true only the limits, cost and flags are filled in.
+		/// Positive amounts buy, negative sell, zero does nothing and does not complete. With
+		/// simulate true only the limits, cost and flags are filled in.
 		/// </summary>
 		public void DoTransaction(Shop shop, PlayerData buyer, int transactionAmount, bool simulate) {
 			// Defaults are reset on every call so a reused instance never keeps values from an
@@ -59,9 +59,8 @@ namespace SOLRETOR {
 			// gives -20, buying 10 at price 3 gives 30.
 			costCredits = transactionAmount * (transactionAmount < 0 ? shopSellPrice : shopBuyPrice);
 
-			// Selling is always allowed here; the amount limits are applied by the caller through
-			// maxCanSell.
-			canSell = true;
+			// Only a sale can sell; the amount limits are applied by the caller through maxCanSell.
+			canSell = transactionAmount < 0;
 			canBuy = transactionAmount > 0 && !(buyerCredits < costCredits);
 
 			completed = false;

@@ -37,6 +37,35 @@ namespace Tests
         }
 
         [Fact]
+        public void BuyingMoreOrganicsThanTheCreditsPayForFails()
+        {
+            var pd = NewPlayerData();
+            pd.Credits = 70;
+            var shop = NewShop("Station");
+            shop.organics.buyPrice = 4;
+            SolretorMutexes.TryToLock(ref SolretorShared.eventLockHolder, shop.GetComponent<POI>());
+
+            var fsm = new GameObject("Shop UI").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Buy", new ShopResourceDoTransaction
+            {
+                buyer = new FsmEnum { Value = Ownership.Owner.Me },
+                resource = new FsmEnum { Value = ResourceTransactionMaker.Resource.Organics },
+                transactionAmount = new FsmInt { Value = 40 },
+                completed = FsmEvent.GetFsmEvent("completed"),
+                failed = FsmEvent.GetFsmEvent("failed"),
+            }).AddTransition("completed", "Done").AddTransition("failed", "Failed");
+            fsm.Fsm.AddState("Done");
+            fsm.Fsm.AddState("Failed");
+            RunFrames(1);
+
+            Assert.Equal("Failed", fsm.ActiveStateName);
+            Assert.Equal(0, pd.Organics.Total);
+            Assert.Equal(70, pd.Credits);
+            Assert.Equal(500, shop.organics.available);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void ResourcePanelOpensAtTheAmountLeftLastTime()
         {
             NewPlayerData().Credits = 100;
