@@ -127,9 +127,9 @@ namespace SOLRETOR
 				// but rather that than nothing at all
 				// Determine where missile will hit in its predicted flight time
 				float angleRadians = transform.rotation.eulerAngles.z * Mathf.Deg2Rad;
-				// Sin goes to x and Cos goes to y. For a rotation of 0 the predicted point lies
-				// straight up, exactDistance away from the current position.
-				homingMovement.targetPos = (Vector2)transform.position + new Vector2(Mathf.Sin(angleRadians) * exactTargetDistance, Mathf.Cos(angleRadians) * exactTargetDistance);
+				// Along the right axis, as projectiles fly: for a rotation of 0 the predicted point
+				// lies straight right, exactDistance away from the current position.
+				homingMovement.targetPos = (Vector2)transform.position + new Vector2(Mathf.Cos(angleRadians) * exactTargetDistance, Mathf.Sin(angleRadians) * exactTargetDistance);
 			}
 			else
 			{

@@ -84,5 +84,21 @@ namespace Tests
             Assert.Equal("MISS", GameObject.Find("Rising text").GetComponent<Text>().text);
             Assert.Empty(errors);
         }
+
+        [Fact]
+        public void HomingMissileWithoutATargetKeepsToItsHeading()
+        {
+            var prefab = NewShellPrefab();
+            prefab.gameObject.AddComponent<HomingMovement>();
+            var missile = (Projectile)Object.Instantiate(prefab, Vector3.zero, Quaternion.Euler(0f, 0f, 90f));
+            missile.SetInitialCondition(null, null, 10f, null);
+
+            RunFrames(30);
+
+            Assert.Equal(90f, missile.transform.eulerAngles.z, 1);
+            Assert.True(missile.transform.position.y > 0f);
+            Assert.Equal(0f, missile.transform.position.x, 3);
+            Assert.Empty(errors);
+        }
     }
 }
