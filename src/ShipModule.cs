@@ -389,7 +389,7 @@ namespace SOLRETOR
                 if (!TurnedOnAndIsWorking)
                     return 0;
                 if (type == Type.Bridge)
-                    return WorldRules.BridgeSkillEffects.EffectiveSkillBonusPercent(this) + shipEvasionPercentAdd;
+                    return WorldRules.BridgeSkillEffects.EffectiveSkillBonusPercent(this);
                 else
                     return shipEvasionPercentAdd;
             }

@@ -132,5 +132,25 @@ namespace Tests
             Assert.Equal("Operate", crew.Fsm.ActiveStateName);
             Assert.Empty(errors);
         }
+
+        [Fact]
+        public void BridgeAddsItsEvasionOnceOnTopOfItsCrew()
+        {
+            var ship = NewShip("Ship");
+            var bridge = NewModule("Bridge");
+            bridge.type = ShipModule.Type.Bridge;
+            bridge.shipEvasionPercentAdd = 5;
+            bridge.transform.SetParent(ship.transform);
+            var spot = new GameObject("Spot").AddComponent<CrewAssignmentSpot>();
+            spot.transform.SetParent(bridge.transform);
+            bridge.operatorSpots = new[] { spot };
+            var crew = new GameObject("Pilot").AddComponent<Crewmember>();
+            crew.skills.bridge = 2;
+            spot.assignedCrewmember = crew;
+            RunFrames(1);
+
+            Assert.Equal(1f - 0.15f, ship.Evasion, 4);
+            Assert.Empty(errors);
+        }
     }
 }
