@@ -59,14 +59,15 @@ namespace SOLRETOR
         /// <summary>
         /// A component of type T on the child at childPath (a path from this object, or the name of a
         /// child at any depth; this object itself when no path is given) or below it, inactive ones
-        /// included. The cache is cleared by ResetCachedChildComponents when children are added.
+        /// included. The cache is cleared by ResetCachedChildComponents when children are added; a
+        /// cached one that is no longer under this object is looked up again.
         /// </summary>
         public T GetCachedComponentInChildren<T>(string childPath = null) where T : class
         {
             if (cachedChildComponents == null) cachedChildComponents = new Dictionary<string, Component>();
             string key = typeof(T).FullName + "/" + childPath;
             Component c;
-            if (!cachedChildComponents.TryGetValue(key, out c) || c == null)
+            if (!cachedChildComponents.TryGetValue(key, out c) || c == null || !c.transform.IsChildOf(transform))
             {
                 Transform root = string.IsNullOrEmpty(childPath) ? transform : transform.Find(childPath);
                 if (root == null) root = FindDeep(transform, childPath);
