@@ -77,6 +77,30 @@ namespace Tests
         }
 
         [Fact]
+        public void OneObjectIsSavedUnderItsKey()
+        {
+            var pd = NewPlayerData();
+            pd.Credits = 120;
+            var fsm = new GameObject("Fleet FSM").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Save", new SaveGameObject
+            {
+                gameObject = new FsmOwnerDefault(pd.gameObject),
+                savegameKey = "fleet",
+                done = FsmEvent.GetFsmEvent("done"),
+            }).AddTransition("done", "Done");
+            fsm.Fsm.AddState("Done");
+            RunFrames(1);
+
+            Assert.Equal("Done", fsm.ActiveStateName);
+            Assert.True(SavegameManager.BeginLoading("fleet.es2"));
+            var loaded = NewPlayerData();
+            loaded.Load("fleet");
+            SavegameManager.FinishLoading();
+            Assert.Equal(120, loaded.Credits);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void PlayerStateAndShipsComeBackFromTheSaveSlot()
         {
             var datasPrefab = Player.NewPrefab("PlayerDatas");

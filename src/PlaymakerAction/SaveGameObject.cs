@@ -34,12 +34,14 @@ namespace SOLRETOR.PlaymakerAction
 			// Earlier data under this key is deleted first so values the object no longer writes
 			// do not survive.
 			ES2.Delete(savegameKey.Value + "/");
+			SavegameManager.BeginSaving();
 			if (!primaryLoadSave.Save(savegameKey.Value))
 			{
 				((FsmStateAction)this).Fsm.Event(notSavable);
 			}
 			else
 			{
+				SavegameManager.FinishSaving(savegameKey.Value + ".es2");
 				((FsmStateAction)this).Fsm.Event(done);
 			}
 		}
