@@ -22,6 +22,22 @@ namespace Tests
         }
 
         [Fact]
+        public void VictoryGrantsTwoAchievementsInARow()
+        {
+            var fsm = new GameObject("Victory").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Ship victory", new SetSteamAchievement { achievement = new FsmEnum { Value = SteamAchievements.Enum.ATLAS_VICTORY_1 } })
+                .AddTransition("FINISHED", "Survivor");
+            fsm.Fsm.AddState("Survivor", new SetSteamAchievement { achievement = new FsmEnum { Value = SteamAchievements.Enum.THE_NOVICE_SURVIVALIST_1 } })
+                .AddTransition("FINISHED", "Done");
+            fsm.Fsm.AddState("Done");
+            RunFrames(3);
+
+            Assert.Equal("Done", fsm.ActiveStateName);
+            Assert.True(SteamAchievements.Get(SteamAchievements.Enum.THE_NOVICE_SURVIVALIST_1).achieved);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void BattleStatusWaitsForTheBattleEndDelay()
         {
             var fsm = new GameObject("POI FSM").AddComponent<PlayMakerFSM>();

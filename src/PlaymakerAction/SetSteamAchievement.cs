@@ -17,6 +17,7 @@ namespace SOLRETOR.PlaymakerAction
 			// Runs every time the state is entered, so re-entering sets the same achievement
 			// again.
 			SteamAchievements.Set(value);
+			Finish();
 		}
 	}
 }
