@@ -12,14 +12,23 @@ namespace Tests
 {
     public class SettingsTests : GameTest
     {
-        [Fact]
-        public void ChosenPanKeyAndSpeedMoveTheCameraUntilTheSettingsAreReset()
+        /// <summary>
+        /// A camera that pans with the keys only, not at the screen's edge.
+        /// </summary>
+        static CameraController NewPanningCamera()
         {
-            KeyBindingManager.ReadKeyBindings();
             var camera = new GameObject("Camera").AddComponent<Camera>().gameObject.AddComponent<CameraController>();
             camera.targetCamera = camera.GetComponent<Camera>();
             camera.panOnScreenEdge = false;
             camera.SetTargetZoom(5f, true);
+            return camera;
+        }
+
+        [Fact]
+        public void ChosenPanKeyAndSpeedMoveTheCameraUntilTheSettingsAreReset()
+        {
+            KeyBindingManager.ReadKeyBindings();
+            var camera = NewPanningCamera();
             var ui = new GameObject("Settings panel").AddComponent<SettingsPanelUI>();
             foreach (var field in typeof(SettingsPanelUI).GetFields())
                 field.SetValue(ui, new GameObject(field.Name).AddComponent(field.FieldType));
@@ -62,10 +71,7 @@ namespace Tests
         public void ClickedPanUpRowTakesTheUpArrowInPlaceOfW()
         {
             KeyBindingManager.ReadKeyBindings();
-            var camera = new GameObject("Camera").AddComponent<Camera>().gameObject.AddComponent<CameraController>();
-            camera.targetCamera = camera.GetComponent<Camera>();
-            camera.panOnScreenEdge = false;
-            camera.SetTargetZoom(5f, true);
+            var camera = NewPanningCamera();
             var row = new GameObject("Pan up").AddComponent<KeyBinding>();
             row.keyAction = KeyAction.PanUp;
             var shown = row.gameObject.AddComponent<Text>();
