@@ -28,10 +28,8 @@ namespace Tests
             var star = new GameObject("Star") { tag = "Star" }.AddComponent<Star>();
             star.transform.position = new Vector3(100f, 0f, 0f);
             var fleet = new GameObject("Player fleet").AddComponent<PlayerFleet>();
-            var poiGo = new GameObject("Pirates");
-            poiGo.AddComponent<SOLRETOR.UI.WorldSpaceUIText>();
-            var poi = poiGo.AddComponent<POI>();
-            var fsm = poiGo.AddComponent<PlayMakerFSM>();
+            var poi = NewPOI("Pirates");
+            var fsm = poi.gameObject.AddComponent<PlayMakerFSM>();
             fsm.Fsm.AddState(POI.BATTLE_CHECK_STATE_NAME, new CheckBattleStatus
             {
                 checkForIntruders = false, playerWarped = FsmEvent.GetFsmEvent("player warped"),

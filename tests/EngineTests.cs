@@ -7,6 +7,19 @@ namespace Tests
 {
     public class EngineTests : GameTest
     {
+        /// <summary>
+        /// A rock flying at the given velocity that spawns sparks where it hits.
+        /// </summary>
+        static SpawnOnCollision2D NewRock(Vector2 velocity)
+        {
+            var rock = new GameObject("Rock");
+            rock.AddComponent<CircleCollider2D>();
+            rock.AddComponent<Rigidbody2D>().velocity = velocity;
+            var spawner = rock.AddComponent<SpawnOnCollision2D>();
+            spawner.prefabToSpawn = Player.NewPrefab("Sparks");
+            return spawner;
+        }
+
         [Fact]
         public void CollisionSpawnsThePrefabWhereTheBodyIs()
         {
@@ -14,11 +27,7 @@ namespace Tests
             wall.transform.position = new Vector3(3f, 0f, 0f);
             wall.AddComponent<BoxCollider2D>();
 
-            var rock = new GameObject("Rock");
-            rock.AddComponent<CircleCollider2D>();
-            rock.AddComponent<Rigidbody2D>().velocity = new Vector2(5f, 0f);
-            var spawner = rock.AddComponent<SpawnOnCollision2D>();
-            spawner.prefabToSpawn = Player.NewPrefab("Sparks");
+            var spawner = NewRock(new Vector2(5f, 0f));
             spawner.location = SpawnOnCollision2D.Location.ThisTransform;
 
             RunFrames(60);
@@ -36,11 +45,7 @@ namespace Tests
             floor.transform.position = new Vector3(0f, -3f, 0f);
             floor.AddComponent<BoxCollider2D>();
 
-            var rock = new GameObject("Rock");
-            rock.AddComponent<CircleCollider2D>();
-            rock.AddComponent<Rigidbody2D>().velocity = new Vector2(0f, -5f);
-            var spawner = rock.AddComponent<SpawnOnCollision2D>();
-            spawner.prefabToSpawn = Player.NewPrefab("Sparks");
+            var spawner = NewRock(new Vector2(0f, -5f));
             spawner.rotation = SpawnOnCollision2D.Rotation.CollisionNormal;
 
             RunFrames(60);

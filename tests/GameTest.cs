@@ -93,14 +93,21 @@ namespace Tests
         }
 
         /// <summary>
+        /// A point of interest as its prefab holds it: with its starmap label; in the scene, or held as a prefab.
+        /// </summary>
+        protected static POI NewPOI(string name, bool prefab = false)
+        {
+            var go = prefab ? Player.NewPrefab(name) : new GameObject(name);
+            go.AddComponent<WorldSpaceUIText>();
+            return go.AddComponent<POI>();
+        }
+
+        /// <summary>
         /// A station as its prefab holds it: a POI with its shop and its starmap label.
         /// </summary>
         protected static Shop NewShop(string name)
         {
-            var go = new GameObject(name);
-            go.AddComponent<WorldSpaceUIText>();
-            go.AddComponent<POI>();
-            return go.AddComponent<Shop>();
+            return NewPOI(name).gameObject.AddComponent<Shop>();
         }
 
         protected static void RunFrames(int frames)

@@ -116,10 +116,8 @@ namespace Tests
             foreach (var group in new[] { "Mission", "Minimap" }) Player.NewPrefab(group).transform.SetParent(questPanel.transform);
             skin.questUIPrefab.missionGroup = questPanel.transform.GetChild(0).gameObject;
             skin.questUIPrefab.intviewMinimapGroup = questPanel.transform.GetChild(1).gameObject;
-            var poiPrefab = Player.NewPrefab("Derelict");
+            var poiPrefab = NewPOI("Derelict", prefab: true).gameObject;
             poiPrefab.tag = "POI";
-            poiPrefab.AddComponent<WorldSpaceUIText>();
-            poiPrefab.AddComponent<POI>();
 
             var sectorPrefab = Player.NewPrefab("Sector 1");
             sectorPrefab.tag = Sector.TAG;
@@ -157,9 +155,7 @@ namespace Tests
             RunFrames(70);
             Assert.Equal("Sector ended", fsm.ActiveStateName);
 
-            var derelict = new GameObject("Derelict");
-            derelict.AddComponent<WorldSpaceUIText>();
-            var poi = derelict.AddComponent<POI>();
+            var poi = NewPOI("Derelict");
             SolretorMutexes.TryToLock(ref SolretorShared.eventLockHolder, poi);
             var sector = new GameObject("Sector 2").AddComponent<Sector>();
             fsm.SendEvent("next");
