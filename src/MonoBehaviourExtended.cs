@@ -46,7 +46,7 @@ namespace SOLRETOR
         {
             if (cachedParentComponents == null) cachedParentComponents = new Dictionary<Type, Component>();
             Component c;
-            if (!cachedParentComponents.TryGetValue(typeof(T), out c) || c == null || !IsSelfOrParent(c.transform))
+            if (!cachedParentComponents.TryGetValue(typeof(T), out c) || c == null || !transform.IsChildOf(c.transform))
             {
                 c = GetComponentInParent<T>(includeInactive) as Component;
                 if (c == this) c = transform.parent == null ? null : transform.parent.GetComponentInParent<T>(includeInactive) as Component;
@@ -185,15 +185,6 @@ namespace SOLRETOR
                 if (found != null) return found;
             }
             return null;
-        }
-
-        private bool IsSelfOrParent(Transform t)
-        {
-            for (Transform p = transform; p != null; p = p.parent)
-            {
-                if (p == t) return true;
-            }
-            return false;
         }
 
         private void ReportMissing<T>(bool mandatory, bool destroyIfMissing)

@@ -37,12 +37,7 @@ namespace SOLRETOR
         /// </summary>
         public static T FindUpwards<T>(this Transform t) where T : Component
         {
-            for (; t != null; t = t.parent)
-            {
-                var c = t.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return null;
+            return t == null ? null : t.GetComponentInParent<T>(true);
         }
 
         /// <summary>
