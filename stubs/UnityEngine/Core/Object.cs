@@ -63,6 +63,5 @@ namespace UnityEngine
             foreach (Object o in Scene.FindObjects(typeof(T), false)) list.Add((T)o);
             return list.ToArray();
         }
-        public static Object[] FindObjectsOfType(Type type) { return new List<Object>(Scene.FindObjects(type, false)).ToArray(); }
     }
 }

@@ -115,7 +115,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider2D collider { get; internal set; }
         public Transform transform { get { return collider == null ? null : collider.transform; } }
-        public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
     public struct ContactPoint2D
@@ -127,8 +126,6 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
-        public GameObject gameObject { get { return collider == null ? null : collider.gameObject; } }
         public ContactPoint2D[] contacts { get; internal set; } = new ContactPoint2D[0];
     }
 
