@@ -13,7 +13,6 @@ namespace HutongGames.PlayMaker
     {
         public Fsm Fsm { get; private set; }
         public FsmState State { get; private set; }
-        public GameObject Owner => Fsm == null ? null : Fsm.GameObject;
         public bool Enabled { get; set; } = true;
         [field: NonSerialized] public bool Finished { get; internal set; }
         [field: NonSerialized] internal bool Entered { get; set; }

@@ -77,13 +77,6 @@ namespace HutongGames.PlayMaker
         public override object RawValue { get => Value; set => Value = (Color)value; }
     }
 
-    public class FsmQuaternion : NamedVariable
-    {
-        public Quaternion Value { get; set; } = Quaternion.identity;
-        public override VariableType VariableType => VariableType.Quaternion;
-        public override object RawValue { get => Value; set => Value = (Quaternion)value; }
-    }
-
     public class FsmGameObject : NamedVariable
     {
         public GameObject Value { get; set; }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine and UnityEngine.Audio (Unity engine): AudioSource, AudioClip, AudioListener and AudioMixer; nothing is heard.
+// Stand-in for UnityEngine and UnityEngine.Audio (Unity engine): AudioSource, AudioClip and AudioMixer; nothing is heard.
 using UnityEngine.Audio;
 
 namespace UnityEngine
@@ -59,10 +59,6 @@ namespace UnityEngine
 		{
 			return pitch == 0f ? float.PositiveInfinity : c.length / Mathf.Abs(pitch);
 		}
-	}
-
-	public class AudioListener : Behaviour
-	{
 	}
 }
 

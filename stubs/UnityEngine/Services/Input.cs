@@ -11,10 +11,9 @@ namespace UnityEngine
         static HashSet<KeyCode> keys = new HashSet<KeyCode>();
         static HashSet<KeyCode> previousKeys = new HashSet<KeyCode>();
         internal static Vector3 pendingMousePosition;
-        internal static Vector2 pendingScroll;
 
         public static Vector3 mousePosition { get; private set; }
-        public static Vector2 mouseScrollDelta { get; private set; }
+        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
         public static bool anyKeyDown { get { foreach (KeyCode k in keys) if (!previousKeys.Contains(k)) return true; return false; } }
 
         public static bool GetKey(KeyCode key) { return keys.Contains(key); }
@@ -48,8 +47,6 @@ namespace UnityEngine
             keys.Clear();
             keys.UnionWith(pendingKeys);
             mousePosition = pendingMousePosition;
-            mouseScrollDelta = pendingScroll;
-            pendingScroll = Vector2.zero;
         }
 
         internal static void Reset()
@@ -58,9 +55,7 @@ namespace UnityEngine
             keys.Clear();
             previousKeys.Clear();
             pendingMousePosition = Vector3.zero;
-            pendingScroll = Vector2.zero;
             mousePosition = Vector3.zero;
-            mouseScrollDelta = Vector2.zero;
         }
     }
 }

@@ -8,9 +8,6 @@ namespace UnityEngine.StandIn
         static float fixedAccumulator;
         internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
 
-        // True once Application.Quit() was called (until Reset).
-        public static bool QuitRequested { get { return Application.quitRequested; } }
-
         // Runs one frame of the given length: Start for behaviours that have not started, FixedUpdate (as many
         // fixed steps as the frame's scaled time holds), Update, coroutines, LateUpdate,
         // OnPostRender on camera objects, coroutines waiting for the end of the frame, then the destroys.
@@ -109,14 +106,11 @@ namespace UnityEngine.StandIn
         // to it before any component is added.
         public static GameObject NewPrefab(string name) { return new GameObject(name, true, null); }
 
-        // Input for the next frame: keys and mouse buttons stay as set until set again.
+        // Input for the next frame: keys (KeyCode.Mouse0 and on for the mouse buttons) stay as set until set again.
         public static void SetKey(KeyCode key, bool down)
         {
             if (down) Input.pendingKeys.Add(key); else Input.pendingKeys.Remove(key);
         }
-        public static void SetMouseButton(int button, bool down) { SetKey(KeyCode.Mouse0 + button, down); }
         public static void SetMousePosition(Vector3 position) { Input.pendingMousePosition = position; }
-        // The wheel's movement during the next frame only.
-        public static void SetMouseScroll(Vector2 delta) { Input.pendingScroll = delta; }
     }
 }

@@ -9,27 +9,7 @@ namespace UnityEngine.UI
 		public float preferredHeight = -1f;
 	}
 
-	public abstract class LayoutGroup : UIBehaviour
-	{
-	}
-
-	public class GridLayoutGroup : LayoutGroup
-	{
-	}
-
-	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-	{
-	}
-
-	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-	{
-	}
-
-	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
-	{
-	}
-
-	public class ContentSizeFitter : UIBehaviour
+	public class GridLayoutGroup : UIBehaviour
 	{
 	}
 

@@ -1,12 +1,11 @@
-// Stand-in for UnityEngine.UI (Unity UI): Selectable, Button, Toggle and ToggleGroup; values and events work, nothing is drawn.
-using System.Collections.Generic;
+// Stand-in for UnityEngine.UI (Unity UI): Selectable, Button and Toggle; values and events work, nothing is drawn.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	/// <summary>A control that can be selected; a pointer press selects it when it is interactable.</summary>
-	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+	/// <summary>A control that can be selected.</summary>
+	public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
 	{
 		[SerializeField] bool m_Interactable = true;
 
@@ -28,22 +27,6 @@ namespace UnityEngine.UI
 			return m_Interactable;
 		}
 
-		public virtual void Select()
-		{
-			if (EventSystem.current != null)
-				EventSystem.current.SetSelectedGameObject(gameObject);
-		}
-
-		public virtual void OnPointerDown(PointerEventData eventData)
-		{
-			if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
-				Select();
-		}
-
-		public virtual void OnPointerUp(PointerEventData eventData)
-		{
-		}
-
 		public virtual void OnPointerEnter(PointerEventData eventData)
 		{
 		}
@@ -61,7 +44,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+	public class Button : Selectable
 	{
 		[System.Serializable]
 		public class ButtonClickedEvent : UnityEvent
@@ -75,27 +58,10 @@ namespace UnityEngine.UI
 			get { return m_OnClick; }
 			set { m_OnClick = value; }
 		}
-
-		void Press()
-		{
-			if (IsActive() && IsInteractable())
-				m_OnClick.Invoke();
-		}
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (eventData.button == PointerEventData.InputButton.Left)
-				Press();
-		}
-
-		public virtual void OnSubmit(BaseEventData eventData)
-		{
-			Press();
-		}
 	}
 
-	/// <summary>Setting isOn raises onValueChanged when the value changes; a group keeps one toggle on.</summary>
-	public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+	/// <summary>Setting isOn raises onValueChanged when the value changes.</summary>
+	public class Toggle : Selectable
 	{
 		[System.Serializable]
 		public class ToggleEvent : UnityEvent<bool>
@@ -109,7 +75,6 @@ namespace UnityEngine.UI
 		}
 
 		[SerializeField] bool m_IsOn;
-		[SerializeField] ToggleGroup m_Group;
 
 		public ToggleEvent onValueChanged = new ToggleEvent();
 		public ToggleTransition toggleTransition = ToggleTransition.Fade;
@@ -120,85 +85,12 @@ namespace UnityEngine.UI
 			set { Set(value); }
 		}
 
-		public ToggleGroup group
-		{
-			get { return m_Group; }
-			set
-			{
-				if (m_Group != null)
-					m_Group.toggles.Remove(this);
-				m_Group = value;
-				if (m_Group != null)
-				{
-					m_Group.toggles.Add(this);
-					if (m_IsOn)
-						m_Group.NotifyToggleOn(this);
-				}
-			}
-		}
-
-		protected override void Awake()
-		{
-			base.Awake();
-			// A group set in the scene knows its toggles once they wake.
-			if (m_Group != null && !m_Group.toggles.Contains(this))
-				m_Group.toggles.Add(this);
-		}
-
 		void Set(bool value)
 		{
 			if (m_IsOn == value)
 				return;
-			// The last toggle on in a group that may not be all off stays on.
-			if (!value && m_Group != null && !m_Group.allowSwitchOff && !m_Group.AnyOtherOn(this))
-				return;
 			m_IsOn = value;
-			if (value && m_Group != null)
-				m_Group.NotifyToggleOn(this);
 			onValueChanged.Invoke(m_IsOn);
-		}
-
-		void InternalToggle()
-		{
-			if (IsActive() && IsInteractable())
-				isOn = !isOn;
-		}
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (eventData.button == PointerEventData.InputButton.Left)
-				InternalToggle();
-		}
-
-		public virtual void OnSubmit(BaseEventData eventData)
-		{
-			InternalToggle();
-		}
-	}
-
-	public class ToggleGroup : UIBehaviour
-	{
-		public bool allowSwitchOff;
-
-		[System.NonSerialized] internal readonly List<Toggle> toggles = new List<Toggle>();
-
-		internal void NotifyToggleOn(Toggle on)
-		{
-			foreach (Toggle t in toggles.ToArray())
-			{
-				if (t != on && t.isOn)
-					t.isOn = false;
-			}
-		}
-
-		internal bool AnyOtherOn(Toggle toggle)
-		{
-			foreach (Toggle t in toggles)
-			{
-				if (t != toggle && t.isOn)
-					return true;
-			}
-			return false;
 		}
 	}
 }
