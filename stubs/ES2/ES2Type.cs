@@ -105,8 +105,8 @@ namespace ES2Types
 			if (typeof(Transform).IsAssignableFrom(t)) return new TransformType();
 			if (typeof(Rigidbody2D).IsAssignableFrom(t)) return new Rigidbody2DType();
 			if (t == typeof(byte[])) return new Simple(t, (w, v) => { var b = (byte[])v; w.Write(b != null); if (b != null) { w.Write(b.Length); w.Write(b); } }, r => r.ReadBoolean() ? r.ReadBytes(r.ReadInt32()) : null); // same layout as other arrays, in one go
-			if (t.IsArray && t.GetArrayRank() == 1) return new ArrayType(t.GetElementType());
-			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return new ListType(t);
+			if (t.IsArray && t.GetArrayRank() == 1) return new ItemsType(t, t.GetElementType());
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return new ItemsType(t, t.GetGenericArguments()[0]);
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>)) return new DictionaryType(t);
 			if (typeof(UnityEngine.Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsAbstract)
 				throw new NotSupportedException("ES2 cannot save values of type " + t);
@@ -184,18 +184,30 @@ namespace ES2Types
 		}
 
 		/// <summary>
-		/// A null flag, the count, then the elements; lists use the same layout, so either can
-		/// be read as the other.
+		/// An array or a list: a null flag, the count, then the elements; both use the same layout,
+		/// so either can be read as the other.
 		/// </summary>
-		class ArrayType : ES2Type
+		class ItemsType : ES2Type
 		{
+			readonly Type type;
 			readonly Type element;
 
-			public ArrayType(Type element) { this.element = element; }
+			public ItemsType(Type type, Type element)
+			{
+				this.type = type;
+				this.element = element;
+			}
 
 			internal override void Write(BinaryWriter w, object value)
 			{
-				WriteItems(w, element, (IList)value);
+				var items = (IList)value;
+				w.Write(items != null);
+				if (items == null)
+					return;
+				w.Write(items.Count);
+				var itemType = For(element);
+				foreach (var item in items)
+					itemType.Write(w, item);
 			}
 
 			internal override object Read(BinaryReader r)
@@ -203,51 +215,16 @@ namespace ES2Types
 				if (!r.ReadBoolean())
 					return null;
 				int n = r.ReadInt32();
-				var array = Array.CreateInstance(element, n);
-				var type = For(element);
+				var items = type.IsArray ? Array.CreateInstance(element, n) : (IList)Activator.CreateInstance(type);
+				var itemType = For(element);
 				for (int i = 0; i < n; i++)
-					array.SetValue(type.Read(r), i);
-				return array;
-			}
-		}
-
-		static void WriteItems(BinaryWriter w, Type element, IList items)
-		{
-			w.Write(items != null);
-			if (items == null)
-				return;
-			w.Write(items.Count);
-			var type = For(element);
-			foreach (var item in items)
-				type.Write(w, item);
-		}
-
-		class ListType : ES2Type
-		{
-			readonly Type listType;
-			readonly Type element;
-
-			public ListType(Type listType)
-			{
-				this.listType = listType;
-				element = listType.GetGenericArguments()[0];
-			}
-
-			internal override void Write(BinaryWriter w, object value)
-			{
-				WriteItems(w, element, (IList)value);
-			}
-
-			internal override object Read(BinaryReader r)
-			{
-				if (!r.ReadBoolean())
-					return null;
-				int n = r.ReadInt32();
-				var list = (IList)Activator.CreateInstance(listType);
-				var type = For(element);
-				for (int i = 0; i < n; i++)
-					list.Add(type.Read(r));
-				return list;
+				{
+					if (type.IsArray)
+						items[i] = itemType.Read(r);
+					else
+						items.Add(itemType.Read(r));
+				}
+				return items;
 			}
 		}
 

@@ -109,26 +109,32 @@ namespace UnityEngine
 
 		public Color color
 		{
-			get { Color c; return colors.TryGetValue("_Color", out c) ? c : Color.white; }
+			get { return Get(colors, "_Color", Color.white); }
 			set { colors["_Color"] = value; }
 		}
 
 		public Texture mainTexture
 		{
-			get { Texture t; textures.TryGetValue("_MainTex", out t); return t; }
+			get { return Get(textures, "_MainTex", null); }
 			set { textures["_MainTex"] = value; }
 		}
 
 		public Vector2 mainTextureScale
 		{
-			get { Vector2 v; return scales.TryGetValue("_MainTex", out v) ? v : Vector2.one; }
+			get { return Get(scales, "_MainTex", Vector2.one); }
 			set { scales["_MainTex"] = value; }
 		}
 
 		public Vector2 mainTextureOffset
 		{
-			get { Vector2 v; offsets.TryGetValue("_MainTex", out v); return v; }
+			get { return Get(offsets, "_MainTex", Vector2.zero); }
 			set { offsets["_MainTex"] = value; }
+		}
+
+		static T Get<T>(Dictionary<string, T> values, string name, T unset)
+		{
+			T value;
+			return values.TryGetValue(name, out value) ? value : unset;
 		}
 
 		public void SetColor(string name, Color value)
