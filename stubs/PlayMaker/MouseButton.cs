@@ -1,5 +1,5 @@
 // Stand-in for PlayMaker (HutongGames.PlayMaker): MouseButton, the mouse button an action listens to.
 namespace HutongGames.PlayMaker
 {
-    public enum MouseButton { Left, Right, Middle, None }
+    public enum MouseButton { Left }
 }

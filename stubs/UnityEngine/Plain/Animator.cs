@@ -9,9 +9,7 @@ namespace UnityEngine
 
 	public enum AnimatorUpdateMode
 	{
-		Normal = 0,
-		AnimatePhysics = 1,
-		UnscaledTime = 2
+		Normal = 0
 	}
 
 	/// <summary>The state an animator layer is in.</summary>
