@@ -72,7 +72,6 @@ namespace SOLRETOR {
 
 					switch (resource) {
 						case Resource.Fuel:
-							// Zero lands in the buy branch and adds nothing.
 							if (transactionAmount >= 0) {
 								buyer.Fuel.Add(transactionAmount, buyWord);
 							} else {

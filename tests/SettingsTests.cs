@@ -96,5 +96,28 @@ namespace Tests
             Assert.Equal("Up", shown.text);
             Assert.Empty(errors);
         }
+
+        [Fact]
+        public void WheelZoomsTheShipViewByAShareOfItsSizeUpToZoomMax()
+        {
+            Program.StartGame();
+            var view = new GameObject("Intview camera").AddComponent<Camera>().gameObject.AddComponent<IntviewCamera>();
+            view.targetCamera = view.GetComponent<Camera>();
+            view.SetTargetZoom(10f, true);
+            RunFrames(1);
+
+            // One notch in takes mouseWheelSensitity percent of the size off; the wheel then rests.
+            Player.SetMouseScroll(new Vector2(0f, 1f));
+            RunFrames(1);
+            Assert.Equal(10f - view.mouseWheelSensitity * 0.1f, view.targetZoom, 4);
+            RunFrames(1);
+            Assert.Equal(10f - view.mouseWheelSensitity * 0.1f, view.targetZoom, 4);
+
+            // Spun far out, the view stops at zoomMax.
+            Player.SetMouseScroll(new Vector2(0f, -500f));
+            RunFrames(1);
+            Assert.Equal(view.zoomMax, view.targetZoom);
+            Assert.Empty(errors);
+        }
     }
 }

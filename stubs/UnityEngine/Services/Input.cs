@@ -11,9 +11,10 @@ namespace UnityEngine
         static HashSet<KeyCode> keys = new HashSet<KeyCode>();
         static HashSet<KeyCode> previousKeys = new HashSet<KeyCode>();
         internal static Vector3 pendingMousePosition;
+        internal static Vector2 pendingScroll;
 
         public static Vector3 mousePosition { get; private set; }
-        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
+        public static Vector2 mouseScrollDelta { get; private set; }
         public static bool anyKeyDown { get { foreach (KeyCode k in keys) if (!previousKeys.Contains(k)) return true; return false; } }
 
         public static bool GetKey(KeyCode key) { return keys.Contains(key); }
@@ -47,6 +48,8 @@ namespace UnityEngine
             keys.Clear();
             keys.UnionWith(pendingKeys);
             mousePosition = pendingMousePosition;
+            mouseScrollDelta = pendingScroll;
+            pendingScroll = Vector2.zero;
         }
 
         internal static void Reset()
@@ -55,7 +58,9 @@ namespace UnityEngine
             keys.Clear();
             previousKeys.Clear();
             pendingMousePosition = Vector3.zero;
+            pendingScroll = Vector2.zero;
             mousePosition = Vector3.zero;
+            mouseScrollDelta = Vector2.zero;
         }
     }
 }

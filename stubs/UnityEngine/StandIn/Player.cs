@@ -112,5 +112,7 @@ namespace UnityEngine.StandIn
             if (down) Input.pendingKeys.Add(key); else Input.pendingKeys.Remove(key);
         }
         public static void SetMousePosition(Vector3 position) { Input.pendingMousePosition = position; }
+        // The wheel's movement during the next frame only.
+        public static void SetMouseScroll(Vector2 delta) { Input.pendingScroll = delta; }
     }
 }
