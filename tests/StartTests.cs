@@ -1,5 +1,7 @@
+using System.Reflection;
 using HutongGames.PlayMaker;
 using SOLRETOR;
+using SOLRETOR.PlaymakerAction;
 using UnityEngine;
 using Xunit;
 
@@ -10,6 +12,8 @@ namespace Tests
         [Fact]
         public void StartUpActionsPrepareTheGame()
         {
+            // The start-up runs once a process; this test is a fresh launch, whichever test started the game before.
+            typeof(GameStartupCode).GetField("ranAlready", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             GameObject mainGo = Program.StartGame();
             RunFrames(10);
 
