@@ -75,6 +75,8 @@ namespace SOLRETOR
 		public void PlayOneShot()
 		{
 			isOneShot = true;
+			if (enabled)
+				OnEnable();
 			enabled = true;
 		}
 
