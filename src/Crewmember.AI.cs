@@ -151,7 +151,7 @@ namespace SOLRETOR
 			if (crew.CurrentCmd == Crewmember.Command.Operate)
 			{
 				ShipModule module = crew.TargetModule;
-				if (module.type != ShipModule.Type.Cryosleep && module.type != ShipModule.Type.Medbay
+				if (module != null && module.type != ShipModule.Type.Cryosleep && module.type != ShipModule.Type.Medbay
 				    && SolretorUtil.DoWithChancePerMinute(goIdleChance, ref nextGoIdle))
 				{
 					crew.Idle(true);
