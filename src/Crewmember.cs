@@ -1518,8 +1518,8 @@ namespace SOLRETOR
 			if (inside)
 				return -3;
 
-			// This search does not skip dead or null entries, unlike FindClosestEnemyCrew.
-			Crewmember closestEnemy = SolretorUtil.FindClosest(pos, PerFrameCache.CachedCrewmembers, c => c.Ownership.GetOwner() == enemy);
+			// This search skips dead or null entries, like FindClosestEnemyCrew.
+			Crewmember closestEnemy = SolretorUtil.FindClosest(pos, PerFrameCache.CachedCrewmembers, c => c != null && !c.IsDead && c.Ownership.GetOwner() == enemy);
 			if (closestEnemy == null)
 				return float.PositiveInfinity;
 
