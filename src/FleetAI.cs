@@ -166,7 +166,7 @@ namespace SOLRETOR
             var chasing = state == StateEnum.ChasingOrAtPlayer && distanceToPlayer > 0;
             if (prevChasing != chasing)
             {
-                if (chasing && a.clip != chaseAudio)
+                if (chasing && (a.clip != chaseAudio || !a.isPlaying))
                 {
                     a.clip = chaseAudio;
                     a.loop = true;
