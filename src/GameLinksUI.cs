@@ -14,6 +14,10 @@ namespace SOLRETOR
         private void Start()
         {
             versionText.text = ReplaceVersionPlaceholders(versionText.text);
+        }
+
+        private void OnEnable()
+        {
             websiteButton.onClick.AddListener(OpenWebsite);
         }
 
