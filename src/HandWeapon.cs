@@ -253,6 +253,7 @@ namespace SOLRETOR
         public void Link()
         {
             SavegameManager.LinkSecondaryComponents(gameObject);
+            activeDamageDealerCount = GetComponentsInChildren<HandWeaponDamageDealer>().Length;
         }
     }
 }
