@@ -46,8 +46,8 @@ namespace SOLRETOR
         public bool DontLocalizeHint { get { return dontLocalizeHint; } }
 
         /// <summary>
-        /// Always returns true. Stats apply only with a flagship, but crew and modules are still
-        /// given to pd.Flagship even when it is null.
+        /// Always returns true. Stats and extra modules apply only with a flagship, but crew is
+        /// still given to pd.Flagship even when it is null.
         /// </summary>
         public bool TakeRepAndApplyEffects(PlayerData pd)
         {
@@ -116,7 +116,7 @@ namespace SOLRETOR
             // Replacements run before extra modules, so extra modules can go into a storage slot
             // that was just replaced.
             if (moduleReplacements.Length > 0) { ApplyModuleReplacePerkEffectsToShip(pd.Flagship); }
-            if (extraModules.Length > 0) { ApplyExtraModuleEffects(pd.Flagship); }
+            if (extraModules.Length > 0 && pd.Flagship != null) { ApplyExtraModuleEffects(pd.Flagship); }
             return true;
         }
 
