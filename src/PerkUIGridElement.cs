@@ -31,6 +31,7 @@ namespace SOLRETOR
                 name = perkPrefab.displayName;
                 image.gameObject.SetActive(true); image.sprite = perkPrefab.menuSprite;
                 repCost.text = perkPrefab.repCost.ToString();
+                toggle.interactable = true;
                 if (perkPrefab.isPermanent)
                 {
                     bool purchased = purchasedPermPerks.Contains(perkPrefab.SavegamePrefabId);
