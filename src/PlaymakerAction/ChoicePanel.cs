@@ -56,6 +56,7 @@ namespace SOLRETOR.PlaymakerAction {
 		/// </summary>
 		public override void OnEnter()
 		{
+			started = false;
 			SOLRETOR.UI.SectorMapPanelUI.Close();
 			if (SolretorMutexes.TryToLock(ref SolretorShared.uiLockHolder, Fsm.FsmComponent)) {
 				Start();
@@ -103,9 +104,9 @@ namespace SOLRETOR.PlaymakerAction {
 
 		public override void OnExit()
 		{
-			// OnExit runs even if Start never did; the time scale is then set back to zero, its
-			// default value.
-			SolretorMutexes.Unlock(ref SolretorShared.uiLockHolder);
+			// OnExit runs even if Start never did; the lock, audio, controls and time scale are
+			// then left untouched.
+			if (started) SolretorMutexes.Unlock(ref SolretorShared.uiLockHolder);
 			var poi = POI.Current;
 			if (poi != null) {
 				// POI lines change only for fields that are not None, and only when leaving the
@@ -114,10 +115,12 @@ namespace SOLRETOR.PlaymakerAction {
 				if (!newName3.IsNone) poi.Name3 = newName3.Value;
 				if (!newSectorText.IsNone) poi.sectorText = newSectorText.Value;
 			}
-			AudioPlayWithFade.Exit(audioCtx);
-			SOLRETOR.UI.TimePanelControls.ControlsDisabled = false;
-			SolretorTime.timeScale = lastTimeScale;
-			DestroyIfPresent.Do(SOLRETOR.UI.UISkin.Instance.choicePrefab);
+			if (started) {
+				AudioPlayWithFade.Exit(audioCtx);
+				SOLRETOR.UI.TimePanelControls.ControlsDisabled = false;
+				SolretorTime.timeScale = lastTimeScale;
+				DestroyIfPresent.Do(SOLRETOR.UI.UISkin.Instance.choicePrefab);
+			}
 		}
 
 		public static string GetTitle(Fsm fsm, FsmString titleVar) {
