@@ -105,6 +105,10 @@ namespace SOLRETOR.PlaymakerAction {
 					placement.Value = Placement.Random;
 				}
 			}
+			if ((Placement) placement.Value == Placement.OnPOIs && pois.Length <= 0 && instances.Length > 0) {
+				LogError("No POIs to place POIs on, falling back to Random");
+				placement.Value = Placement.Random;
+			}
 			int maxIterErrorCount = 0;
 			switch ((Placement) placement.Value) {
 				case Placement.AroundStars: {
@@ -184,8 +188,8 @@ namespace SOLRETOR.PlaymakerAction {
 				}
 				case Placement.OnPOIs: {
 					for (int i = 0; i < instances.Length; ++i) {
-						// With no existing POIs this indexes an empty array; nothing above
-						// redirects this case.
+						// With no existing POIs this case is redirected to Random above, so
+						// the array is not empty here.
 						var poi = pois[SolretorRandom.Range(0, pois.Length)];
 						SetParent(instances[i], poi);
 						instances[i].transform.position = poi.transform.position;
