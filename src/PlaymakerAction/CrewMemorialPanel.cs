@@ -57,6 +57,7 @@ namespace SOLRETOR.PlaymakerAction {
         /// </summary>
         public override void OnEnter()
         {
+            started = false;
             if (SolretorMutexes.TryToLock(ref SolretorShared.uiLockHolder, Fsm.FsmComponent))
                 this.Start();
         }
@@ -79,6 +80,9 @@ namespace SOLRETOR.PlaymakerAction {
 
         public override void OnExit()
         {
+            if (!started)
+                return;
+            started = false;
             SolretorMutexes.Unlock(ref SolretorShared.uiLockHolder);
             AudioPlayWithFade.Exit(audioCtx);
             DestroyIfPresent.Do<PlayMakerFSM>(SOLRETOR.UI.UISkin.Instance.crewMemorialPrefab);
