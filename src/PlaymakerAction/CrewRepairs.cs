@@ -66,7 +66,7 @@ namespace SOLRETOR.PlaymakerAction {
 
         public override void OnExit()
         {
-            if (this.ts != null)
+            if (this.ts != null && this.ts.assignedCrewmember == this.crew)
                 this.ts.assignedCrewmember = null;
         }
 
