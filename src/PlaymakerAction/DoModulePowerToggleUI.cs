@@ -56,7 +56,8 @@ namespace SOLRETOR.PlaymakerAction
 
                 // The hotkey flips only a visible power toggle. Setting isOn fires onValueChanged,
                 // which leads to ToggleChanged and module.turnedOn.
-                if (module != null && toggle != null && module.UsesTurnedOn)
+                if (module != null && toggle != null && module.UsesTurnedOn
+                    && !module.IsPacked && module.Ownership.GetOwner() == Ownership.Owner.Me)
                 {
                     toggle.isOn = !toggle.isOn;
                 }
