@@ -116,11 +116,16 @@ namespace SOLRETOR.PlaymakerAction
 
 
 		/// <summary>
-		/// Releases the shared lock and destroys the sector on every exit, including when this
-		/// action never got the lock.
+		/// Releases the shared lock and destroys the sector on exit, but only when this
+		/// action got the lock and started the sector end.
 		/// </summary>
 		public override void OnExit ()
 		{
+			if (!started)
+			{
+				return;
+			}
+			started = false;
 			SolretorMutexes.Unlock (ref SolretorShared.eventLockHolder);
 			AnalyticsEventSectorCompleted.Send ();
 			Sector c = Sector.Instance;
