@@ -25,6 +25,7 @@ namespace SOLRETOR.PlaymakerAction
 	    // Reset so that OnExit saves nothing when the panel never started or player data was
 	    // missing.
 	    deathCount = 0;
+            started = false;
             // If another owner holds the UI lock, OnUpdate keeps retrying until it is free.
             if (SolretorMutexes.TryToLock(ref SolretorShared.uiLockHolder, Fsm.FsmComponent))
             {
@@ -279,8 +280,11 @@ namespace SOLRETOR.PlaymakerAction
 	    {
 		SaveDeathCount(deathCount);
 	    }
-            SolretorMutexes.Unlock(ref SolretorShared.uiLockHolder);
-            SolretorTime.timeScale = lastTimeScale;
+            if (started)
+            {
+                SolretorMutexes.Unlock(ref SolretorShared.uiLockHolder);
+                SolretorTime.timeScale = lastTimeScale;
+            }
             if (uiPanel != null)
             {
                 Object.Destroy(uiPanel.gameObject);
