@@ -21,6 +21,7 @@ namespace SOLRETOR.PlaymakerAction
         public FsmFloat minSecondsPerLine = new FsmFloat { Value = 2f };
 
         bool started;
+        bool timeScaleSaved;
 	float lastTimeScale;
 	GameVictoryPanelUI ui;
         AudioPlayWithFade.Ctx audioCtx;
@@ -40,6 +41,7 @@ namespace SOLRETOR.PlaymakerAction
 	    // panel.
 	    SectorMapPanelUI.Close();
 	    
+            started = false;
             if (SolretorMutexes.TryToLock(ref SolretorShared.uiLockHolder, Fsm.FsmComponent))
             {
                 Start();
@@ -128,6 +130,7 @@ namespace SOLRETOR.PlaymakerAction
                 audioCtx = AudioPlayWithFade.Enter(Fsm.GameObject, audioClip.Value as AudioClip, audioNoFade.Value);
 
                 lastTimeScale = SolretorTime.timeScale;
+                timeScaleSaved = true;
                 SolretorTime.timeScale = 0f;
                 TimePanelControls.ControlsDisabled = true;
 	    }
@@ -251,11 +254,17 @@ namespace SOLRETOR.PlaymakerAction
 
         public override void OnExit()
         {
-            // Called even if Start never ran, which restores lastTimeScale at its default of zero.
+            // Does nothing if Start never ran; the time scale is restored only if Start saved it.
+            if (!started)
+                return;
             SolretorMutexes.Unlock(ref SolretorShared.uiLockHolder);
             AudioPlayWithFade.Exit(audioCtx);
             TimePanelControls.ControlsDisabled = false;
-            SolretorTime.timeScale = lastTimeScale;
+            if (timeScaleSaved)
+            {
+                SolretorTime.timeScale = lastTimeScale;
+                timeScaleSaved = false;
+            }
 	    DestroyIfPresent.Do<GameVictoryPanelUI>(UISkin.Instance.gameVictoryPrefab);
         }
     }
