@@ -48,6 +48,17 @@ namespace SOLRETOR.PlaymakerAction
             {
                 ExecuteEvents.Execute<IHoverMessageHandlers>(hoverGO, null, (x, y) => x.OnHoverExit());
             }
+            if (sendHoverEvents && hoverUncheckedHoverables != null)
+            {
+                foreach (var goo in hoverUncheckedHoverables)
+                {
+                    if (goo != null)
+                    {
+                        ExecuteEvents.Execute<IHoverUncheckedMessageHandlers>(goo, null, (x, y) => x.OnHoverUncheckedExit());
+                    }
+                }
+                hoverUncheckedHoverables.Clear();
+            }
         }
 
         public override void OnUpdate()
