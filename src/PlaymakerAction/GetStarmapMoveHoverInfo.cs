@@ -140,13 +140,12 @@ void DoIt() {
 }
 
 /// <summary>
-/// Skips zero amounts. A null resource picks the not-enough color, but res.Name is still read
-/// afterwards.
+/// Skips zero amounts. A null resource picks the not-enough color and shows "n/a" as its name.
 /// </summary>
 static void AddResLine(System.Text.StringBuilder sb, PlayerResource res, float value, string colorStr, string notEnoughColorStr) {
   if (value != 0) {
     sb.Append(res != null && -value <= res.Total ? colorStr : notEnoughColorStr)
-      .Append(Localization.TT(res.Name)).Append(' ')
+      .Append(Localization.TT(res != null ? res.Name : "n/a")).Append(' ')
       .Append((int) value, IntFormat.PlusMinus)
       .Append("</color>\n");
   }
