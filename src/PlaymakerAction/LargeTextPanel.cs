@@ -45,6 +45,7 @@ bool started;
 /// free.
 /// </summary>
 public override void OnEnter() {
+  started = false;
   SectorMapPanelUI.Close();
 
   if (SolretorMutexes.TryToLock(ref SolretorShared.uiLockHolder, Fsm.FsmComponent)) {
@@ -96,10 +97,11 @@ public override void OnUpdate() {
 }
 
 /// <summary>
-/// Runs even when Start never ran, so it unlocks, releases audio, re-enables controls and restores
-/// lastTimeScale regardless; lastTimeScale is then its default, zero.
+/// Does nothing when Start never ran; otherwise it unlocks, releases audio, re-enables controls and
+/// restores lastTimeScale.
 /// </summary>
 public override void OnExit() {
+  if (!started) return;
   SolretorMutexes.Unlock(ref SolretorShared.uiLockHolder);
   AudioPlayWithFade.Exit(audioCtx);
   TimePanelControls.ControlsDisabled = false;
