@@ -163,6 +163,7 @@ public class ResultsPanel : FsmStateAction
 
 	public override void OnEnter()
 	{
+		started = false;
 		SOLRETOR.UI.SectorMapPanelUI.Close();
 		// Only one UI popup may hold the lock at a time. If another holds it, Start is postponed
 		// and OnUpdate keeps retrying each frame.
@@ -325,9 +326,8 @@ public class ResultsPanel : FsmStateAction
 		// next panel starts with resources not yet given.
 		resourcesGiven = false;
 
-		// The lock must be released even when Start never ran, otherwise other popups would stay
-		// blocked.
-		SolretorMutexes.Unlock(ref SolretorShared.uiLockHolder);
+		// The lock is released only when Start ran; otherwise it belongs to another popup.
+		if (started) SolretorMutexes.Unlock(ref SolretorShared.uiLockHolder);
 
 		AudioPlayWithFade.Exit(audioCtx);
 
@@ -342,7 +342,7 @@ public class ResultsPanel : FsmStateAction
 		}
 
 		SOLRETOR.UI.TimePanelControls.ControlsDisabled = false;
-		DestroyIfPresent.Do<PlayMakerFSM>(SOLRETOR.UI.UISkin.Instance.resultsPrefab);
+		if (started) DestroyIfPresent.Do<PlayMakerFSM>(SOLRETOR.UI.UISkin.Instance.resultsPrefab);
 	}
 
 	public override void OnUpdate()
