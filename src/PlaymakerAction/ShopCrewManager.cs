@@ -125,7 +125,7 @@ namespace SOLRETOR.PlaymakerAction {
 				// Reparenting under the flagship takes the crewmember out of the shop's crew
 				// container, so its child count drops and the grid rebuilds next frame.
 				crew.transform.parent = toShip.transform; // assign parent
-				var shopFgObject = shopFg.Value.GetComponent<ShopForeground>();
+				var shopFgObject = shopFg.Value == null ? null : shopFg.Value.GetComponent<ShopForeground>();
 				if (shopFgObject != null && shopFgObject.buyableCrewSpawnPosition != null) {
 					crew.transform.position = shopFgObject.buyableCrewSpawnPosition.position;
 				}
