@@ -507,7 +507,7 @@ namespace SOLRETOR.PlaymakerAction
 
             // The toggle is set to the token's state before the listener is added, so this first
             // assignment does not write back to the token.
-            markTgl.isOn = dt.isMarked;
+            if (dt != null) markTgl.isOn = dt.isMarked;
             markTgl.onValueChanged.AddListener(MarkToggleChanged);
 
             DoIt();
