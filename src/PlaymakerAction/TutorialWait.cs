@@ -53,6 +53,7 @@ public class TutorialWait : FsmStateAction
 		// match at once.
 		lastHealthSet=false;
 		lastModuleCount=-1;
+		prevClosestStar=null;
 		DoIt ();
 	}
 
@@ -255,7 +256,10 @@ public class TutorialWait : FsmStateAction
 		case Condition.AllModulesTurnedOn:
 			ship=PerFrameCache.FindFlagship (Ownership.Owner.Me);
 			var anyTurnedOff=false;
-			// This case has no null check on the ship, unlike the others.
+			// With no flagship the wait goes on until one exists.
+			if (ship==null) {
+				break;
+			}
 			foreach (var mod in ship.Modules) {
 				if (mod!=null && mod.UsesTurnedOn && !mod.turnedOn) {
 					anyTurnedOff=true;
