@@ -282,6 +282,7 @@ public class UpdatePlayerData:FsmStateAction
         // This is looked up once, so crew destroyed earlier in this loop may still be in the
         // array. Destroy takes effect at the end of the frame.
         var allCrew = GameObject.FindGameObjectsWithTag("Crewmember");
+        var chosenCrew = new HashSet<Crewmember>();
         for (; delta < 0; delta++)
         {
             // Shuffling before every pick makes each removal random. Only Regular crew owned by Me
@@ -291,7 +292,7 @@ public class UpdatePlayerData:FsmStateAction
             foreach (var potentialCrewToDie in allCrew)
             {
                 var c = potentialCrewToDie.GetComponent<Crewmember>();
-                if (CrewIsDeletable(c) && c.Ownership.GetOwner() == Ownership.Owner.Me)
+                if (CrewIsDeletable(c) && c.Ownership.GetOwner() == Ownership.Owner.Me && !chosenCrew.Contains(c))
                 {
                     crewToDie = c;
                     break;
@@ -304,6 +305,7 @@ public class UpdatePlayerData:FsmStateAction
                 continue;
             }
             
+            chosenCrew.Add(crewToDie);
             var message = crewDeathMessage == DefaultDieMessageMarker ? crewToDie.dieMessage : crewDeathMessage;
             if (!string.IsNullOrEmpty(message))
                 crewToDie.WriteDeathMessageToLog(message);
@@ -508,8 +510,8 @@ public class UpdatePlayerData:FsmStateAction
             allCrew.RemoveAt(0);
         }
         
-        // This loop does not check for an empty list.
-        while (crewMaxHealthValue > 0)
+        // This loop stops when the list is empty.
+        while (crewMaxHealthValue > 0 && allCrew.Count > 0)
         {
             var crew = allCrew.RandomElement();
             crew.MaxHealth += 1;
