@@ -43,11 +43,9 @@ namespace SOLRETOR
                     if (sosPoiPrefab != null && pf != null)
                     {
                         var playerPos = (Vector2)pf.transform.position;
-                        // The direction is one of four axis directions, each with chance 1/4, and
-                        // never a diagonal. For example, a distance of 5 gives an offset of (0,5),
-                        // (0,-5), (5,0) or (-5,0).
-                        var directionFromPlayer = Random.value < 0.5f ? new Vector2(0f, Random.value < 0.5f ? 1 : -1)
-                                                                      : new Vector2(Random.value < 0.5f ? 1 : -1, 0f);
+                        // The direction is a random unit vector at any angle around the fleet.
+                        var angle = Random.value * 2f * Mathf.PI;
+                        var directionFromPlayer = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
                         var spawnPos = playerPos + directionFromPlayer * spawnDistanceFromPlayer;
 
                         // The POI is spawned under the fleet's parent rather than the fleet, so it
