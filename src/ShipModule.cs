@@ -659,7 +659,7 @@ namespace SOLRETOR
                     case Type.Reactor: return 6 + (ship != null && ship.HighestPowerReactor == Reactor ? 4 : 0);
                     case Type.Weapon: return 5 + (ship != null && ship.HighestDamageToModulesWeapon == Weapon ? 3 : 0);
                     case Type.ShieldGen:
-                        int max = ship.shield.MaxShieldPoints;
+                        int max = ship != null && ship.shield != null ? ship.shield.MaxShieldPoints : 0;
                         return ship != null && ship.shield != null ? 4 + 4 * (max <= 0 ? 0 : (float)ship.shield.ShieldPoints / max) : 0;
                     // Warp becomes a high-priority target while the AI intends to escape the
                     // battle.
@@ -1115,7 +1115,7 @@ namespace SOLRETOR
                 bool active = false;
                 if (anyShipOption)
                 {
-                    if (ship == null || !ship.IsInstanceOf(option.ifInstalledOnShipPrefab))
+                    if (ship == null || !AnySpecificAppearanceMatches(ship))
                         active = true;
                 }
                 // An option with a ship prefab shows only on an instance of that ship.
@@ -1125,6 +1125,14 @@ namespace SOLRETOR
                 if (option.thenActivate.activeSelf != active)
                     option.thenActivate.SetActive(active);
             }
+        }
+
+        private bool AnySpecificAppearanceMatches(Ship ship)
+        {
+            foreach (var o in appearanceOptions)
+                if (o.ifInstalledOnShipPrefab != null && ship.IsInstanceOf(o.ifInstalledOnShipPrefab))
+                    return true;
+            return false;
         }
 
         /// <summary>
