@@ -78,6 +78,7 @@ namespace SOLRETOR.UI
                 bgTransform.anchorMin = Vector2.zero;
                 bgTransform.anchorMax = Vector2.one;
                 bgTransform.anchoredPosition = Vector2.zero;
+                bgTransform.sizeDelta = Vector2.zero;
                 Vector2 newSizeDelta = Vector2.zero;
                 // This is read after the anchors stretch to the parent, so it reflects the
                 // parent's area.
