@@ -405,7 +405,7 @@ namespace SOLRETOR.UI
                                  tiledHealthBar, tiledMaxHealthBar, null, null))
             {
                 int healthChange = ship.Health - lastHealth;
-                if (healthChange != 0)
+                if (lastHealth >= 0 && healthChange != 0)
                 {
                     var ps = PlayerFleet.Instance;
                     if (ps != null)
