@@ -33,6 +33,8 @@ namespace SOLRETOR
                 if (otherChildOrder.order > childsOrder)
                 {
                     newSiblingIndex = i;
+                    if (child.transform.parent == containerTr && child.transform.GetSiblingIndex() < i)
+                        newSiblingIndex--;
                     break;
                 }
             }
