@@ -77,8 +77,8 @@ namespace SOLRETOR.PlaymakerAction
 			// intruder crewmembers
 			if (hasIntruderCrew != null || !storeHasIntruderCrew.IsNone) {
 				Ownership.Owner shipOwner = ship.Ownership.GetOwner ();
-				// Only intruders reported with the ship's own owner count here.
-				bool hasIntruders = ship.Crewmembers.Find (c => c != null && c.role == Crewmember.Role.Intruder && c.Ownership.GetOwner () == shipOwner) != null;
+				// Only intruders owned by a side other than the ship's owner count here.
+				bool hasIntruders = ship.Crewmembers.Find (c => c != null && c.role == Crewmember.Role.Intruder && c.Ownership.GetOwner () != shipOwner) != null;
 				storeHasIntruderCrew.Value = hasIntruders;
 				if (hasIntruders) {
 					Fsm.Event (hasIntruderCrew);
