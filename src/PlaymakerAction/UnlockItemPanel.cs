@@ -36,6 +36,7 @@ namespace SOLRETOR.PlaymakerAction
     /// </summary>
     public override void OnEnter()
     {
+      started = false;
       if (SolretorMutexes.TryToLock(ref SolretorShared.uiLockHolder, Fsm.FsmComponent)) {
         Start();
       }
@@ -92,7 +93,9 @@ namespace SOLRETOR.PlaymakerAction
 
     public override void OnExit()
     {
-      // The lock is released on every exit, including when fate was chosen.
+      // Nothing is released when Start never ran; otherwise the lock is, also when fate was
+      // chosen.
+      if (!started) return;
       SolretorMutexes.Unlock(ref SolretorShared.uiLockHolder);
       // Unlocking, restoring controls and time, and removing the popup only happen when a popup
       // was actually shown.
