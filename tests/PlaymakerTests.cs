@@ -93,6 +93,48 @@ namespace Tests
         }
 
         [Fact]
+        public void SubtractingCrewRemovesThatManyDifferentCrew()
+        {
+            var pd = NewPlayerData();
+            for (int i = 0; i < 3; i++)
+            {
+                var go = new GameObject("Crew " + i) { tag = "Crewmember" };
+                go.AddComponent<Ownership>().SetOwner(Ownership.Owner.Me);
+                go.AddComponent<Hoverable>();
+                go.AddComponent<Crewmember>().type = Crewmember.Type.Regular;
+            }
+            RunFrames(1);
+            var fsm = new GameObject("Event").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Lose", new UpdatePlayerData
+            {
+                onEnter = true, crewOp = UpdatePlayerData.Operation.SubValue, crewValue = 2, crewDeathMessage = "",
+                crewSpawnArea = new FsmEnum { Value = Ship.TaskArea.None }, crewMoveToArea = new FsmEnum { Value = Ship.TaskArea.None },
+            });
+            RunFrames(2);
+
+            Assert.Equal(1, pd.ControllableCrewCount);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void ChoiceLeftWhileAnotherPopupHoldsTheUiLockLeavesItsLockAndTheGameSpeed()
+        {
+            var other = new GameObject("Other popup").AddComponent<PlayMakerFSM>();
+            SolretorMutexes.TryToLock(ref SolretorShared.uiLockHolder, other);
+            var fsm = new GameObject("Event").AddComponent<PlayMakerFSM>();
+            fsm.Fsm.AddState("Ask", new ChoicePanel()).AddTransition("leave", "Gone");
+            fsm.Fsm.AddState("Gone");
+            RunFrames(2);
+            fsm.SendEvent("leave");
+            RunFrames(1);
+
+            Assert.Equal("Gone", fsm.ActiveStateName);
+            Assert.Same(other, SolretorShared.uiLockHolder);
+            Assert.Equal(1f, SolretorTime.timeScale);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void RandomNamesCanStartWithTheLastGod()
         {
             // Without Nemesis, "Nem" comes only from "Ne" + "mera", "mes" or "mis".

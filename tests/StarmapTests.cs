@@ -150,7 +150,7 @@ namespace Tests
         public void SecondSectorEndWaitsForTheEventLock()
         {
             var fsm = new GameObject("Game FSM").AddComponent<PlayMakerFSM>();
-            fsm.Fsm.AddState("End sector", new EndSector()).AddTransition("FINISHED", "Sector ended");
+            fsm.Fsm.AddState("End sector", new EndSector()).AddTransition("FINISHED", "Sector ended").AddTransition("leave", "Sector ended");
             fsm.Fsm.AddState("Sector ended").AddTransition("next", "End sector");
             RunFrames(70);
             Assert.Equal("Sector ended", fsm.ActiveStateName);
@@ -162,6 +162,13 @@ namespace Tests
             RunFrames(70);
 
             Assert.Equal("End sector", fsm.ActiveStateName);
+            Assert.Same(poi, SolretorShared.eventLockHolder);
+            Assert.True(sector != null);
+
+            // Leaving before the lock came leaves the holder's lock and the sector alone.
+            fsm.SendEvent("leave");
+            RunFrames(1);
+            Assert.Equal("Sector ended", fsm.ActiveStateName);
             Assert.Same(poi, SolretorShared.eventLockHolder);
             Assert.True(sector != null);
             Assert.Empty(errors);
