@@ -60,14 +60,14 @@ namespace SOLRETOR.PlaymakerAction
 
 		private void Place()
 		{
-			GameObject[] array = GameObject.FindGameObjectsWithTag("Star");
-			GameObject[] array2 = GameObject.FindGameObjectsWithTag("POI");
-			GameObject[] array3 = System.Array.ConvertAll(POIs.Values, (object x) => x as GameObject);
+			GameObject[] stars = GameObject.FindGameObjectsWithTag("Star");
+			GameObject[] pois = GameObject.FindGameObjectsWithTag("POI");
+			GameObject[] instances = System.Array.ConvertAll(POIs.Values, (object x) => x as GameObject);
 			// Fallbacks run in order and rewrite the shared placement variable, so a later check
 			// sees an earlier fallback. For example, with one star,
 			// AnywhereButLeftmostOrRightmostStar drops to AnywhereButLeftmostStar and then to
 			// Random.
-			if (((Placement)(object)placement.Value) == Placement.NearPlayerFleet)
+			if ((Placement)placement.Value == Placement.NearPlayerFleet)
 			{
 				if (PlayerFleet.Instance == null)
 				{
@@ -75,90 +75,88 @@ namespace SOLRETOR.PlaymakerAction
 					placement.Value = Placement.Random;
 				}
 			}
-			else if (((Placement)(object)placement.Value) == Placement.AnywhereButLeftmostOrRightmostStar && array.Length <= 2 && array3.Length > 0)
+			else if ((Placement)placement.Value == Placement.AnywhereButLeftmostOrRightmostStar && stars.Length <= 2 && instances.Length > 0)
 			{
 				LogError("AnywhereButLeftmostOrRightmostStar requires at least 3 stars, falling back to AnywhereButLeftmostStar");
 				placement.Value = Placement.AnywhereButLeftmostStar;
 			}
-			if (((Placement)(object)placement.Value) == Placement.AnywhereButLeftmostStar && array.Length <= 1 && array3.Length > 0)
+			if ((Placement)placement.Value == Placement.AnywhereButLeftmostStar && stars.Length <= 1 && instances.Length > 0)
 			{
 				LogError("AnywhereButLeftmostStar requires at least 2 stars, falling back to Random");
 				placement.Value = Placement.Random;
 			}
 			// With no stars and no POIs to place, the mode is kept; the empty loops below never
 			// index the empty star array.
-			if (((Placement)(object)placement.Value) == Placement.AroundStars || ((Placement)(object)placement.Value) == Placement.AroundLeftmostStar || ((Placement)(object)placement.Value) == Placement.AroundRightmostStar || ((Placement)(object)placement.Value) == Placement.AnywhereButLeftmostOrRightmostStar || ((Placement)(object)placement.Value) == Placement.OnStars)
+			if ((Placement)placement.Value == Placement.AroundStars || (Placement)placement.Value == Placement.AroundLeftmostStar || (Placement)placement.Value == Placement.AroundRightmostStar || (Placement)placement.Value == Placement.AnywhereButLeftmostOrRightmostStar || (Placement)placement.Value == Placement.OnStars)
 			{
-				if (array.Length <= 0 && array3.Length > 0)
+				if (stars.Length <= 0 && instances.Length > 0)
 				{
 					LogError("No stars to place POIs around, falling back to Random");
 					placement.Value = Placement.Random;
 				}
 			}
-			int num = 0;
-			switch ((Placement)(object)placement.Value)
+			int maxIterErrorCount = 0;
+			switch ((Placement)placement.Value)
 			{
 			case Placement.NearPlayerFleet:
 			{
-				Vector2 vector = PlayerFleet.Instance.transform.position;
-				for (int k = 0; k < array3.Length; k++)
+				Vector2 fleetPos = PlayerFleet.Instance.transform.position;
+				for (int i = 0; i < instances.Length; i++)
 				{
-					Vector2 vector3 = Vector2.zero;
-					int num4;
-					for (num4 = 0; num4 < 500; num4++)
+					Vector2 pos = Vector2.zero;
+					int iterCount;
+					for (iterCount = 0; iterCount < MAX_ITER_COUNT; iterCount++)
 					{
-						Vector2 vector2;
 						do
 						{
 							// InsideCircle already enforces minRadius except when it clamps
 							// minRadius to 95% of maxRadius, so this loop may spin for a long time
 							// if minRadius is above that bound.
-							vector3 = vector + InsideCircle(minRadius.Value, maxRadius.Value);
-							vector2 = vector3 - vector;
+							pos = fleetPos + InsideCircle(minRadius.Value, maxRadius.Value);
 						}
-						while (vector2.magnitude < minRadius.Value);
-						// Only POIs with index below k are checked, because later entries still
+						while ((pos - fleetPos).magnitude < minRadius.Value);
+						// Only POIs with index below i are checked, because later entries still
 						// sit at their old positions.
-						if (!TooClose(array, array.Length, vector3) && !TooClose(array2, array2.Length, vector3) && !TooClose(array3, k, vector3))
+						if (!TooClose(stars, stars.Length, pos) && !TooClose(pois, pois.Length, pos) && !TooClose(instances, i, pos))
 						{
 							break;
 						}
 					}
-					if (num4 == 500)
+					if (iterCount == MAX_ITER_COUNT)
 					{
-						num++;
+						maxIterErrorCount++;
 					}
 					// The parent is the nearest Star tagged ancestor of the fleet's parent, or
 					// none if the fleet is not under a star.
-					Transform transform = TransformUtil.FindUpwards(PlayerFleet.Instance.transform.parent, (Transform t) => t != null && t.CompareTag("Star"));
-					SetParent(array3[k], ((!(transform != null)) ? null : transform.gameObject));
-					array3[k].transform.position = vector3;
+					Transform starParent = TransformUtil.FindUpwards(PlayerFleet.Instance.transform.parent, (Transform t) => t != null && t.CompareTag("Star"));
+					SetParent(instances[i], ((!(starParent != null)) ? null : starParent.gameObject));
+					instances[i].transform.position = pos;
 				}
 				break;
 			}
 			case Placement.AroundStars:
 			{
-				for (int l = 0; l < array3.Length; l++)
+				for (int i = 0; i < instances.Length; i++)
 				{
-					GameObject gameObject = null;
-					Vector2 vector4 = Vector2.zero;
-					int num5;
-					for (num5 = 0; num5 < 500; num5++)
+					GameObject star = null;
+					Vector2 pos = Vector2.zero;
+					int iterCount;
+					for (iterCount = 0; iterCount < MAX_ITER_COUNT; iterCount++)
 					{
-						gameObject = array[SolretorRandom.Range(0, array.Length)];
-						vector4 = (Vector2)gameObject.transform.position + InsideCircle(minRadius.Value, maxRadius.Value);
-						if (!TooClose(array, array.Length, vector4) && !TooClose(array2, array2.Length, vector4) && !TooClose(array3, l, vector4))
+						star = stars[SolretorRandom.Range(0, stars.Length)];
+						pos = (Vector2)star.transform.position + InsideCircle(minRadius.Value, maxRadius.Value);
+						if (!TooClose(stars, stars.Length, pos) && !TooClose(pois, pois.Length, pos) && !TooClose(instances, i, pos))
 						{
 							break;
 						}
 					}
-					if (num5 == 500)
+					if (iterCount == MAX_ITER_COUNT)
 					{
-						num++;
+						maxIterErrorCount++;
 					}
-					SetParent(array3[l], gameObject);
-					array3[l].transform.position = vector4;
-					ShowOrbitIfPossible(array3[l], gameObject);
+					SetParent(instances[i], star);
+					instances[i].transform.position = pos;
+					ShowOrbitIfPossible(instances[i], star);
 				}
 				break;
 			}
@@ -169,131 +167,131 @@ namespace SOLRETOR.PlaymakerAction
 			{
 				// Leftmost and rightmost are found by x position only; on a tie the first star
 				// found wins.
-				GameObject gameObject2 = array[0];
-				GameObject gameObject3 = array[0];
-				for (int i = 1; i < array.Length; i++)
+				GameObject leftmostStar = stars[0];
+				GameObject rightmostStar = stars[0];
+				for (int i = 1; i < stars.Length; i++)
 				{
-					if (array[i].transform.position.x < gameObject2.transform.position.x)
+					if (stars[i].transform.position.x < leftmostStar.transform.position.x)
 					{
-						gameObject2 = array[i];
+						leftmostStar = stars[i];
 					}
-					if (array[i].transform.position.x > gameObject3.transform.position.x)
+					if (stars[i].transform.position.x > rightmostStar.transform.position.x)
 					{
-						gameObject3 = array[i];
+						rightmostStar = stars[i];
 					}
 				}
-				for (int j = 0; j < array3.Length; j++)
+				for (int i = 0; i < instances.Length; i++)
 				{
-					GameObject gameObject4;
-					if (((Placement)(object)placement.Value) == Placement.AroundLeftmostStar)
+					GameObject star;
+					if ((Placement)placement.Value == Placement.AroundLeftmostStar)
 					{
-						gameObject4 = gameObject2;
+						star = leftmostStar;
 					}
-					else if (((Placement)(object)placement.Value) == Placement.AroundRightmostStar)
+					else if ((Placement)placement.Value == Placement.AroundRightmostStar)
 					{
-						gameObject4 = gameObject3;
+						star = rightmostStar;
 					}
-					else if (((Placement)(object)placement.Value) == Placement.AnywhereButLeftmostStar)
+					else if ((Placement)placement.Value == Placement.AnywhereButLeftmostStar)
 					{
 						// Shuffling the star array in place changes the order the TooClose checks
 						// walk through, but not which stars they test.
-						SolretorUtil.Shuffle(array);
-						gameObject4 = array[0];
-						if (gameObject4 == gameObject2 && array.Length > 1)
+						SolretorUtil.Shuffle(stars);
+						star = stars[0];
+						if (star == leftmostStar && stars.Length > 1)
 						{
-							gameObject4 = array[1];
+							star = stars[1];
 						}
 					}
 					else
 					{
-						SolretorUtil.Shuffle(array);
-						gameObject4 = array[0];
+						SolretorUtil.Shuffle(stars);
+						star = stars[0];
 						// With exactly two stars both are extremes, so the first shuffled star is
 						// used unchanged.
-						if (array.Length > 2 && (gameObject4 == gameObject2 || gameObject4 == gameObject3))
+						if (stars.Length > 2 && (star == leftmostStar || star == rightmostStar))
 						{
-							gameObject4 = array[1];
-							if (gameObject4 == gameObject2 || gameObject4 == gameObject3)
+							star = stars[1];
+							if (star == leftmostStar || star == rightmostStar)
 							{
-								gameObject4 = array[2];
+								star = stars[2];
 							}
 						}
 					}
-					Vector2 vector5 = gameObject4.transform.position;
-					Vector2 vector6 = Vector2.zero;
-					int num6;
-					for (num6 = 0; num6 < 500; num6++)
+					Vector2 starPos = star.transform.position;
+					Vector2 pos = Vector2.zero;
+					int iterCount;
+					for (iterCount = 0; iterCount < MAX_ITER_COUNT; iterCount++)
 					{
-						vector6 = vector5 + InsideCircle(minRadius.Value, maxRadius.Value);
-						if (!TooClose(array, array.Length, vector6) && !TooClose(array2, array2.Length, vector6) && !TooClose(array3, j, vector6))
+						pos = starPos + InsideCircle(minRadius.Value, maxRadius.Value);
+						if (!TooClose(stars, stars.Length, pos) && !TooClose(pois, pois.Length, pos) && !TooClose(instances, i, pos))
 						{
 							break;
 						}
 					}
-					if (num6 == 500)
+					if (iterCount == MAX_ITER_COUNT)
 					{
-						num++;
+						maxIterErrorCount++;
 					}
-					SetParent(array3[j], gameObject4);
-					array3[j].transform.position = vector6;
-					ShowOrbitIfPossible(array3[j], gameObject4);
+					SetParent(instances[i], star);
+					instances[i].transform.position = pos;
+					ShowOrbitIfPossible(instances[i], star);
 				}
 				break;
 			}
 			case Placement.OnPOIs:
 			{
-				for (int m = 0; m < array3.Length; m++)
+				for (int i = 0; i < instances.Length; i++)
 				{
 					// OnPOIs does no spacing checks and needs at least one existing POI tagged in
 					// the scene.
-					GameObject gameObject5 = array2[SolretorRandom.Range(0, array2.Length)];
-					SetParent(array3[m], gameObject5);
-					array3[m].transform.position = gameObject5.transform.position;
+					GameObject poi = pois[SolretorRandom.Range(0, pois.Length)];
+					SetParent(instances[i], poi);
+					instances[i].transform.position = poi.transform.position;
 				}
 				break;
 			}
 			case Placement.OnStars:
 			{
-				for (int n = 0; n < array3.Length; n++)
+				for (int i = 0; i < instances.Length; i++)
 				{
-					GameObject gameObject6 = array[SolretorRandom.Range(0, array.Length)];
-					SetParent(array3[n], gameObject6);
-					array3[n].transform.position = gameObject6.transform.position;
+					GameObject star = stars[SolretorRandom.Range(0, stars.Length)];
+					SetParent(instances[i], star);
+					instances[i].transform.position = star.transform.position;
 				}
 				break;
 			}
 			case Placement.Random:
 			default:
 			{
-				for (int o = 0; o < array3.Length; o++)
+				for (int i = 0; i < instances.Length; i++)
 				{
-					Vector2 vector7 = Vector2.zero;
-					int num7;
-					for (num7 = 0; num7 < 500; num7++)
+					Vector2 pos = Vector2.zero;
+					int iterCount;
+					for (iterCount = 0; iterCount < MAX_ITER_COUNT; iterCount++)
 					{
-						vector7 = InsideCircle(minRadius.Value, maxRadius.Value);
+						pos = InsideCircle(minRadius.Value, maxRadius.Value);
 						// Stretches the circle into an ellipse 1.6 times wider than tall. With
 						// maxRadius 10, x spans about −16 to 16 and y spans −10 to 10. minDistance
 						// is tested after the stretch.
-						vector7.x *= 1.6f;
-						if (!TooClose(array, array.Length, vector7) && !TooClose(array2, array2.Length, vector7) && !TooClose(array3, o, vector7))
+						pos.x *= 1.6f;
+						if (!TooClose(stars, stars.Length, pos) && !TooClose(pois, pois.Length, pos) && !TooClose(instances, i, pos))
 						{
 							break;
 						}
 					}
-					if (num7 == 500)
+					if (iterCount == MAX_ITER_COUNT)
 					{
-						num++;
+						maxIterErrorCount++;
 					}
-					SetParent(array3[o], null);
-					array3[o].transform.position = vector7;
+					SetParent(instances[i], null);
+					instances[i].transform.position = pos;
 				}
 				break;
 			}
 			}
-			if (num > 0)
+			if (maxIterErrorCount > 0)
 			{
-				LogError("Couldn't find a point that satisfies minDistance rule for " + num + " instances");
+				LogError("Couldn't find a point that satisfies minDistance rule for " + maxIterErrorCount + " instances");
 			}
 		}
 
@@ -331,10 +329,10 @@ namespace SOLRETOR.PlaymakerAction
 		/// </summary>
 		private bool TooClose(GameObject[] poiPositions, int poiPositionsLength, Vector2 newPoiPos)
 		{
-			float num = minDistance.Value * minDistance.Value;
+			float distSqr = minDistance.Value * minDistance.Value;
 			for (int i = 0; i < poiPositionsLength; i++)
 			{
-				if (((Vector2)poiPositions[i].transform.position - newPoiPos).sqrMagnitude < num)
+				if (((Vector2)poiPositions[i].transform.position - newPoiPos).sqrMagnitude < distSqr)
 				{
 					return true;
 				}
@@ -359,15 +357,15 @@ namespace SOLRETOR.PlaymakerAction
 
 		private void ShowOrbitIfPossible(GameObject poi, GameObject star)
 		{
-			DrawCircle componentInChildren = poi.GetComponentInChildren<DrawCircle>(true);
-			if (componentInChildren != null)
+			DrawCircle drawCircle = poi.GetComponentInChildren<DrawCircle>(true);
+			if (drawCircle != null)
 			{
-				Transform transform = componentInChildren.transform;
-				transform.gameObject.SetActive(true);
-				transform.position = star.transform.position;
+				Transform drawCircleTransform = drawCircle.transform;
+				drawCircleTransform.gameObject.SetActive(true);
+				drawCircleTransform.position = star.transform.position;
 				// The circle is moved to the star's position, so its local offset is the star to
 				// POI distance, which becomes the orbit radius.
-				componentInChildren.radius = Mathf.Sqrt(transform.localPosition.x * transform.localPosition.x + transform.localPosition.y * transform.localPosition.y);
+				drawCircle.radius = Mathf.Sqrt(drawCircleTransform.localPosition.x * drawCircleTransform.localPosition.x + drawCircleTransform.localPosition.y * drawCircleTransform.localPosition.y);
 			}
 		}
 	}
