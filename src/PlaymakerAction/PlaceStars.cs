@@ -34,38 +34,38 @@ namespace SOLRETOR.PlaymakerAction
 
 		private void Place()
 		{
-			GameObject[] array = GameObject.FindGameObjectsWithTag("Star");
-			GameObject[] array2 = GameObject.FindGameObjectsWithTag("POI");
-			GameObject[] array3 = System.Array.ConvertAll(POIs.Values, (object x) => x as GameObject);
+			GameObject[] stars = GameObject.FindGameObjectsWithTag("Star");
+			GameObject[] pois = GameObject.FindGameObjectsWithTag("POI");
+			GameObject[] instances = System.Array.ConvertAll(POIs.Values, (object x) => x as GameObject);
 			StarmapTemplate starmapTemplate = this.starmapTemplate.Value as StarmapTemplate;
-			int num = 0;
-			for (int i = 0; i < array3.Length; i++)
+			int maxIterErrorCount = 0;
+			for (int i = 0; i < instances.Length; i++)
 			{
-				Vector2 vector = Vector2.zero;
-				int num2;
-				for (num2 = 0; num2 < 1000; num2++)
+				Vector2 pos = Vector2.zero;
+				int iterCount;
+				for (iterCount = 0; iterCount < MAX_ITER_COUNT; iterCount++)
 				{
-					vector = InsideCircle(0f, starmapTemplate.mapHeight / 2f);
+					pos = InsideCircle(0f, starmapTemplate.mapHeight / 2f);
 					// Scales x by the aspect ratio. With width 40 and height 20, y spans −10 to 10
 					// and x spans −20 to 20.
-					vector.x *= (float)starmapTemplate.mapWidth / starmapTemplate.mapHeight;
-					if (!TooClose(array, array.Length, vector) && !TooClose(array2, array2.Length, vector) && !TooClose(array3, i, vector))
+					pos.x *= (float)starmapTemplate.mapWidth / starmapTemplate.mapHeight;
+					if (!TooClose(stars, stars.Length, pos) && !TooClose(pois, pois.Length, pos) && !TooClose(instances, i, pos))
 					{
 						break;
 					}
 				}
 				// After 1000 failed tries the star keeps its last candidate and is only counted in
 				// the error.
-				if (num2 == 1000)
+				if (iterCount == MAX_ITER_COUNT)
 				{
-					num++;
+					maxIterErrorCount++;
 				}
-				SetParent(array3[i], null);
-				array3[i].transform.position = vector;
+				SetParent(instances[i], null);
+				instances[i].transform.position = pos;
 			}
-			if (num > 0)
+			if (maxIterErrorCount > 0)
 			{
-				LogError("Couldn't find a point that satisfies minDistance rule for " + num + " instances");
+				LogError("Couldn't find a point that satisfies minDistance rule for " + maxIterErrorCount + " instances");
 			}
 		}
 
@@ -98,10 +98,10 @@ namespace SOLRETOR.PlaymakerAction
 
 		private bool TooClose(GameObject[] poiPositions, int poiPositionsLength, Vector2 newPoiPos)
 		{
-			float num = minDistance.Value * minDistance.Value;
+			float distSqr = minDistance.Value * minDistance.Value;
 			for (int i = 0; i < poiPositionsLength; i++)
 			{
-				if (((Vector2)poiPositions[i].transform.position - newPoiPos).sqrMagnitude < num)
+				if (((Vector2)poiPositions[i].transform.position - newPoiPos).sqrMagnitude < distSqr)
 				{
 					return true;
 				}
