@@ -32,56 +32,55 @@ namespace SOLRETOR.PlaymakerAction
 
 		private void Place()
 		{
-			GameObject[] source = GameObject.FindGameObjectsWithTag("POI");
+			GameObject[] pois = GameObject.FindGameObjectsWithTag("POI");
 			GameObject[] fleetGOs = Array.ConvertAll(fleets.Values, (object x) => x as GameObject);
-			GameObject[] array = GameObject.FindGameObjectsWithTag("Star");
-			Transform transform = null;
-			Transform transform2 = null;
-			float num = 1000000f;
-			float num2 = -1000000f;
-			GameObject[] array2 = array;
-			foreach (GameObject gameObject in array2)
+			GameObject[] stars = GameObject.FindGameObjectsWithTag("Star");
+			Transform leftmostStar = null;
+			Transform rightmostStar = null;
+			float leftmostX = 1000000f;
+			float rightmostX = -1000000f;
+			foreach (GameObject star in stars)
 			{
 				// The null test makes the first star always take both slots, so the ±1000000
 				// starting values do not limit the range.
-				if (gameObject.transform.position.x < num || transform == null)
+				if (star.transform.position.x < leftmostX || leftmostStar == null)
 				{
-					transform = gameObject.transform;
-					num = gameObject.transform.position.x;
+					leftmostStar = star.transform;
+					leftmostX = star.transform.position.x;
 				}
-				if (gameObject.transform.position.x > num2 || transform2 == null)
+				if (star.transform.position.x > rightmostX || rightmostStar == null)
 				{
-					transform2 = gameObject.transform;
-					num2 = gameObject.transform.position.x;
+					rightmostStar = star.transform;
+					rightmostX = star.transform.position.x;
 				}
 			}
-			List<GameObject> list = new List<GameObject>(source);
-			if (transform != null && notOnLeftmostStarPOIs.Value)
+			List<GameObject> candidatePois = new List<GameObject>(pois);
+			if (leftmostStar != null && notOnLeftmostStarPOIs.Value)
 			{
 				// Only POIs parented directly to the edge star are removed.
-				list.RemoveAll((GameObject poi) => poi.transform.parent == transform);
+				candidatePois.RemoveAll((GameObject poi) => poi.transform.parent == leftmostStar);
 			}
-			if (transform2 != null && notOnRightmostStarPOIs.Value)
+			if (rightmostStar != null && notOnRightmostStarPOIs.Value)
 			{
-				list.RemoveAll((GameObject poi) => poi.transform.parent == transform2);
+				candidatePois.RemoveAll((GameObject poi) => poi.transform.parent == rightmostStar);
 			}
-			SolretorUtil.Shuffle(list);
+			SolretorUtil.Shuffle(candidatePois);
 			// Suitability is checked after shuffling, so which POIs remain is not affected by
 			// order; only the assignment is random.
-			list.RemoveAll((GameObject poi) => !CheckIfPoiIsSuitable(poi));
-			int num3 = Mathf.Min(fleetGOs.Length, list.Count);
-			for (int j = 0; j < num3; j++)
+			candidatePois.RemoveAll((GameObject poi) => !CheckIfPoiIsSuitable(poi));
+			int placeCount = Mathf.Min(fleetGOs.Length, candidatePois.Count);
+			for (int i = 0; i < placeCount; i++)
 			{
-				Transform transform3 = fleetGOs[j].transform;
-				transform3.SetParent(list[j].transform);
-				transform3.localPosition = Vector3.zero;
-				transform3.localRotation = Quaternion.identity;
+				Transform fleet = fleetGOs[i].transform;
+				fleet.SetParent(candidatePois[i].transform);
+				fleet.localPosition = Vector3.zero;
+				fleet.localRotation = Quaternion.identity;
 			}
 			// Fleets beyond the POI count are left where they were, and the event is sent after
 			// Finish.
-			if (num3 < fleetGOs.Length)
+			if (placeCount < fleetGOs.Length)
 			{
-				LogError("Not all fleets could be placed (" + fleetGOs.Length + "), there were not enough POIs (" + list.Count + ")");
+				LogError("Not all fleets could be placed (" + fleetGOs.Length + "), there were not enough POIs (" + candidatePois.Count + ")");
 				base.Fsm.Event(tooManyFleetsEvent);
 			}
 		}
@@ -90,14 +89,14 @@ namespace SOLRETOR.PlaymakerAction
 		{
 			if (poiGo != null)
 			{
-				POI component = poiGo.GetComponent<POI>();
-				if (component != null && component.wontGetFleet)
+				POI poi = poiGo.GetComponent<POI>();
+				if (poi != null && poi.wontGetFleet)
 				{
 					return false;
 				}
-				foreach (Transform item in poiGo.transform)
+				foreach (Transform child in poiGo.transform)
 				{
-					if (item.CompareTag("POI") && item.GetComponent<FleetAI>() != null)
+					if (child.CompareTag("POI") && child.GetComponent<FleetAI>() != null)
 					{
 						return false;
 					}
