@@ -131,22 +131,22 @@ namespace SOLRETOR
 			// Amounts are rounded up, so fractional costs always charge at least one whole unit.
 			// Example: 2.1 fuel at mult 1 needs 3. A zero or negative requirement always counts as
 			// met.
-			int num = Mathf.CeilToInt(fuel * mult);
-			int num2 = Mathf.CeilToInt(organics * mult);
-			int num3 = Mathf.CeilToInt(explosives * mult);
-			int num4 = Mathf.CeilToInt(exotics * mult);
-			int num5 = Mathf.CeilToInt(synthetics * mult);
-			int num6 = Mathf.CeilToInt(metals * mult);
-			int num7 = Mathf.CeilToInt(credits * mult);
+			int fuelNeeded = Mathf.CeilToInt(fuel * mult);
+			int organicsNeeded = Mathf.CeilToInt(organics * mult);
+			int explosivesNeeded = Mathf.CeilToInt(explosives * mult);
+			int exoticsNeeded = Mathf.CeilToInt(exotics * mult);
+			int syntheticsNeeded = Mathf.CeilToInt(synthetics * mult);
+			int metalsNeeded = Mathf.CeilToInt(metals * mult);
+			int creditsNeeded = Mathf.CeilToInt(credits * mult);
 			return new EnoughResourcesCheckResult
 			{
-				fuel = (num <= 0 || num <= pd.Fuel.Total),
-				organics = (num2 <= 0 || num2 <= pd.Organics.Total),
-				explosives = (num3 <= 0 || num3 <= pd.Explosives.Total),
-				exotics = (num4 <= 0 || num4 <= pd.Exotics.Total),
-				synthetics = (num5 <= 0 || num5 <= pd.Synthetics.Total),
-				metals = (num6 <= 0 || num6 <= pd.Metals.Total),
-				credits = (num7 <= 0 || num7 <= pd.Credits)
+				fuel = (fuelNeeded <= 0 || fuelNeeded <= pd.Fuel.Total),
+				organics = (organicsNeeded <= 0 || organicsNeeded <= pd.Organics.Total),
+				explosives = (explosivesNeeded <= 0 || explosivesNeeded <= pd.Explosives.Total),
+				exotics = (exoticsNeeded <= 0 || exoticsNeeded <= pd.Exotics.Total),
+				synthetics = (syntheticsNeeded <= 0 || syntheticsNeeded <= pd.Synthetics.Total),
+				metals = (metalsNeeded <= 0 || metalsNeeded <= pd.Metals.Total),
+				credits = (creditsNeeded <= 0 || creditsNeeded <= pd.Credits)
 			};
 		}
 
@@ -156,22 +156,22 @@ namespace SOLRETOR
 			{
 				return new EnoughResourcesCheckResult(false);
 			}
-			int num = Mathf.CeilToInt(fuel * mult);
-			int num2 = Mathf.CeilToInt(organics * mult);
-			int num3 = Mathf.CeilToInt(explosives * mult);
-			int num4 = Mathf.CeilToInt(exotics * mult);
-			int num5 = Mathf.CeilToInt(synthetics * mult);
-			int num6 = Mathf.CeilToInt(metals * mult);
-			int num7 = Mathf.CeilToInt(credits * mult);
+			int fuelNeeded = Mathf.CeilToInt(fuel * mult);
+			int organicsNeeded = Mathf.CeilToInt(organics * mult);
+			int explosivesNeeded = Mathf.CeilToInt(explosives * mult);
+			int exoticsNeeded = Mathf.CeilToInt(exotics * mult);
+			int syntheticsNeeded = Mathf.CeilToInt(synthetics * mult);
+			int metalsNeeded = Mathf.CeilToInt(metals * mult);
+			int creditsNeeded = Mathf.CeilToInt(credits * mult);
 			return new EnoughResourcesCheckResult
 			{
-				fuel = (num <= 0 || num <= s.Fuel + ((includeSurplusFrom == null) ? 0 : includeSurplusFrom.Fuel.Surplus)),
-				organics = (num2 <= 0 || num2 <= s.Organics + ((includeSurplusFrom == null) ? 0 : includeSurplusFrom.Organics.Surplus)),
-				explosives = (num3 <= 0 || num3 <= s.Explosives + ((includeSurplusFrom == null) ? 0 : includeSurplusFrom.Explosives.Surplus)),
-				exotics = (num4 <= 0 || num4 <= s.Exotics + ((includeSurplusFrom == null) ? 0 : includeSurplusFrom.Exotics.Surplus)),
-				synthetics = (num5 <= 0 || num5 <= s.Synthetics + ((includeSurplusFrom == null) ? 0 : includeSurplusFrom.Synthetics.Surplus)),
-				metals = (num6 <= 0 || num6 <= s.Metals + ((includeSurplusFrom == null) ? 0 : includeSurplusFrom.Metals.Surplus)),
-				credits = (num7 <= 0 || num7 <= ((includeSurplusFrom == null) ? 0 : includeSurplusFrom.Credits))
+				fuel = (fuelNeeded <= 0 || fuelNeeded <= s.Fuel + ((includeSurplusFrom == null) ? 0 : includeSurplusFrom.Fuel.Surplus)),
+				organics = (organicsNeeded <= 0 || organicsNeeded <= s.Organics + ((includeSurplusFrom == null) ? 0 : includeSurplusFrom.Organics.Surplus)),
+				explosives = (explosivesNeeded <= 0 || explosivesNeeded <= s.Explosives + ((includeSurplusFrom == null) ? 0 : includeSurplusFrom.Explosives.Surplus)),
+				exotics = (exoticsNeeded <= 0 || exoticsNeeded <= s.Exotics + ((includeSurplusFrom == null) ? 0 : includeSurplusFrom.Exotics.Surplus)),
+				synthetics = (syntheticsNeeded <= 0 || syntheticsNeeded <= s.Synthetics + ((includeSurplusFrom == null) ? 0 : includeSurplusFrom.Synthetics.Surplus)),
+				metals = (metalsNeeded <= 0 || metalsNeeded <= s.Metals + ((includeSurplusFrom == null) ? 0 : includeSurplusFrom.Metals.Surplus)),
+				credits = (creditsNeeded <= 0 || creditsNeeded <= ((includeSurplusFrom == null) ? 0 : includeSurplusFrom.Credits))
 			};
 		}
 
@@ -181,20 +181,20 @@ namespace SOLRETOR
 			{
 				return false;
 			}
-			int num = Mathf.CeilToInt(fuel * mult);
-			int num2 = Mathf.CeilToInt(organics * mult);
-			int num3 = Mathf.CeilToInt(explosives * mult);
-			int num4 = Mathf.CeilToInt(exotics * mult);
-			int num5 = Mathf.CeilToInt(synthetics * mult);
-			int num6 = Mathf.CeilToInt(metals * mult);
+			int fuelNeeded = Mathf.CeilToInt(fuel * mult);
+			int organicsNeeded = Mathf.CeilToInt(organics * mult);
+			int explosivesNeeded = Mathf.CeilToInt(explosives * mult);
+			int exoticsNeeded = Mathf.CeilToInt(exotics * mult);
+			int syntheticsNeeded = Mathf.CeilToInt(synthetics * mult);
+			int metalsNeeded = Mathf.CeilToInt(metals * mult);
 			// Credits are left out because they take no container space.
-			bool flag = num <= 0 || num <= pd.Fuel.FreeSpace;
-			bool flag2 = num2 <= 0 || num2 <= pd.Organics.FreeSpace;
-			bool flag3 = num3 <= 0 || num3 <= pd.Explosives.FreeSpace;
-			bool flag4 = num4 <= 0 || num4 <= pd.Exotics.FreeSpace;
-			bool flag5 = num5 <= 0 || num5 <= pd.Synthetics.FreeSpace;
-			bool flag6 = num6 <= 0 || num6 <= pd.Metals.FreeSpace;
-			return flag && flag2 && flag3 && flag4 && flag5 && flag6;
+			bool fuelFits = fuelNeeded <= 0 || fuelNeeded <= pd.Fuel.FreeSpace;
+			bool organicsFits = organicsNeeded <= 0 || organicsNeeded <= pd.Organics.FreeSpace;
+			bool explosivesFits = explosivesNeeded <= 0 || explosivesNeeded <= pd.Explosives.FreeSpace;
+			bool exoticsFits = exoticsNeeded <= 0 || exoticsNeeded <= pd.Exotics.FreeSpace;
+			bool syntheticsFits = syntheticsNeeded <= 0 || syntheticsNeeded <= pd.Synthetics.FreeSpace;
+			bool metalsFits = metalsNeeded <= 0 || metalsNeeded <= pd.Metals.FreeSpace;
+			return fuelFits && organicsFits && explosivesFits && exoticsFits && syntheticsFits && metalsFits;
 		}
 
 		public bool ConsumeFrom(PlayerData pd, float mult, string reasonToDisplay)
@@ -243,12 +243,12 @@ namespace SOLRETOR
 
 			// Credits exist only on the player, so without a surplus source no credits are charged
 			// even though the check would have failed for a nonzero cost.
-			int credits1 = Mathf.CeilToInt(credits * mult);
-			if (credits1 > 0 && useSurplusFrom != null)
+			int creditsCost = Mathf.CeilToInt(credits * mult);
+			if (creditsCost > 0 && useSurplusFrom != null)
 			{
 				useSurplusFrom.creditsChangeReasons.Add(reasonToDisplay);
 				// Clamped so credits never go below zero.
-				useSurplusFrom.Credits = Mathf.Max(0, useSurplusFrom.Credits - credits1);
+				useSurplusFrom.Credits = Mathf.Max(0, useSurplusFrom.Credits - creditsCost);
 			}
 
 			return true;
@@ -520,12 +520,12 @@ namespace SOLRETOR
 
 		public void SetToPercent(float percent, string reason)
 		{
-			Set(Mathf.RoundToInt(Mathf.Max(((float)Total) * percent / 100, 0)), reason);
+			Set(Mathf.RoundToInt(Mathf.Max(Total * percent / 100, 0)), reason);
 		}
 
 		public void SetToPercentFromSoftMax(float percent, string reason)
 		{
-			Set(Mathf.RoundToInt(Mathf.Max(((float)SoftMax) * percent / 100, 0)), reason);
+			Set(Mathf.RoundToInt(Mathf.Max(SoftMax * percent / 100, 0)), reason);
 		}
 
 		/// <summary>
@@ -539,7 +539,7 @@ namespace SOLRETOR
 				if (filter(module))
 				{
 					var con = module.Container;
-					set(con, Mathf.RoundToInt(Mathf.Max(((float)get(con)) * percent / 100, 0)), reason);
+					set(con, Mathf.RoundToInt(Mathf.Max(get(con) * percent / 100, 0)), reason);
 				}
 			}
 			Surplus = 0;
@@ -552,7 +552,7 @@ namespace SOLRETOR
 				if (filter(module))
 				{
 					var con = module.Container;
-					set(con, Mathf.RoundToInt(Mathf.Max(((float)getMax(con)) * percent / 100, 0)), reason);
+					set(con, Mathf.RoundToInt(Mathf.Max(getMax(con) * percent / 100, 0)), reason);
 				}
 			}
 			Surplus = 0;
