@@ -96,8 +96,8 @@ namespace SOLRETOR.UI
 		/// </summary>
 		private void Update()
 		{
-			bool flag = false;
-			bool flag2 = false;
+			bool showDump = false;
+			bool showConvert = false;
 			PlayerData playerData = PerFrameCache.FindPlayerData(Ownership.Owner.Me);
 			PlayerResource playerResource = this.GetPlayerResource(playerData);
 			if (playerResource != null)
@@ -114,60 +114,60 @@ namespace SOLRETOR.UI
 					// A conversion cost of zero means no conversion for this type (or no
 					// WorldRules). Example: a cost of 4 with a surplus of 3 shows dump instead of
 					// convert.
-					if (conversionCostIntoFuel != 0f && (float)playerResource.Surplus >= conversionCostIntoFuel && this.convertPanel != null)
+					if (conversionCostIntoFuel != 0f && playerResource.Surplus >= conversionCostIntoFuel && this.convertPanel != null)
 					{
-						flag2 = true;
+						showConvert = true;
 					}
 					else
 					{
-						flag = true;
+						showDump = true;
 					}
 				}
 			}
-			bool flag3 = flag || flag2;
+			bool showGroup = showDump || showConvert;
 			// SetActive is only called when the state changes, so the hierarchy is not touched
 			// every frame.
-			if (this.group.activeSelf != flag3)
+			if (this.group.activeSelf != showGroup)
 			{
-				this.group.SetActive(flag3);
+				this.group.SetActive(showGroup);
 			}
-			if (flag3)
+			if (showGroup)
 			{
-				if (this.dumpExcessPanel.activeSelf != flag)
+				if (this.dumpExcessPanel.activeSelf != showDump)
 				{
-					this.dumpExcessPanel.SetActive(flag);
+					this.dumpExcessPanel.SetActive(showDump);
 				}
-				if (this.convertPanel != null && this.convertPanel.activeSelf != flag2)
+				if (this.convertPanel != null && this.convertPanel.activeSelf != showConvert)
 				{
-					this.convertPanel.SetActive(flag2);
+					this.convertPanel.SetActive(showConvert);
 				}
-				if (flag2 && this.convertHover != null)
+				if (showConvert && this.convertHover != null)
 				{
 					// The template goes through localization each frame before formatting; {0} is
 					// the whole fuel units the current surplus would yield.
 					this.convertHover.hoverText = string.Format(Localization.TT(this.convertHoverTemplate), this.CalcConversionFuelToGet(playerData));
 				}
-				int num;
-				ResourceValueGroup missing;
-				ResourceValueGroup resourceValueGroup;
-				bool flag4;
-				bool flag5;
+				int resToPack;
+				ResourceValueGroup cost;
+				ResourceValueGroup packValue;
+				bool hasUsableStorage;
+				bool canPayCost;
 				// The pack button and its hover text are refreshed whenever the group is visible,
 				// even when only dump is offered. The hover text says storage first, because a
 				// missing slot makes funds irrelevant.
-				bool interactable = this.ResPackCraftCheck(out num, out missing, out resourceValueGroup, out flag4, out flag5);
+				bool interactable = this.ResPackCraftCheck(out resToPack, out cost, out packValue, out hasUsableStorage, out canPayCost);
 				this.packButton.interactable = interactable;
 				if (interactable)
 				{
-					this.packHover.hoverText = string.Format(Localization.TT("Craft resource pack that holds {0} {1}, place directly into storage.\nCost {2} fuel"), num, Localization.TT(playerResource.Name).ToLowerInvariant(), missing.fuel);
+					this.packHover.hoverText = string.Format(Localization.TT("Craft resource pack that holds {0} {1}, place directly into storage.\nCost {2} fuel"), resToPack, Localization.TT(playerResource.Name).ToLowerInvariant(), cost.fuel);
 				}
-				else if (!flag4)
+				else if (!hasUsableStorage)
 				{
 					this.packHover.hoverText = ((!WorldRules.Impermanent.StorageDisabled) ? Localization.TT("No free module storage slot available, cannot craft resource packs") : Localization.TT("Module storage disabled, cannot craft resource packs"));
 				}
-				else if (!flag5)
+				else if (!canPayCost)
 				{
-					this.packHover.hoverText = string.Format(Localization.TT("Not enough resources to create resource packs. Cost {0} fuel"), missing.fuel);
+					this.packHover.hoverText = string.Format(Localization.TT("Not enough resources to create resource packs. Cost {0} fuel"), cost.fuel);
 				}
 			}
 		}
@@ -192,27 +192,27 @@ namespace SOLRETOR.UI
 			{
 			case ResourceActionsPanel.ResourceType.Fuel:
 				resToPack = Mathf.Min(playerResource.Surplus, (int)(this.resPackPrefab.scrapGet.fuel - cost.fuel));
-				packValue.fuel = (float)resToPack;
+				packValue.fuel = resToPack;
 				break;
 			case ResourceActionsPanel.ResourceType.Organics:
 				resToPack = Mathf.Min(playerResource.Surplus, (int)(this.resPackPrefab.scrapGet.organics - cost.organics));
-				packValue.organics = (float)resToPack;
+				packValue.organics = resToPack;
 				break;
 			case ResourceActionsPanel.ResourceType.Explosives:
 				resToPack = Mathf.Min(playerResource.Surplus, (int)(this.resPackPrefab.scrapGet.explosives - cost.explosives));
-				packValue.explosives = (float)resToPack;
+				packValue.explosives = resToPack;
 				break;
 			case ResourceActionsPanel.ResourceType.Exotics:
 				resToPack = Mathf.Min(playerResource.Surplus, (int)(this.resPackPrefab.scrapGet.exotics - cost.exotics));
-				packValue.exotics = (float)resToPack;
+				packValue.exotics = resToPack;
 				break;
 			case ResourceActionsPanel.ResourceType.Synthetics:
 				resToPack = Mathf.Min(playerResource.Surplus, (int)(this.resPackPrefab.scrapGet.synthetics - cost.synthetics));
-				packValue.synthetics = (float)resToPack;
+				packValue.synthetics = resToPack;
 				break;
 			case ResourceActionsPanel.ResourceType.Metals:
 				resToPack = Mathf.Min(playerResource.Surplus, (int)(this.resPackPrefab.scrapGet.metals - cost.metals));
-				packValue.metals = (float)resToPack;
+				packValue.metals = resToPack;
 				break;
 			}
 			// The packed amount is added into cost here, so CheckHasEnough and ConsumeFrom charge
@@ -246,39 +246,37 @@ namespace SOLRETOR.UI
 			}
 			// Floors the result, so any surplus left below one conversion unit is not converted;
 			// then it is distributed away along with the rest.
-			int num = this.CalcConversionFuelToGet(playerData);
-			if (num == 0)
+			int fuelToGet = this.CalcConversionFuelToGet(playerData);
+			if (fuelToGet == 0)
 			{
 				return;
 			}
-			playerData.Fuel.Add(num, Localization.tt("resource conversion"));
+			playerData.Fuel.Add(fuelToGet, Localization.tt("resource conversion"));
 			playerResource.DistributeSurplus(true);
 		}
 
 		private void PackClicked()
 		{
-			int num;
-			ResourceValueGroup resourceValueGroup;
-			ResourceValueGroup resourceValueGroup2;
-			bool flag;
-			bool flag2;
+			int resToPack;
+			ResourceValueGroup cost;
+			ResourceValueGroup packValue;
+			bool hasUsableStorage;
+			bool canPayCost;
 			// Runs the same check as Update again on click, because state may have changed since
 			// the button was last enabled.
-			bool flag3 = this.ResPackCraftCheck(out num, out resourceValueGroup, out resourceValueGroup2, out flag, out flag2);
-			if (!flag3)
+			if (!this.ResPackCraftCheck(out resToPack, out cost, out packValue, out hasUsableStorage, out canPayCost))
 			{
 				return;
 			}
 			PlayerData playerData = PerFrameCache.FindPlayerData(Ownership.Owner.Me);
 			// The module is created only after the cost has actually been taken; if consumption
 			// fails, nothing is spawned.
-			bool flag4 = resourceValueGroup.ConsumeFrom(playerData, 1f, Localization.tt("resource pack crafting"));
-			if (flag4)
+			if (cost.ConsumeFrom(playerData, 1f, Localization.tt("resource pack crafting")))
 			{
-				ShipModule shipModule = UnityEngine.Object.Instantiate<ShipModule>(this.resPackPrefab);
+				ShipModule resPack = UnityEngine.Object.Instantiate<ShipModule>(this.resPackPrefab);
 				// The new pack holds only the packed amount, not the prefab's full scrapGet.
-				shipModule.scrapGet = resourceValueGroup2;
-				StoragePanel.TryToStore(Ownership.Owner.Me, shipModule.gameObject);
+				resPack.scrapGet = packValue;
+				StoragePanel.TryToStore(Ownership.Owner.Me, resPack.gameObject);
 			}
 		}
 
@@ -295,7 +293,7 @@ namespace SOLRETOR.UI
 				return 0;
 			}
 			// Example: a surplus of 10 with a cost of 3 gives 3 fuel.
-			return Mathf.FloorToInt((float)playerResource.Surplus / conversionCostIntoFuel);
+			return Mathf.FloorToInt(playerResource.Surplus / conversionCostIntoFuel);
 		}
 
 		/// <summary>
@@ -332,25 +330,25 @@ namespace SOLRETOR.UI
 		/// </summary>
 		private float GetConversionCostIntoFuel()
 		{
-			WorldRules instance = WorldRules.Instance;
-			if (instance == null)
+			WorldRules worldRules = WorldRules.Instance;
+			if (worldRules == null)
 			{
 				return 0f;
 			}
 			switch (this.type)
 			{
 			case ResourceActionsPanel.ResourceType.Fuel:
-				return instance.conversionCostIntoFuel.fuel;
+				return worldRules.conversionCostIntoFuel.fuel;
 			case ResourceActionsPanel.ResourceType.Organics:
-				return instance.conversionCostIntoFuel.organics;
+				return worldRules.conversionCostIntoFuel.organics;
 			case ResourceActionsPanel.ResourceType.Explosives:
-				return instance.conversionCostIntoFuel.explosives;
+				return worldRules.conversionCostIntoFuel.explosives;
 			case ResourceActionsPanel.ResourceType.Exotics:
-				return instance.conversionCostIntoFuel.exotics;
+				return worldRules.conversionCostIntoFuel.exotics;
 			case ResourceActionsPanel.ResourceType.Synthetics:
-				return instance.conversionCostIntoFuel.synthetics;
+				return worldRules.conversionCostIntoFuel.synthetics;
 			case ResourceActionsPanel.ResourceType.Metals:
-				return instance.conversionCostIntoFuel.metals;
+				return worldRules.conversionCostIntoFuel.metals;
 			default:
 				return 0f;
 			}
