@@ -41,7 +41,7 @@ namespace SOLRETOR.UI
 
 		/// <summary>
 		/// Every child must carry a SolretorDropdownItem, because the loop dereferences each one.
-		/// Each index is captured in its own local (ii) so that each listener reports its own item.
+		/// Each index is captured in its own local (itemIndex) so that each listener reports its own item.
 		/// </summary>
 		private void InitOnce()
 		{
@@ -53,10 +53,10 @@ namespace SOLRETOR.UI
 			for (int i = 0; i < base.transform.childCount; i++)
 			{
 				this.items[i] = base.transform.GetChild(i).GetComponent<SolretorDropdownItem>();
-				int ii = i;
+				int itemIndex = i;
 				this.items[i].onClick.AddListener(delegate
 				{
-					this.HandleItemClick(ii);
+					this.HandleItemClick(itemIndex);
 				});
 			}
 			// The dropdown always starts closed. prevIsOpen is synced afterwards so that Update
@@ -77,13 +77,13 @@ namespace SOLRETOR.UI
 			{
 				return;
 			}
-			SolretorDropdownItem[] array = this.Items;
-			for (int i = 0; i < array.Length; i++)
+			SolretorDropdownItem[] dropdownItems = this.Items;
+			for (int i = 0; i < dropdownItems.Length; i++)
 			{
-				SolretorDropdownItem solretorDropdownItem = array[i];
-				if (solretorDropdownItem != null)
+				SolretorDropdownItem item = dropdownItems[i];
+				if (item != null)
 				{
-					solretorDropdownItem.onClick.RemoveAllListeners();
+					item.onClick.RemoveAllListeners();
 				}
 			}
 		}
@@ -103,14 +103,13 @@ namespace SOLRETOR.UI
 				this.Refresh();
 				this.prevSelectedItemIndex = this.selectedItemIndex;
 			}
-			EventSystem current = EventSystem.current;
+			EventSystem eventSystem = EventSystem.current;
 			// Closes the list when focus moves anywhere other than one of its items, including
 			// when nothing is selected.
-			if (current != null && this.isOpen)
+			if (eventSystem != null && this.isOpen)
 			{
-				GameObject selectedGo = current.currentSelectedGameObject;
-				bool flag = !Array.Exists<SolretorDropdownItem>(this.Items, (SolretorDropdownItem item) => item.gameObject == selectedGo);
-				if (flag)
+				GameObject selectedGo = eventSystem.currentSelectedGameObject;
+				if (!Array.Exists<SolretorDropdownItem>(this.Items, (SolretorDropdownItem item) => item.gameObject == selectedGo))
 				{
 					this.Close();
 				}
@@ -187,26 +186,26 @@ namespace SOLRETOR.UI
 		{
 			for (int i = 0; i < this.Items.Length; i++)
 			{
-				SolretorDropdownItem solretorDropdownItem = this.Items[i];
-				bool flag = i == this.selectedItemIndex;
-				solretorDropdownItem.MaskableGraphic.raycastTarget = true;
-				if (solretorDropdownItem.checkedGameObject != null)
+				SolretorDropdownItem item = this.Items[i];
+				bool isSelected = i == this.selectedItemIndex;
+				item.MaskableGraphic.raycastTarget = true;
+				if (item.checkedGameObject != null)
 				{
-					solretorDropdownItem.checkedGameObject.SetActive(flag);
+					item.checkedGameObject.SetActive(isSelected);
 				}
-				if (!solretorDropdownItem.gameObject.activeSelf)
+				if (!item.gameObject.activeSelf)
 				{
-					solretorDropdownItem.gameObject.SetActive(true);
+					item.gameObject.SetActive(true);
 				}
 			}
-			EventSystem current = EventSystem.current;
-			if (current != null)
+			EventSystem eventSystem = EventSystem.current;
+			if (eventSystem != null)
 			{
 				for (int j = 0; j < this.Items.Length; j++)
 				{
 					if (j == this.selectedItemIndex)
 					{
-						current.SetSelectedGameObject(this.Items[j].gameObject);
+						eventSystem.SetSelectedGameObject(this.Items[j].gameObject);
 					}
 				}
 			}
@@ -221,16 +220,16 @@ namespace SOLRETOR.UI
 		{
 			for (int i = 0; i < this.Items.Length; i++)
 			{
-				SolretorDropdownItem solretorDropdownItem = this.Items[i];
-				bool flag = i == this.selectedItemIndex;
-				solretorDropdownItem.MaskableGraphic.raycastTarget = false;
-				if (solretorDropdownItem.checkedGameObject != null)
+				SolretorDropdownItem item = this.Items[i];
+				bool isSelected = i == this.selectedItemIndex;
+				item.MaskableGraphic.raycastTarget = false;
+				if (item.checkedGameObject != null)
 				{
-					solretorDropdownItem.checkedGameObject.SetActive(false);
+					item.checkedGameObject.SetActive(false);
 				}
-				if (solretorDropdownItem.gameObject.activeSelf != flag)
+				if (item.gameObject.activeSelf != isSelected)
 				{
-					solretorDropdownItem.gameObject.SetActive(flag);
+					item.gameObject.SetActive(isSelected);
 				}
 			}
 			this.prevIsOpen = (this.isOpen = false);
@@ -238,10 +237,10 @@ namespace SOLRETOR.UI
 
 		private void FocusOnDropdown()
 		{
-			EventSystem current = EventSystem.current;
-			if (current != null)
+			EventSystem eventSystem = EventSystem.current;
+			if (eventSystem != null)
 			{
-				current.SetSelectedGameObject(base.gameObject);
+				eventSystem.SetSelectedGameObject(base.gameObject);
 			}
 		}
 
@@ -254,22 +253,21 @@ namespace SOLRETOR.UI
 			{
 				for (int i = 0; i < roleEnumGroup.childCount; i++)
 				{
-					bool flag = i == enumValue;
+					bool isSelected = i == enumValue;
 					Transform child = roleEnumGroup.GetChild(i);
-					if (child.gameObject.activeSelf != flag)
+					if (child.gameObject.activeSelf != isSelected)
 					{
-						child.gameObject.SetActive(flag);
+						child.gameObject.SetActive(isSelected);
 					}
 				}
 			}
 			else
 			{
-				foreach (object obj in roleEnumGroup)
+				foreach (Transform child in roleEnumGroup)
 				{
-					Transform transform = (Transform)obj;
-					if (transform.gameObject.activeSelf)
+					if (child.gameObject.activeSelf)
 					{
-						transform.gameObject.SetActive(false);
+						child.gameObject.SetActive(false);
 					}
 				}
 			}
