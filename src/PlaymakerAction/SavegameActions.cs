@@ -57,7 +57,7 @@ namespace SOLRETOR.PlaymakerAction
 				PrepareLoad();
 				break;
 			default:
-				((FsmStateAction)this).Finish();
+				Finish();
 				break;
 			}
 		}
@@ -71,12 +71,11 @@ namespace SOLRETOR.PlaymakerAction
 			}
 			if (allCameras != null)
 			{
-				Camera[] array = allCameras;
-				foreach (Camera val in array)
+				foreach (Camera camera in allCameras)
 				{
-					if ((Object)val != (Object)null)
+					if (camera != null)
 					{
-						((Behaviour)val).enabled = true;
+						camera.enabled = true;
 					}
 				}
 			}
@@ -85,13 +84,13 @@ namespace SOLRETOR.PlaymakerAction
 			exceptionsDuringLoad = SavegameManager.FinishLoading();
 			if (exceptionsDuringLoad != null && exceptionsDuringLoad.Count > 0)
 			{
-				Debug.LogWarning((object)("There were " + exceptionsDuringLoad.Count + " exceptions during load, but maybe the game is not completely broken after load"));
+				Debug.LogWarning("There were " + exceptionsDuringLoad.Count + " exceptions during load, but maybe the game is not completely broken after load");
 			}
 		}
 
 		public override void OnUpdate()
 		{
-			((FsmStateAction)this).Finish();
+			Finish();
 			try
 			{
 				switch ((Action)action.Value)
@@ -108,29 +107,28 @@ namespace SOLRETOR.PlaymakerAction
 			{
 				// Any failure is reported to whichever indicator exists and sent as didntDo
 				// instead of being rethrown.
-				if ((Object)sgi != (Object)null)
+				if (sgi != null)
 				{
 					sgi.NotifyAboutFail();
 				}
-				if ((Object)lgi != (Object)null)
+				if (lgi != null)
 				{
 					lgi.NotifyAboutFail();
 				}
-				Debug.LogWarning((object)((Action)action.Value).ToString() + " failed, but treating it as non-fatal. See next log line");
+				Debug.LogWarning(((Action)action.Value).ToString() + " failed, but treating it as non-fatal. See next log line");
 				Debug.LogException(exception);
-				((FsmStateAction)this).Fsm.Event(didntDo);
+				Fsm.Event(didntDo);
 			}
 		}
 
 		private void PrepareSave()
 		{
-			FsmBool value = FsmVariables.GlobalVariables.GetFsmBool("g autosave disabled");
 			// A save is skipped with didntDo when autosave is disabled globally or no game is
 			// running.
-			if (value.Value || !MenuPanel.GameInProgress)
+			if (FsmVariables.GlobalVariables.GetFsmBool("g autosave disabled").Value || !MenuPanel.GameInProgress)
 			{
-				((FsmStateAction)this).Finish();
-				((FsmStateAction)this).Fsm.Event(didntDo);
+				Finish();
+				Fsm.Event(didntDo);
 			}
 			else
 			{
@@ -141,7 +139,7 @@ namespace SOLRETOR.PlaymakerAction
 		private void Save()
 		{
 			// All four singletons must exist because each one writes its own key below.
-			if ((Object)PlayerDatas.Instance == (Object)null || (Object)SectorStats.Instance == (Object)null || (Object)MainQuest.Instance == (Object)null || (Object)ComchannelTip.Instance == (Object)null)
+			if (PlayerDatas.Instance == null || SectorStats.Instance == null || MainQuest.Instance == null || ComchannelTip.Instance == null)
 			{
 				throw new Exception("Can't save right now, either PlayerDatas, SectorStats, MainQuest or ComchannelTip is missing");
 			}
@@ -152,37 +150,35 @@ namespace SOLRETOR.PlaymakerAction
 			SectorStats.Instance.Save("stats");
 			ComchannelTip.Instance.Save("comtip");
 			MainQuest.Instance.Save("main quest");
-			Sector instance = Sector.Instance;
+			Sector sector = Sector.Instance;
 			// Sectors before the current one count as completed, e.g. sector 4 gives 3; the stored
 			// count only ever grows through Max.
-			int num = ((!((Object)instance == (Object)null)) ? (instance.number - 1) : 0);
-			int a = Sector.LoadCompletedSectorCount();
-			Sector.SaveCompletedSectorCount(Mathf.Max(num, a));
+			int completedSectorCount = ((!(sector == null)) ? (sector.number - 1) : 0);
+			Sector.SaveCompletedSectorCount(Mathf.Max(completedSectorCount, Sector.LoadCompletedSectorCount()));
 			SavegameManager.SaveGlobalVars();
 			// The save is stamped with the running version, which Load compares to decide which
 			// keys exist.
 			GameVersionManager.SaveVersion = GameVersionManager.AppVersion;
 			SavegameManager.FinishSaving(savefileName);
 			stopwatch.Stop();
-			Debug.Log((object)("SaveGame completed in " + stopwatch.ElapsedMilliseconds + " ms"));
-			if ((Object)sgi != (Object)null)
+			Debug.Log("SaveGame completed in " + stopwatch.ElapsedMilliseconds + " ms");
+			if (sgi != null)
 			{
 				sgi.NotifyAboutSuccess();
 			}
-			((FsmStateAction)this).Fsm.Event(done);
+			Fsm.Event(done);
 		}
 
 		private void PrepareLoad()
 		{
 			// Every camera is disabled during loading and turned back on in OnExit.
-			Camera[] array = Object.FindObjectsOfType<Camera>();
-			allCameras = array;
-			Camera[] array2 = array;
-			foreach (Camera val in array2)
+			Camera[] cameras = Object.FindObjectsOfType<Camera>();
+			allCameras = cameras;
+			foreach (Camera camera in cameras)
 			{
-				if ((Object)val != (Object)null)
+				if (camera != null)
 				{
-					((Behaviour)val).enabled = false;
+					camera.enabled = false;
 				}
 			}
 			lgi = ((UISkin.Instance.loadGameIndicatorPrefab != null) ? CreateIfNeeded.Do<LoadGameIndicator>(UISkin.Instance.loadGameIndicatorPrefab) : null);
@@ -195,33 +191,33 @@ namespace SOLRETOR.PlaymakerAction
 			SavegameManager.BeginLoading(savefileName);
 			SavegameManager.LoadGlobalVars();
 			PrefabFinderFromPool prefabFinder = SavegameManager.PrefabFinder;
-			GameObject val = LoadGameObject(((Component)prefabFinder.playerDatasPrefab).gameObject, "player");
-			GameObject val2 = LoadGameObject(((Component)prefabFinder.sectorStatsPrefab).gameObject, "stats");
-			GameObject val3 = LoadGameObject(((Component)prefabFinder.mainQuestPrefab).gameObject, "main quest");
+			GameObject playerDatasGo = LoadGameObject(prefabFinder.playerDatasPrefab.gameObject, "player");
+			GameObject sectorStatsGo = LoadGameObject(prefabFinder.sectorStatsPrefab.gameObject, "stats");
+			GameObject mainQuestGo = LoadGameObject(prefabFinder.mainQuestPrefab.gameObject, "main quest");
 			// Saves from version 1.0.3 or older hold no "comtip" key, so that object is not loaded
 			// for them.
-			GameObject val4 = (GameVersionManager.SaveVersion > new GameVersionManager.Version(1u, 0u, 3u)) ? LoadGameObject(((Component)prefabFinder.comchannelTipPrefab).gameObject, "comtip") : null;
+			GameObject comchannelTipGo = (GameVersionManager.SaveVersion > new GameVersionManager.Version(1u, 0u, 3u)) ? LoadGameObject(prefabFinder.comchannelTipPrefab.gameObject, "comtip") : null;
 			// Linking runs only after every object is loaded, so references between objects can
 			// resolve.
 			SavegameManager.LinkGlobalVars();
-			SavegameManager.DeepLink(val);
-			SavegameManager.DeepLink(val2);
-			SavegameManager.DeepLink(val3);
-			if ((Object)val4 != (Object)null)
+			SavegameManager.DeepLink(playerDatasGo);
+			SavegameManager.DeepLink(sectorStatsGo);
+			SavegameManager.DeepLink(mainQuestGo);
+			if (comchannelTipGo != null)
 			{
-				SavegameManager.DeepLink(val4);
+				SavegameManager.DeepLink(comchannelTipGo);
 			}
 			PerFrameCache.InvalidateAllCache();
 			exceptionsDuringLoad = SavegameManager.FinishLoading();
 			stopwatch.Stop();
-			Debug.Log((object)("LoadGame completed in " + stopwatch.ElapsedMilliseconds + " ms"));
+			Debug.Log("LoadGame completed in " + stopwatch.ElapsedMilliseconds + " ms");
 			// Errors during loading produce donePartially instead of a failure.
 			bool partially = exceptionsDuringLoad != null && exceptionsDuringLoad.Count > 0;
-			if ((Object)lgi != (Object)null)
+			if (lgi != null)
 			{
 				lgi.NotifyAboutSuccess(partially, exceptionsDuringLoad);
 			}
-			((FsmStateAction)this).Fsm.Event(partially ? donePartially : done);
+			Fsm.Event(partially ? donePartially : done);
 		}
 
 		/// <summary>
@@ -229,9 +225,9 @@ namespace SOLRETOR.PlaymakerAction
 		/// </summary>
 		private static GameObject LoadGameObject(GameObject prefab, string savegameKey)
 		{
-			GameObject val = CreateIfNeeded.Do(prefab);
-			(val.GetComponent(typeof(IPrimaryLoadSave)) as IPrimaryLoadSave).Load(savegameKey);
-			return val;
+			GameObject go = CreateIfNeeded.Do(prefab);
+			(go.GetComponent(typeof(IPrimaryLoadSave)) as IPrimaryLoadSave).Load(savegameKey);
+			return go;
 		}
 	}
 }
