@@ -44,11 +44,11 @@ namespace SOLRETOR.PlaymakerAction
 			// without an object is ignored.
 			if (trackedTargetObj != null || (trackedTargetObj == null && this.weapon.TargetPos.sqrMagnitude != 0f))
 			{
-				Vector2 normalized = ((trackedTargetObj != null) ? trackedTargetObj.transform.position : this.weapon.TargetPos);
-				Vector2 vector = (Vector2)this.weapon.transform.position - normalized;
-				// Vector points from target to weapon, so 180 degrees is added to face the target;
-				// result lies in 0..360.
-				this.toTargetAngle = Mathf.Atan2(vector.y, vector.x) * 57.29578f + 180f;
+				Vector2 targetPos = ((trackedTargetObj != null) ? trackedTargetObj.transform.position : this.weapon.TargetPos);
+				Vector2 targetToWeapon = (Vector2)this.weapon.transform.position - targetPos;
+				// targetToWeapon points from target to weapon, so 180 degrees is added to face the
+				// target; result lies in 0..360.
+				this.toTargetAngle = Mathf.Atan2(targetToWeapon.y, targetToWeapon.x) * Mathf.Rad2Deg + 180f;
 				this.toTargetAngleIsValid = true;
 				return;
 			}
@@ -57,10 +57,10 @@ namespace SOLRETOR.PlaymakerAction
 
 		private void CalculateToTargetAngleOffset()
 		{
-			float num = this.weapon.CalculateAimAngle(this.weapon.TrackedTargetObj, this.weapon.TargetPos);
+			float aimAngle = this.weapon.CalculateAimAngle(this.weapon.TrackedTargetObj, this.weapon.TargetPos);
 			// Random spread of up to half the aim angle either side. Example: aim angle 10 gives
 			// an offset in -5..5 degrees.
-			this.toTargetAngleOffset = SolretorRandom.Range(-num, num) * 0.5f;
+			this.toTargetAngleOffset = SolretorRandom.Range(-aimAngle, aimAngle) * 0.5f;
 		}
 
 		private void UpdateRotation()
@@ -71,35 +71,33 @@ namespace SOLRETOR.PlaymakerAction
 			{
 				return;
 			}
-			bool flag = false;
+			bool aimed = false;
 			if (this.weapon.rotatingTurret != null)
 			{
-				float num = this.weapon.rotatingTurret.rotation.eulerAngles.z;
-				float num2 = Mathf.DeltaAngle(num, this.toTargetAngle + this.toTargetAngleOffset);
-				float num3 = WorldRules.WeaponAimSpeed * Time.deltaTime;
+				float currentAngle = this.weapon.rotatingTurret.rotation.eulerAngles.z;
+				float angleToTarget = Mathf.DeltaAngle(currentAngle, this.toTargetAngle + this.toTargetAngleOffset);
+				float maxStep = WorldRules.WeaponAimSpeed * Time.deltaTime;
 				// Snaps when within one frame's turn, else turns by a fixed step toward the
 				// shorter side, so it never overshoots.
-				if (Mathf.Abs(num2) <= num3)
+				if (Mathf.Abs(angleToTarget) <= maxStep)
 				{
 					this.weapon.rotatingTurret.rotation = Quaternion.Euler(0f, 0f, this.toTargetAngle + this.toTargetAngleOffset);
-					flag = true;
+					aimed = true;
 				}
 				else
 				{
-					float num4 = (num2 < 0f) ? -1f : 1f;
-					this.weapon.rotatingTurret.rotation = Quaternion.Euler(0f, 0f, num + num3 * num4);
-					flag = false;
+					this.weapon.rotatingTurret.rotation = Quaternion.Euler(0f, 0f, currentAngle + maxStep * ((angleToTarget < 0f) ? -1f : 1f));
+					aimed = false;
 				}
 			}
 			else
 			{
 				// Weapons without a turret count as always aimed.
-				flag = true;
+				aimed = true;
 			}
 			// Firing needs aim plus every readiness condition; the event repeats each frame while
 			// they all hold.
-			bool flag2 = flag && !SolretorTime.IsPaused && this.weapon.CanMakeAShot && this.weapon.reloadTimer.ReachedZero && this.weapon.HasTarget && !this.weapon.HoldingFire;
-			if (flag2)
+			if (aimed && !SolretorTime.IsPaused && this.weapon.CanMakeAShot && this.weapon.reloadTimer.ReachedZero && this.weapon.HasTarget && !this.weapon.HoldingFire)
 			{
 				base.Fsm.Event(this.shootNowEvent);
 			}
