@@ -26,13 +26,13 @@ namespace SOLRETOR
         public override void UpdateHoverText()
         {
             ModuleSlot moduleSlot = this.ModuleSlot;
-            if ((UnityEngine.Object)moduleSlot == (UnityEngine.Object)null)
+            if (moduleSlot == null)
                 return;
             StringBuilder stringBuilder = SolretorShared.StringBuilder;
             stringBuilder.Append(moduleSlot.DisplayNameLocalized);
             if (!string.IsNullOrEmpty(moduleSlot.description))
                 stringBuilder.Append('\n').Append(TT(moduleSlot.description));
-            this.hoverText = ((object)stringBuilder).ToString();
+            this.hoverText = stringBuilder.ToString();
         }
 
         private void Start()
@@ -53,7 +53,7 @@ namespace SOLRETOR
         {
             GameObject selectedGo = SelectionManager.GetExactlyOneSelectedGo();
             // A null selection yields Visu.None, which hides all three markers.
-            HoverableModuleSlot.Visu visu = this.ShouldShowVisu((object)selectedGo);
+            HoverableModuleSlot.Visu visu = this.ShouldShowVisu(selectedGo);
             bool showVisu1 = visu == HoverableModuleSlot.Visu.CanPlaceModule;
             bool showVisu2 = visu == HoverableModuleSlot.Visu.CanReplaceModule;
             bool damageTokens = visu == HoverableModuleSlot.Visu.CantPlaceDueToShipDamage;
@@ -73,22 +73,22 @@ namespace SOLRETOR
                 this.cantPlaceDueToShipDamageVisualizer.SetActive(damageTokens);
             }
             ModuleSlot moduleSlot = this.ModuleSlot;
-            WarningsVisualizer instance = WarningsVisualizer.Instance;
-            bool flag3 = false;
+            WarningsVisualizer warningsVisualizer = WarningsVisualizer.Instance;
+            bool showUpgradable = false;
             // The upgrade marker is considered only while the warnings visualizer's
             // module-slot-upgrades hover is active.
-            if ((UnityEngine.Object) moduleSlot != (UnityEngine.Object) null && (UnityEngine.Object) instance != (UnityEngine.Object) null && instance.moduleSlotUpgradesHover.hover)
+            if (moduleSlot != null && warningsVisualizer != null && warningsVisualizer.moduleSlotUpgradesHover.hover)
             {
                 PlayerData playerData = PerFrameCache.FindPlayerData(moduleSlot.Ownership.GetOwner());
                 // An upgrade counts if it is not a downgrade, the slot can take it, and the owner
                 // can pay one unit of its cost. When the owner has no player data, the cost is not
                 // checked.
-                if (Array.Exists<ModuleSlot.Upgrade>(moduleSlot.upgrades, (Predicate<ModuleSlot.Upgrade>) (u => !u.isDowngrade && moduleSlot.CanUpgradeTo(u) && ((UnityEngine.Object) playerData == (UnityEngine.Object) null || (bool) u.cost.CheckHasEnough(playerData, 1f)))))
-                    flag3 = true;
+                if (Array.Exists<ModuleSlot.Upgrade>(moduleSlot.upgrades, u => !u.isDowngrade && moduleSlot.CanUpgradeTo(u) && (playerData == null || (bool) u.cost.CheckHasEnough(playerData, 1f))))
+                    showUpgradable = true;
             }
-            if (this.isUpgradable.activeSelf != flag3)
-                this.isUpgradable.SetActive(flag3);
-            if (!flag3)
+            if (this.isUpgradable.activeSelf != showUpgradable)
+                this.isUpgradable.SetActive(showUpgradable);
+            if (!showUpgradable)
                 return;
             // While shown, the marker is kept at world identity rotation every frame, not only
             // when it first appears.
@@ -101,24 +101,23 @@ namespace SOLRETOR
         /// </summary>
         private HoverableModuleSlot.Visu ShouldShowVisu(object selectedObject)
         {
-            GameObject gameObject1 = selectedObject as GameObject;
-            if ((UnityEngine.Object) gameObject1 == (UnityEngine.Object) null || !gameObject1.CompareTag("Module"))
+            GameObject selectedGo = selectedObject as GameObject;
+            if (selectedGo == null || !selectedGo.CompareTag("Module"))
                 return HoverableModuleSlot.Visu.None;
-            ShipModule component = gameObject1.GetComponent<ShipModule>();
-            if ((UnityEngine.Object) component == (UnityEngine.Object) null)
+            ShipModule shipModule = selectedGo.GetComponent<ShipModule>();
+            if (shipModule == null)
                 return HoverableModuleSlot.Visu.None;
             ModuleSlot moduleSlot = this.ModuleSlot;
             if (moduleSlot.Ownership.GetOwner() == Ownership.Owner.Enemy)
                 return HoverableModuleSlot.Visu.None;
-            if (!Extensions.Contains<ShipModule.Type>(moduleSlot.acceptedModuleTypes, component.type))
+            if (!Extensions.Contains<ShipModule.Type>(moduleSlot.acceptedModuleTypes, shipModule.type))
                 return HoverableModuleSlot.Visu.None;
-            GameObject gameObject2 = FsmVariables.GlobalVariables.GetFsmGameObject("g selected ui go").Value;
-            SelectionManager instance1 = SelectionManager.Instance;
-            UiSelectionManager instance2 = UiSelectionManager.Instance;
+            GameObject selectedUiGo = FsmVariables.GlobalVariables.GetFsmGameObject("g selected ui go").Value;
+            SelectionManager selectionManager = SelectionManager.Instance;
+            UiSelectionManager uiSelectionManagerInstance = UiSelectionManager.Instance;
             // Markers appear only while a move-module target is awaited, or while a loot or
             // storage panel element on Unity's UI layer (5) is selected.
-            bool flag1 = (UnityEngine.Object) instance1 != (UnityEngine.Object) null && instance1.IsWaitingMovemoduleTarget || (UnityEngine.Object) instance2 != (UnityEngine.Object) null && instance2.WaitMovemoduleTarget || (UnityEngine.Object) gameObject2 != (UnityEngine.Object) null && gameObject2.layer == 5 && (gameObject2.CompareTag("Loot panel element") || gameObject2.CompareTag("Storage panel element"));
-            if (flag1)
+            if (selectionManager != null && selectionManager.IsWaitingMovemoduleTarget || uiSelectionManagerInstance != null && uiSelectionManagerInstance.WaitMovemoduleTarget || selectedUiGo != null && selectedUiGo.layer == 5 && (selectedUiGo.CompareTag("Loot panel element") || selectedUiGo.CompareTag("Storage panel element")))
             {
                 // Blocking damage tokens take priority over both placement markers.
                 if (moduleSlot.HasBlockingDamageTokens())
@@ -134,21 +133,21 @@ namespace SOLRETOR
         /// </summary>
         private bool AlreadyHasModuleInstalled()
         {
-            Transform transform1 = this.transform.parent;
-            if ((UnityEngine.Object) transform1 != (UnityEngine.Object) null && (UnityEngine.Object) transform1.parent != (UnityEngine.Object) null)
+            Transform parent = this.transform.parent;
+            if (parent != null && parent.parent != null)
             {
-                foreach (Transform transform2 in transform1.parent)
+                foreach (Transform grandparentChild in parent.parent)
                 {
-                    foreach (Transform transform3 in transform2)
+                    foreach (Transform grandchild in grandparentChild)
                     {
-                        if (((Component)transform3).CompareTag("Module"))
+                        if (grandchild.CompareTag("Module"))
                             return true;
                     }
                 }
             }
-            foreach (Transform transform4 in this.transform)
+            foreach (Transform child in this.transform)
             {
-                if (((Component)transform4).CompareTag("Module"))
+                if (child.CompareTag("Module"))
                     return true;
             }
             return false;
