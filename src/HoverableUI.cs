@@ -43,11 +43,11 @@ namespace SOLRETOR
         {
             this.hover = true;
             // Any IHoverMessageHandlers on this same object get the matching hover call.
-            ExecuteEvents.Execute<IHoverMessageHandlers>(this.gameObject, (BaseEventData)null, (ExecuteEvents.EventFunction<IHoverMessageHandlers>) ((x, y) => x.OnHoverEnter()));
+            ExecuteEvents.Execute<IHoverMessageHandlers>(this.gameObject, null, (handler, data) => handler.OnHoverEnter());
             UIHoverManager.hoveredUiGameObject = this.gameObject;
             // The base color is captured on each enter, so color changes made while not hovered
             // are kept as the new base.
-            if ((UnityEngine.Object)this.Image != (UnityEngine.Object)null)
+            if (this.Image != null)
                 this.imageColor = this.Image.color;
             this.pointerOnHoverable = true;
             this.UpdateColor();
@@ -56,9 +56,9 @@ namespace SOLRETOR
         public void OnPointerExit(PointerEventData eventData)
         {
             this.hover = false;
-            ExecuteEvents.Execute<IHoverMessageHandlers>(this.gameObject, (BaseEventData)null, (ExecuteEvents.EventFunction<IHoverMessageHandlers>) ((x, y) => x.OnHoverExit()));
+            ExecuteEvents.Execute<IHoverMessageHandlers>(this.gameObject, null, (handler, data) => handler.OnHoverExit());
             // Cleared on exit no matter which object the field holds at that time.
-            UIHoverManager.hoveredUiGameObject = (GameObject)null;
+            UIHoverManager.hoveredUiGameObject = null;
             this.pointerOnHoverable = false;
             this.UpdateColor();
         }
@@ -71,12 +71,12 @@ namespace SOLRETOR
         private void UpdateColor()
         {
             Image image = this.Image;
-            if (this.dontDarken || !((UnityEngine.Object)image != (UnityEngine.Object)null))
+            if (this.dontDarken || !(image != null))
                 return;
-            VisualSettings instance = VisualSettings.Instance;
+            VisualSettings visualSettings = VisualSettings.Instance;
             // ImageColor's setter also reapplies the color, so a hovered element stays darkened
             // after its base color changes.
-            image.color = this.pointerOnHoverable && !this.dontDarken ? this.imageColor * ((UnityEngine.Object) instance == (UnityEngine.Object) null ? 0.9f : instance.hoverableUiColorMultiplier) : this.imageColor;
+            image.color = this.pointerOnHoverable && !this.dontDarken ? this.imageColor * (visualSettings == null ? 0.9f : visualSettings.hoverableUiColorMultiplier) : this.imageColor;
         }
 
         private void OnEnable() => this.AppendKeyBinding();
@@ -91,28 +91,26 @@ namespace SOLRETOR
             if (this.appendKeyBinding == KeyAction.None || this.staticHoverText.EndsWith("]"))
                 return;
             this.hoverText = this.staticHoverText;
-            string keyName1 = KeyBinding.GetKeyName(KeyBindingManager.GetKeyCode(this.appendKeyBinding));
+            string keyName = KeyBinding.GetKeyName(KeyBindingManager.GetKeyCode(this.appendKeyBinding));
             // The alternate binding is read from the KeyAction value right after appendKeyBinding.
-            string keyName2 = KeyBinding.GetKeyName(KeyBindingManager.GetKeyCode((KeyAction)((int)this.appendKeyBinding + 1)));
-            bool flag1 = !string.IsNullOrEmpty(keyName1);
-            bool flag2 = !string.IsNullOrEmpty(keyName2);
+            string altKeyName = KeyBinding.GetKeyName(KeyBindingManager.GetKeyCode((KeyAction)((int)this.appendKeyBinding + 1)));
+            bool hasKey = !string.IsNullOrEmpty(keyName);
+            bool hasAltKey = !string.IsNullOrEmpty(altKeyName);
             // "Save [F5, A]" when both keys are mapped, "Save [F5]" when only one is, and the
             // plain text when neither is.
-            if (flag1 && flag2)
+            if (hasKey && hasAltKey)
             {
-                HoverableUI hoverableUi = this;
-                string str = hoverableUi.hoverText + " [" + keyName1 + ", " + keyName2 + "]";
-                hoverableUi.hoverText = str;
+                this.hoverText = this.hoverText + " [" + keyName + ", " + altKeyName + "]";
             }
-            else if (flag1)
+            else if (hasKey)
             {
-                this.hoverText = this.hoverText + " [" + keyName1 + "]";
+                this.hoverText = this.hoverText + " [" + keyName + "]";
             }
             else
             {
-                if (!flag2)
+                if (!hasAltKey)
                     return;
-                this.hoverText = this.hoverText + " [" + keyName2 + "]";
+                this.hoverText = this.hoverText + " [" + altKeyName + "]";
             }
         }
 
