@@ -62,20 +62,20 @@ namespace SOLRETOR.PlaymakerAction
 		{
 			// Each tab object is shown exactly when its toggle is on, and SetActive is called only
 			// when the state actually differs.
-			bool flag = (generalTabToggle.Value as Toggle).isOn;
-			if (generalTab.Value.activeSelf != flag)
+			bool generalOn = (generalTabToggle.Value as Toggle).isOn;
+			if (generalTab.Value.activeSelf != generalOn)
 			{
-				generalTab.Value.SetActive(flag);
+				generalTab.Value.SetActive(generalOn);
 			}
-			bool flag2 = (controlsTabToggle.Value as Toggle).isOn;
-			if (controlsTab.Value.activeSelf != flag2)
+			bool controlsOn = (controlsTabToggle.Value as Toggle).isOn;
+			if (controlsTab.Value.activeSelf != controlsOn)
 			{
-				controlsTab.Value.SetActive(flag2);
+				controlsTab.Value.SetActive(controlsOn);
 			}
-			bool flag3 = (graphicsTabToggle.Value as Toggle).isOn;
-			if (graphicsTab.Value.activeSelf != flag3)
+			bool graphicsOn = (graphicsTabToggle.Value as Toggle).isOn;
+			if (graphicsTab.Value.activeSelf != graphicsOn)
 			{
-				graphicsTab.Value.SetActive(flag3);
+				graphicsTab.Value.SetActive(graphicsOn);
 			}
 		}
 		/// <summary>
@@ -110,8 +110,7 @@ namespace SOLRETOR.PlaymakerAction
 			{
 				ES2.Delete("ui layout.es2");
 			}
-			DragHandle[] array = UnityEngine.Object.FindObjectsOfType<DragHandle>();
-			foreach (DragHandle dragHandle in array)
+			foreach (DragHandle dragHandle in UnityEngine.Object.FindObjectsOfType<DragHandle>())
 			{
 				dragHandle.RevertPosition();
 			}
@@ -267,15 +266,15 @@ namespace SOLRETOR.PlaymakerAction
 				// Rebuilds the size from the option text written in LoadSettings, e.g. "1920x1080"
 				// splits into 1920 and 1080. Text that does not split into two integers leaves the
 				// saved resolution unchanged.
-				string[] array = ui.screenResolution.options[ui.screenResolution.value].text.Split(new char[]
+				string[] sizeParts = ui.screenResolution.options[ui.screenResolution.value].text.Split(new char[]
 				{
 					'x'
 				});
 				int x;
 				int y;
-				if (array.Length == 2 && int.TryParse(array[0], out x) && int.TryParse(array[1], out y))
+				if (sizeParts.Length == 2 && int.TryParse(sizeParts[0], out x) && int.TryParse(sizeParts[1], out y))
 				{
-					Settings.ScreenResolution = new Vector2((float)x, (float)y);
+					Settings.ScreenResolution = new Vector2(x, y);
 				}
 			}
 			Settings.Fullscreen = !ui.screenWindowed.isOn;
