@@ -92,13 +92,13 @@ namespace SOLRETOR.PlaymakerAction
 			int i = 0;
 			uiItems = SolretorUtil.RebuildUiList<Sector, Button>(buttonContainer.transform, buttonProto, sectors, delegate(Button ui, Sector sector)
 			{
-				((Component)ui).gameObject.SetActive(true);
-				((UnityEngine.UI.Selectable)ui).interactable = true;
-				((Object)ui).name = sector.DisplayNameLocalized;
+				ui.gameObject.SetActive(true);
+				ui.interactable = true;
+				ui.name = sector.DisplayNameLocalized;
 				// Index i is locked once it is past the completed count, e.g. 2 completed sectors
 				// unlock indices 0 to 2.
-				bool flag = i > csc;
-				((Component)ui).GetComponent<Text>().text = (flag ? (string.IsNullOrEmpty(sector.overrideLockedDisplayName) ? string.Format(Localization.TT(lockedSectorDisplayName.Value), i + 1) : Localization.TT(sector.overrideLockedDisplayName)) : sector.DisplayNameLocalized);
+				bool locked = i > csc;
+				ui.GetComponent<Text>().text = (locked ? (string.IsNullOrEmpty(sector.overrideLockedDisplayName) ? string.Format(Localization.TT(lockedSectorDisplayName.Value), i + 1) : Localization.TT(sector.overrideLockedDisplayName)) : sector.DisplayNameLocalized);
 				// Copied so each click handler keeps its own index instead of the shared counter's
 				// final value.
 				int ii = i;
@@ -106,10 +106,10 @@ namespace SOLRETOR.PlaymakerAction
 				{
 					ButtonClicked(sector, ii);
 				});
-				UpdateButtonColor(((Component)ui).GetComponent<Graphic>(), i);
+				UpdateButtonColor(ui.GetComponent<Graphic>(), i);
 				// The first child marks sectors unlocked since the count was last shown as seen.
-				bool activeSelf = i <= csc && i > cscShown;
-				((Component)((Component)ui).transform.GetChild(0)).gameObject.SetActive(activeSelf);
+				bool newlyUnlocked = i <= csc && i > cscShown;
+				ui.transform.GetChild(0).gameObject.SetActive(newlyUnlocked);
 				i++;
 			});
 			UpdateSectorSelection();
@@ -127,14 +127,14 @@ namespace SOLRETOR.PlaymakerAction
 
 		private void BackClicked()
 		{
-			((FsmStateAction)this).Fsm.Event(back);
+			Fsm.Event(back);
 		}
 
 		private void DoneClicked()
 		{
 			// Only confirming the choice marks the newly unlocked sectors as seen.
 			Sector.SaveCompletedSectorCountShown(csc);
-			((FsmStateAction)this).Fsm.Event(next);
+			Fsm.Event(next);
 		}
 
 		private void ButtonClicked(Sector sector, int buttonIndex)
@@ -145,18 +145,18 @@ namespace SOLRETOR.PlaymakerAction
 			storeSectorFatePoints.Value = sector.startFatePoints;
 			for (int i = 0; i < uiItems.Count; i++)
 			{
-				UpdateButtonColor(((Component)uiItems[i]).GetComponent<Graphic>(), i);
+				UpdateButtonColor(uiItems[i].GetComponent<Graphic>(), i);
 			}
 		}
 
 		private void UpdateButtonColor(Graphic buttonGraphic, int buttonIndex)
 		{
-			VisualSettings instance = VisualSettings.Instance;
-			if ((Object)instance != (Object)null)
+			VisualSettings visualSettings = VisualSettings.Instance;
+			if (visualSettings != null)
 			{
 				// Selected beats locked, so a locked sector that is selected still gets the full
 				// multiplier.
-				buttonGraphic.color = instance.uiColor * ((buttonIndex == selectedSectorIndex) ? selectedColorMultiplier.Value : ((buttonIndex <= csc) ? normalColorMultiplier.Value : lockedColorMultiplier.Value));
+				buttonGraphic.color = visualSettings.uiColor * ((buttonIndex == selectedSectorIndex) ? selectedColorMultiplier.Value : ((buttonIndex <= csc) ? normalColorMultiplier.Value : lockedColorMultiplier.Value));
 			}
 		}
 
@@ -164,15 +164,15 @@ namespace SOLRETOR.PlaymakerAction
 		{
 			selectedSectorIndex = Mathf.Clamp(selectedSectorIndex, 0, sectors.Length - 1);
 			// Reads the completed count again rather than using the value cached in OnEnter.
-			int num = Sector.LoadCompletedSectorCount();
-			bool flag = selectedSectorIndex > num;
-			lockedIndicator.SetActive(flag);
+			int completedCount = Sector.LoadCompletedSectorCount();
+			bool locked = selectedSectorIndex > completedCount;
+			lockedIndicator.SetActive(locked);
 			Sector sector = sectors[selectedSectorIndex];
-			if (flag)
+			if (locked)
 			{
 				name.text = (string.IsNullOrEmpty(sector.overrideLockedDisplayName) ? string.Format(Localization.TT(lockedSectorDisplayName.Value), selectedSectorIndex + 1) : Localization.TT(sector.overrideLockedDisplayName));
 				description.text = (string.IsNullOrEmpty(sector.overrideLockedDescription) ? Localization.TT(lockedSectorDescription.Value) : Localization.TT(sector.overrideLockedDescription));
-				image.sprite = ((!((Object)sector.overrideLockedMenuSprite != (Object)null)) ? (lockedSectorSprite.Value as Sprite) : sector.overrideLockedMenuSprite);
+				image.sprite = ((!(sector.overrideLockedMenuSprite != null)) ? (lockedSectorSprite.Value as Sprite) : sector.overrideLockedMenuSprite);
 			}
 			else
 			{
@@ -180,13 +180,13 @@ namespace SOLRETOR.PlaymakerAction
 				description.text = Localization.TT(sector.description);
 				image.sprite = sector.menuSprite;
 			}
-			bool flag2 = sector.canStartFromThis || canStartFromAnySector;
+			bool startAllowed = sector.canStartFromThis || canStartFromAnySector;
 			// Sector 1 can always start when its flag allows, even with no completions; other
 			// sectors also need to be unlocked.
-			bool flag3 = (selectedSectorIndex == 0 || selectedSectorIndex <= num) && flag2;
-			if (((Component)doneButton).gameObject.activeSelf != flag3)
+			bool canStart = (selectedSectorIndex == 0 || selectedSectorIndex <= completedCount) && startAllowed;
+			if (doneButton.gameObject.activeSelf != canStart)
 			{
-				((Component)doneButton).gameObject.SetActive(flag3);
+				doneButton.gameObject.SetActive(canStart);
 			}
 		}
 	}
