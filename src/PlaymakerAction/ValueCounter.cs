@@ -35,27 +35,27 @@ namespace SOLRETOR.PlaymakerAction
 
 		private void Inc()
 		{
-			float num;
+			float seconds;
 			// Duration wins over speed. Example: from 0 to 100 at speed 50 gives 2 seconds; with
 			// neither set, 1e9 seconds means the value effectively never moves.
 			if (this.duration.Value > 0f)
 			{
-				num = this.duration.Value;
+				seconds = this.duration.Value;
 			}
 			else if (this.speed.Value > 0f)
 			{
-				num = Mathf.Abs(this.toValue.Value - this.fromValue.Value) / this.speed.Value;
+				seconds = Mathf.Abs(this.toValue.Value - this.fromValue.Value) / this.speed.Value;
 			}
 			else
 			{
-				num = 1E+09f;
+				seconds = 1E+09f;
 			}
-			float num2 = (this.realtime.Value ? Time.unscaledDeltaTime : Time.deltaTime) / num;
-			this.normalizedValue += num2;
+			float step = (this.realtime.Value ? Time.unscaledDeltaTime : Time.deltaTime) / seconds;
+			this.normalizedValue += step;
 			// Mathf.Lerp clamps, so overshoot on the last frame still stores exactly toValue.
-			float num3 = Mathf.Lerp(this.fromValue.Value, this.toValue.Value, this.normalizedValue);
-			this.storeString.Value = string.Format(this.format.Value, num3);
-			this.storeFloat.Value = num3;
+			float current = Mathf.Lerp(this.fromValue.Value, this.toValue.Value, this.normalizedValue);
+			this.storeString.Value = string.Format(this.format.Value, current);
+			this.storeFloat.Value = current;
 			if (this.normalizedValue >= 1f)
 			{
 				this.storeDone.Value = true;
