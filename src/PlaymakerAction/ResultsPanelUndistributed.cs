@@ -63,12 +63,12 @@ namespace SOLRETOR.PlaymakerAction
 		/// </summary>
 		public override void OnEnter()
 		{
-			((Component)storeAllAndCloseButton).gameObject.SetActive(!tutorialMode.Value);
+			storeAllAndCloseButton.gameObject.SetActive(!tutorialMode.Value);
 			storeAllAndCloseButton.onClick.AddListener(CloseClickedHandler);
-			moduleScrapButtonHover = ((Component)moduleScrapButton).GetComponent<HoverableUI>();
-			moduleScrapConfirmButtonHover = ((Component)moduleScrapConfirmButton).GetComponent<HoverableUI>();
-			((Component)moduleScrapConfirmButton).gameObject.SetActive(false);
-			((Component)moduleScrapButton).gameObject.SetActive(true);
+			moduleScrapButtonHover = moduleScrapButton.GetComponent<HoverableUI>();
+			moduleScrapConfirmButtonHover = moduleScrapConfirmButton.GetComponent<HoverableUI>();
+			moduleScrapConfirmButton.gameObject.SetActive(false);
+			moduleScrapButton.gameObject.SetActive(true);
 			moduleScrapButton.onClick.AddListener(ModuleScrap);
 			moduleScrapConfirmButton.onClick.AddListener(ModuleScrapConfirm);
 			moduleStoreButton.onClick.AddListener(ModuleStore);
@@ -101,18 +101,17 @@ namespace SOLRETOR.PlaymakerAction
 			// on an empty list.
 			if (modulesToTake.Length <= 0)
 			{
-				((FsmStateAction)this).Fsm.Event(done);
-				((FsmStateAction)this).Finish();
+				Fsm.Event(done);
+				Finish();
 			}
-			int num = StoragePanel.CountEmptySlots(Ownership.Owner.Me);
 			// Store-all is only offered when every module fits, e.g. 3 empty slots and 4 modules
 			// leaves it disabled.
-			bool interactable = num >= modulesToTake.Length && !WorldRules.Impermanent.StorageDisabled;
-			if (((Selectable)storeAllAndCloseButton).interactable != interactable)
+			bool canStoreAll = StoragePanel.CountEmptySlots(Ownership.Owner.Me) >= modulesToTake.Length && !WorldRules.Impermanent.StorageDisabled;
+			if (storeAllAndCloseButton.interactable != canStoreAll)
 			{
-				((Selectable)storeAllAndCloseButton).interactable = interactable;
+				storeAllAndCloseButton.interactable = canStoreAll;
 			}
-			if ((Object)selectedModuleGo.Value != (Object)null)
+			if (selectedModuleGo.Value != null)
 			{
 				// Once set, this stays true for the rest of the state, so the data panel keeps
 				// showing after the selection clears.
@@ -120,10 +119,10 @@ namespace SOLRETOR.PlaymakerAction
 			}
 			// Changing selection while the scrap confirm is showing reverts to the plain scrap
 			// button, so a confirm never applies to a different module.
-			if ((Object)prevSelectedModuleGo != (Object)null && (Object)prevSelectedModuleGo != (Object)selectedModuleGo.Value && ((Behaviour)moduleScrapConfirmButton).isActiveAndEnabled)
+			if (prevSelectedModuleGo != null && prevSelectedModuleGo != selectedModuleGo.Value && moduleScrapConfirmButton.isActiveAndEnabled)
 			{
-				((Component)moduleScrapConfirmButton).gameObject.SetActive(false);
-				((Component)moduleScrapButton).gameObject.SetActive(true);
+				moduleScrapConfirmButton.gameObject.SetActive(false);
+				moduleScrapButton.gameObject.SetActive(true);
 			}
 			prevSelectedModuleGo = selectedModuleGo.Value;
 			if (moduleDataPanel.activeSelf != shouldShowData)
@@ -134,19 +133,19 @@ namespace SOLRETOR.PlaymakerAction
 			{
 				noModulePanel.SetActive(!shouldShowData);
 			}
-			bool flag = (Object)selectedModuleGo.Value != (Object)null;
-			if (((Selectable)moduleInstallButton).interactable != flag)
+			bool hasSelection = selectedModuleGo.Value != null;
+			if (moduleInstallButton.interactable != hasSelection)
 			{
-				((Selectable)moduleInstallButton).interactable = flag;
+				moduleInstallButton.interactable = hasSelection;
 			}
 			// The Move key acts as a shortcut for install, but only while the install button is
 			// interactable.
-			if (((Selectable)moduleInstallButton).interactable && KeyBindingManager.GetKeyUp(KeyAction.Move, KeyAction.MoveAlt))
+			if (moduleInstallButton.interactable && KeyBindingManager.GetKeyUp(KeyAction.Move, KeyAction.MoveAlt))
 			{
-				((FsmStateAction)this).Fsm.Event(moduleInstall);
+				Fsm.Event(moduleInstall);
 			}
-			ShipModule shipModule = (((Object)selectedModuleGo.Value == (Object)null) ? ((ShipModule)null) : selectedModuleGo.Value.GetComponent<ShipModule>());
-			((Selectable)moduleScrapButton).interactable = !WorldRules.Impermanent.scrapDisabled && (Object)shipModule != (Object)null && shipModule.type != ShipModule.Type.Storage;
+			ShipModule shipModule = ((selectedModuleGo.Value == null) ? null : selectedModuleGo.Value.GetComponent<ShipModule>());
+			moduleScrapButton.interactable = !WorldRules.Impermanent.scrapDisabled && shipModule != null && shipModule.type != ShipModule.Type.Storage;
 			PlayerData playerData = PerFrameCache.FindPlayerData(Ownership.Owner.Me);
 			bool wastesResources;
 			moduleScrapButtonHover.hoverText = DoModuleButtonsUI.GetScrapButtonHover(out wastesResources, shipModule, playerData);
@@ -157,10 +156,10 @@ namespace SOLRETOR.PlaymakerAction
 			{
 				moduleScrapWastesResourcesWarning.SetActive(wastesResources);
 			}
-			bool interactable2 = flag && !WorldRules.Impermanent.StorageDisabled && StoragePanel.HasRoom(Ownership.Owner.Me) && (Object)shipModule != (Object)null && shipModule.type != ShipModule.Type.Storage;
-			if (((Selectable)moduleStoreButton).interactable != interactable2)
+			bool canStore = hasSelection && !WorldRules.Impermanent.StorageDisabled && StoragePanel.HasRoom(Ownership.Owner.Me) && shipModule != null && shipModule.type != ShipModule.Type.Storage;
+			if (moduleStoreButton.interactable != canStore)
 			{
-				((Selectable)moduleStoreButton).interactable = interactable2;
+				moduleStoreButton.interactable = canStore;
 			}
 		}
 
@@ -170,40 +169,40 @@ namespace SOLRETOR.PlaymakerAction
 		/// </summary>
 		private void CloseClickedHandler()
 		{
-			List<object> list = new List<object>(modulesToTake.Values);
+			List<object> remaining = new List<object>(modulesToTake.Values);
 			foreach (ShipModule cachedModule in PerFrameCache.CachedModules)
 			{
-				if ((Object)cachedModule != (Object)null && cachedModule.type == ShipModule.Type.Storage && !cachedModule.IsPacked && cachedModule.Ownership.GetOwner() == Ownership.Owner.Me)
+				if (cachedModule != null && cachedModule.type == ShipModule.Type.Storage && !cachedModule.IsPacked && cachedModule.Ownership.GetOwner() == Ownership.Owner.Me)
 				{
 					StorageModule storage = cachedModule.Storage;
-					while (!storage.IsFull && list.Count > 0)
+					while (!storage.IsFull && remaining.Count > 0)
 					{
-						GameObject val = list[0] as GameObject;
-						if ((Object)val != (Object)null)
+						GameObject moduleGo = remaining[0] as GameObject;
+						if (moduleGo != null)
 						{
-							storage.AddToStorage(val);
+							storage.AddToStorage(moduleGo);
 						}
 						// Removal happens even for null entries so the loop cannot stall on a
 						// non-GameObject value.
-						list.Remove(val);
+						remaining.Remove(moduleGo);
 					}
-					if (list.Count <= 0)
+					if (remaining.Count <= 0)
 					{
 						break;
 					}
 				}
 			}
-			if (list.Count > 0)
+			if (remaining.Count > 0)
 			{
-				Debug.Log((object)(list.Count + " leftover modules from ResultPanel. Destroying them (UI element should have been disabled)"));
-				foreach (object item in list)
+				Debug.Log(remaining.Count + " leftover modules from ResultPanel. Destroying them (UI element should have been disabled)");
+				foreach (object item in remaining)
 				{
-					Object.Destroy((Object)(item as GameObject));
+					Object.Destroy(item as GameObject);
 				}
 			}
 			modulesToTake.Reset();
-			((FsmStateAction)this).Fsm.Event(done);
-			((FsmStateAction)this).Finish();
+			Fsm.Event(done);
+			Finish();
 		}
 
 		/// <summary>
@@ -211,25 +210,25 @@ namespace SOLRETOR.PlaymakerAction
 		/// </summary>
 		private void ModuleScrap()
 		{
-			((Component)moduleScrapButton).gameObject.SetActive(false);
-			((Component)moduleScrapConfirmButton).gameObject.SetActive(true);
+			moduleScrapButton.gameObject.SetActive(false);
+			moduleScrapConfirmButton.gameObject.SetActive(true);
 		}
 
 		private void ModuleScrapConfirm()
 		{
-			((Component)moduleScrapConfirmButton).gameObject.SetActive(false);
-			((Component)moduleScrapButton).gameObject.SetActive(true);
-			((FsmStateAction)this).Fsm.Event(moduleScrap);
+			moduleScrapConfirmButton.gameObject.SetActive(false);
+			moduleScrapButton.gameObject.SetActive(true);
+			Fsm.Event(moduleScrap);
 		}
 
 		private void ModuleStore()
 		{
-			((FsmStateAction)this).Fsm.Event(moduleStore);
+			Fsm.Event(moduleStore);
 		}
 
 		private void ModuleInstall()
 		{
-			((FsmStateAction)this).Fsm.Event(moduleInstall);
+			Fsm.Event(moduleInstall);
 		}
 	}
 }
