@@ -277,23 +277,22 @@ public class ResultsPanel : FsmStateAction
 
 		fsmVars.GetFsmInt("crewMaxHealth").Value = crewMaxHealth;
 
-		int crew2 = ParseIntExpr(CrewCount.Value, null);
+		int crewDelta = ParseIntExpr(CrewCount.Value, null);
 		// Losing at least as many crew as the player controls means no crew is left.
-		if (-crew2 >= pd.ControllableCrewCount) dead = true;
+		if (-crewDelta >= pd.ControllableCrewCount) dead = true;
 
 		fsmVars.GetFsmBool("dead by crew").Value = dead;
-		fsmVars.GetFsmInt("crew").Value = crew2;
-		var cmP = fsmVars.GetFsmArray("crewmemberPool");
-		cmP.CopyValues(crewmemberPool);
+		fsmVars.GetFsmInt("crew").Value = crewDelta;
+		fsmVars.GetFsmArray("crewmemberPool").CopyValues(crewmemberPool);
 		fsmVars.GetFsmString("crewNameOverride").Value = crewNameOverride.Value;
 		fsmVars.GetFsmString("crewDescriptionOverride").Value = crewDescriptionOverride.Value;
 
-		int npc2 = ParseIntExpr(ModuleCount.Value, null);
+		int moduleCount = ParseIntExpr(ModuleCount.Value, null);
 		// Modules are instantiated now, before the player confirms, so the panel can show the
 		// actual items.
-		var newMods1 = InstantiateFromPool.DoIt<ShipModule>(System.Array.ConvertAll(modulePool.Values, p => (GameObject)p),
-			modulePoolAllowDuplicates.Value, PlayerDatas.Instance != null ? PlayerDatas.Instance.transform : null, npc2);
-		foreach (ShipModule m in newMods1)
+		var newModules = InstantiateFromPool.DoIt<ShipModule>(System.Array.ConvertAll(modulePool.Values, p => (GameObject)p),
+			modulePoolAllowDuplicates.Value, PlayerDatas.Instance != null ? PlayerDatas.Instance.transform : null, moduleCount);
+		foreach (ShipModule m in newModules)
 		{
 			// Parked far off-screen until the panel hands them out. Ownership is set to Inherit,
 			// so they are not counted as the player's own yet.
@@ -301,7 +300,7 @@ public class ResultsPanel : FsmStateAction
 			m.Ownership.SetOwner(Ownership.Owner.Inherit);
 		}
 		// Cached module lists would otherwise miss the newly spawned modules.
-		if (newMods1.Count > 0) PerFrameCache.InvalidateModuleCache();
+		if (newModules.Count > 0) PerFrameCache.InvalidateModuleCache();
 
 		fsmVars.GetFsmFloat("module dmg percent min").Value = moduleDmgPercentMin.Value;
 		fsmVars.GetFsmFloat("module dmg percent max").Value = moduleDmgPercentMax.Value;
@@ -310,7 +309,7 @@ public class ResultsPanel : FsmStateAction
 
 		fsmVars.GetFsmBool("crewDidntDie").Value = crewDidntDie.Value;
 
-		fsmVars.GetFsmArray("choiceTexts").Values = (System.Object[])choiceTexts.stringValues;
+		fsmVars.GetFsmArray("choiceTexts").Values = choiceTexts.stringValues;
 
 		// The target panel reads noPopup under the variable name "tutorial mode".
 		fsmVars.GetFsmBool("tutorial mode").Value = noPopup.Value;
@@ -395,8 +394,8 @@ public class ResultsPanel : FsmStateAction
 			// "max" with a null callback falls through to TryParse, which fails, so an error is
 			// logged and 0 returned.
 			if (part == "max" && valueForMaxKeyword != null) return valueForMaxKeyword();
-			int val;
-			if (int.TryParse(part, out val)) return val;
+			int exactValue;
+			if (int.TryParse(part, out exactValue)) return exactValue;
 		}
 		else
 		{
