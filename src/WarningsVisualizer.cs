@@ -486,9 +486,8 @@ namespace SOLRETOR {
 
 		public static bool NukeWarning {
 			get {
-				bool result = Projectile.AllInScene.Exists(pr => pr != null && pr.causesCapitalMissileWarning
+				return Projectile.AllInScene.Exists(pr => pr != null && pr.causesCapitalMissileWarning
 						&& pr.Ownership != null && pr.Ownership.GetOwner() == Ownership.Owner.Enemy);
-				return result;
 			}
 		}
 
@@ -505,12 +504,12 @@ namespace SOLRETOR {
 		}
 
 		static void ShowResourceGroup(ResourceGroup group, PlayerResource r, bool hasLeak, Action lowAction, Action emptyAction, ref int redCnt, bool noResIsRed) {
-			int val = (r == null) ? 0 : r.Total;
+			int total = (r == null) ? 0 : r.Total;
 			int max = (r == null) ? 0 : r.SoftMax;
 
 			// "None" only shows when the resource exists and its total is zero or less; a missing
 			// resource shows nothing.
-			bool noWarning = r != null && !(val > 0);
+			bool noWarning = r != null && !(total > 0);
 			Show(group.none, noWarning);
 			if (emptyAction != null && noWarning) {
 				emptyAction();
@@ -520,9 +519,9 @@ namespace SOLRETOR {
 			}
 
 			// Full means total at or above SoftMax; a SoftMax of 0 never shows full.
-			Show(group.full, val > 0 && max > 0 && !(val < max));
+			Show(group.full, total > 0 && max > 0 && !(total < max));
 
-			bool lowWarning = val > 0 && val < group.lowLimit;
+			bool lowWarning = total > 0 && total < group.lowLimit;
 			Show(group.low, lowWarning);
 			if (lowAction != null && lowWarning) {
 				lowAction();
@@ -530,7 +529,7 @@ namespace SOLRETOR {
 
 			// Almost full needs room left below almostFullLimit, e.g. total 95 of 100 with limit
 			// 10 shows it; when already full it stays hidden.
-			Show(group.almostFull, val > 0 && val < max && (max-val) < group.almostFullLimit);
+			Show(group.almostFull, total > 0 && total < max && (max-total) < group.almostFullLimit);
 
 			if (Show(group.leak, hasLeak)) {
 				redCnt++;
