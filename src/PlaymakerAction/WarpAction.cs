@@ -11,35 +11,35 @@ namespace SOLRETOR.PlaymakerAction
 		public override void OnEnter()
 		{
 			base.Finish();
-			PlayerFleet instance = PlayerFleet.Instance;
-			if (instance == null || this.destinationGo.Value == null)
+			PlayerFleet fleet = PlayerFleet.Instance;
+			if (fleet == null || this.destinationGo.Value == null)
 			{
 				return;
 			}
-			Vector2 vector;
-			Star component = this.destinationGo.Value.GetComponent<Star>();
-			if (component != null)
+			Vector2 destination;
+			Star star = this.destinationGo.Value.GetComponent<Star>();
+			if (star != null)
 			{
 				// Direction from star to fleet, so the fleet stops on its own side of the star.
 				// Example: star at origin, fleet at (10,0), distance 3 gives (3,0).
-				Vector2 normalized = (instance.transform.position - component.transform.position).normalized;
-				vector = normalized * this.distanceFromStar.Value + (Vector2)component.transform.position;
+				Vector2 direction = (fleet.transform.position - star.transform.position).normalized;
+				destination = direction * this.distanceFromStar.Value + (Vector2)star.transform.position;
 			}
 			else
 			{
-				vector = this.destinationGo.Value.transform.position;
+				destination = this.destinationGo.Value.transform.position;
 			}
 			// Instant warp bypasses the warp module entirely; the non-instant path silently does
 			// nothing when no usable module exists.
 			if (this.instant.Value)
 			{
-				instance.WarpTo(vector, this.destinationGo.Value.transform);
+				fleet.WarpTo(destination, this.destinationGo.Value.transform);
 				return;
 			}
-			WarpModule usableWarpModule = instance.GetUsableWarpModule();
+			WarpModule usableWarpModule = fleet.GetUsableWarpModule();
 			if (usableWarpModule != null)
 			{
-				usableWarpModule.StartWarpingTo(vector, this.destinationGo.Value.transform, false);
+				usableWarpModule.StartWarpingTo(destination, this.destinationGo.Value.transform, false);
 			}
 		}
 
