@@ -41,10 +41,10 @@ namespace SOLRETOR.UI
 			{
 				return;
 			}
-			bool flag = this.cursorHintVar.Value == this.cursorHint;
-			if (this.showing != flag)
+			bool matches = this.cursorHintVar.Value == this.cursorHint;
+			if (this.showing != matches)
 			{
-				if (flag)
+				if (matches)
 				{
 					ExecuteEvents.Execute<IPointerEnterHandler>(base.gameObject, null, (IPointerEnterHandler x, BaseEventData y) => x.OnPointerEnter(null));
 				}
@@ -52,7 +52,7 @@ namespace SOLRETOR.UI
 				{
 					ExecuteEvents.Execute<IPointerExitHandler>(base.gameObject, null, (IPointerExitHandler x, BaseEventData y) => x.OnPointerExit(null));
 				}
-				this.showing = flag;
+				this.showing = matches;
 			}
 		}
 
