@@ -86,60 +86,60 @@ namespace SOLRETOR.PlaymakerAction {
     private void DoIt() {
       // Works on a copy so the original array can still be walked below to find which entries were
       // dropped.
-      List<object> selection2 = new List<object>(selection.Values);
+      List<object> filtered = new List<object>(selection.Values);
 
       // Later filters dereference every item as a GameObject, so with nulls present and this off
       // they can throw.
       if (removeNulls.Value) {
-        selection2.RemoveAll(item => (item as GameObject) == null);
+        filtered.RemoveAll(item => (item as GameObject) == null);
       }
       if (removeLayers.Value) {
         int intMask = ArrayMaskToIntMask(removeLayerMask);
         // Layer numbers index bits, so layer 8 tests bit 256 of the mask.
-        selection2.RemoveAll(item => ((1 << (item as GameObject).layer) & intMask) != 0);
+        filtered.RemoveAll(item => ((1 << (item as GameObject).layer) & intMask) != 0);
       }
       if (keepLayers.Value) {
         int intMask = ArrayMaskToIntMask(keepLayerMask);
-        selection2.RemoveAll(item => ((1 << (item as GameObject).layer) & intMask) == 0);
+        filtered.RemoveAll(item => ((1 << (item as GameObject).layer) & intMask) == 0);
       }
       if (keepMine.Value) {
         // Items without an Ownership component are dropped, so keepMine and keepNotMine together
         // leave nothing.
-        selection2.RemoveAll(item => {
+        filtered.RemoveAll(item => {
           Ownership o = (item as GameObject).GetComponent<Ownership>();
           return o == null || o.GetOwner() != Ownership.Owner.Me;
         });
       }
       if (keepNotMine.Value) {
-        selection2.RemoveAll(item => {
+        filtered.RemoveAll(item => {
           Ownership o = (item as GameObject).GetComponent<Ownership>();
           return o == null || o.GetOwner() == Ownership.Owner.Me;
         });
       }
       if (keepMyNotSleepingCrew.Value) {
-        selection2.RemoveAll(item => {
+        filtered.RemoveAll(item => {
           Crewmember c = (item as GameObject).GetComponent<Crewmember>();
           return c == null || c.Sleeping || c.Ownership.GetOwner() != Ownership.Owner.Me;
         });
       }
       // Runs last, so the kept element is the first survivor of every earlier filter, in the
       // original order.
-      if (keepOnlyOne.Value && selection2.Count > 1) {
-        selection2.RemoveRange(1, selection2.Count - 1);
+      if (keepOnlyOne.Value && filtered.Count > 1) {
+        filtered.RemoveRange(1, filtered.Count - 1);
       }
 
       // Every non-null object that was in the selection but did not survive is sent OnDeselect, so
       // UI selection state stays in step with the array.
       for (int i = 0; i < selection.Length; i++) {
         GameObject go = selection.Get(i) as GameObject;
-        if (go != null && !selection2.Contains(go)) {
+        if (go != null && !filtered.Contains(go)) {
           ExecuteEvents.Execute<IDeselectHandler>(go, null,
               (x, y) => { x.OnDeselect(null); });
         }
       }
 
       // Replaces the array in place; the event then reports on the filtered result.
-      selection.Values = selection2.ToArray();
+      selection.Values = filtered.ToArray();
       Fsm.Event(selection.Length > 0 ? selectionNotEmpty : selectionEmpty);
     }
 
