@@ -36,7 +36,7 @@ public class GogGalaxyManager : MonoBehaviour
             if (!isDisabledCheckDone)
             {
                 isDisabled = !File.Exists(GAME_VERSION_FILE);
-                Debug.Log((object)("GOG Galaxy integration is " + (isDisabled ? "disabled" : "enabled")));
+                Debug.Log("GOG Galaxy integration is " + (isDisabled ? "disabled" : "enabled"));
                 isDisabledCheckDone = true;
             }
             return isDisabled;
@@ -60,9 +60,9 @@ public class GogGalaxyManager : MonoBehaviour
     {
         get
         {
-            GogGalaxyManager instance = GogGalaxyManager.Instance;
+            GogGalaxyManager manager = GogGalaxyManager.Instance;
             // False when Galaxy is disabled or when Init threw in Awake.
-            return (UnityEngine.Object) instance != (UnityEngine.Object) null && instance.initialized;
+            return manager != null && manager.initialized;
         }
     }
 
@@ -70,26 +70,25 @@ public class GogGalaxyManager : MonoBehaviour
     {
         // A duplicate manager, or any manager while Galaxy is disabled, destroys its own
         // GameObject.
-        if (GogGalaxyManager.IsDisabled || (UnityEngine.Object) GogGalaxyManager.instance != (UnityEngine.Object) null)
+        if (GogGalaxyManager.IsDisabled || GogGalaxyManager.instance != null)
         {
-            UnityEngine.Object.Destroy((UnityEngine.Object) ((Component)this).gameObject);
+            UnityEngine.Object.Destroy(this.gameObject);
         }
         else
         {
             GogGalaxyManager.instance = this;
-            UnityEngine.Object.DontDestroyOnLoad((UnityEngine.Object) ((Component)this).gameObject);
+            UnityEngine.Object.DontDestroyOnLoad(this.gameObject);
             try
             {
-                InitParams initParams = new InitParams(GOG_CLIENT_ID, GOG_CLIENT_SECRET);
-                GalaxyInstance.Init(initParams);
+                GalaxyInstance.Init(new InitParams(GOG_CLIENT_ID, GOG_CLIENT_SECRET));
             }
             catch (GalaxyInstance.Error ex)
             {
-                Debug.LogError((object)("Failed to initialize GOG Galaxy: Error = " + ex.ToString()), (UnityEngine.Object) this);
+                Debug.LogError("Failed to initialize GOG Galaxy: Error = " + ex.ToString(), this);
                 // initialized stays false, so OnEnable, Update and OnDestroy make no SDK calls.
                 return;
             }
-            Debug.Log((object)"Galaxy SDK was initialized", (UnityEngine.Object) this);
+            Debug.Log("Galaxy SDK was initialized", this);
             this.initialized = true;
         }
     }
@@ -110,20 +109,20 @@ public class GogGalaxyManager : MonoBehaviour
 
     private void SignIn()
     {
-        Debug.Log((object)"Signing user in...");
+        Debug.Log("Signing user in...");
         try
         {
             GalaxyInstance.User().SignInGalaxy();
         }
         catch (GalaxyInstance.Error ex)
         {
-            Debug.LogWarning((object)("SignIn failed for reason " + (object)ex));
+            Debug.LogWarning("SignIn failed for reason " + ex);
         }
     }
 
     private void OnEnable()
     {
-        if ((UnityEngine.Object) GogGalaxyManager.instance == (UnityEngine.Object) null)
+        if (GogGalaxyManager.instance == null)
             GogGalaxyManager.instance = this;
         // OnEnable runs after Awake, so initialized already reflects whether Init succeeded.
         // Listeners and sign-in need a working SDK.
@@ -139,9 +138,9 @@ public class GogGalaxyManager : MonoBehaviour
     {
         // Only the registered instance clears the static reference and shuts the SDK down.
         // Destroyed duplicates leave both alone.
-        if ((UnityEngine.Object) GogGalaxyManager.instance != (UnityEngine.Object) this)
+        if (GogGalaxyManager.instance != this)
             return;
-        GogGalaxyManager.instance = (GogGalaxyManager) null;
+        GogGalaxyManager.instance = null;
         if (!this.initialized)
             return;
         GalaxyInstance.Shutdown(true);
@@ -160,43 +159,43 @@ public class GogGalaxyManager : MonoBehaviour
     /// </summary>
     public bool IsSignedIn(bool silent = false)
     {
-        bool flag = false;
+        bool signedIn = false;
         if (!silent)
-            Debug.Log((object)"Checking SignedIn status...");
+            Debug.Log("Checking SignedIn status...");
         try
         {
-            flag = GalaxyInstance.User().SignedIn();
+            signedIn = GalaxyInstance.User().SignedIn();
             if (!silent)
-                Debug.Log((object)("User SignedIn: " + (object)flag));
+                Debug.Log("User SignedIn: " + signedIn);
         }
         catch (GalaxyInstance.Error ex)
         {
             if (!silent)
-                Debug.LogWarning((object)("Could not check user signed in status for reason " + (object)ex));
+                Debug.LogWarning("Could not check user signed in status for reason " + ex);
         }
-        return flag;
+        return signedIn;
     }
 
     public void StartStatsAndAchievements()
     {
         // The component is added once, so repeated sign-ins reuse it.
-        if ((UnityEngine.Object) this.StatsAndAchievements == (UnityEngine.Object) null)
-            this.StatsAndAchievements = ((Component)this).gameObject.AddComponent<GogGalaxyStatsAndAchievements>();
+        if (this.StatsAndAchievements == null)
+            this.StatsAndAchievements = this.gameObject.AddComponent<GogGalaxyStatsAndAchievements>();
     }
 
     public void ShutdownStatsAndAchievements()
     {
-        if (!((UnityEngine.Object) this.StatsAndAchievements != (UnityEngine.Object) null))
+        if (!(this.StatsAndAchievements != null))
             return;
         // Only the component is destroyed, and the manager's GameObject stays.
-        UnityEngine.Object.Destroy((UnityEngine.Object) this.StatsAndAchievements);
+        UnityEngine.Object.Destroy(this.StatsAndAchievements);
     }
 
     public class AuthenticationListener : GlobalAuthListener
     {
         public override void OnAuthSuccess()
         {
-            Debug.Log((object)"Successfully signed in");
+            Debug.Log("Successfully signed in");
             // The user's ID is stored before stats and achievements start.
             GogGalaxyManager.myGalaxyID = GalaxyInstance.User().GetGalaxyID();
             GogGalaxyManager.Instance.StartStatsAndAchievements();
@@ -204,9 +203,9 @@ public class GogGalaxyManager : MonoBehaviour
 
         public override void OnAuthFailure(IAuthListener.FailureReason failureReason)
         {
-            Debug.LogWarning((object)("Failed to sign in for reason " + (object)failureReason));
+            Debug.LogWarning("Failed to sign in for reason " + failureReason);
         }
 
-        public override void OnAuthLost() => Debug.LogWarning((object)"Authorization lost");
+        public override void OnAuthLost() => Debug.LogWarning("Authorization lost");
     }
 }
