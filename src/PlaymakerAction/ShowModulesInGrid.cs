@@ -51,12 +51,12 @@ namespace SOLRETOR.PlaymakerAction
         {
             // Skips the rebuild when neither the modules nor the cell count changed, keeping the
             // every-frame mode cheap.
-            if (SolretorUtil.ArrayContentsEqual(lastModuleGOs, (object[])moduleGOs.Values) &&
+            if (SolretorUtil.ArrayContentsEqual(lastModuleGOs, moduleGOs.Values) &&
                 lastGridWidthxHeight == gridWidth.Value * gridHeight.Value)
                 return;
 
             var moduleList = new List<ShipModule>(
-                Array.ConvertAll(moduleGOs.Values, obj => (obj as UnityEngine.GameObject).GetComponent<ShipModule>()));
+                Array.ConvertAll(moduleGOs.Values, value => (value as UnityEngine.GameObject).GetComponent<ShipModule>()));
             // Null entries become empty cells; with a 4x3 grid and 5 modules, 7 nulls are
             // appended. Nothing is trimmed when there are more modules than cells.
             while (addEmptyElements && moduleList.Count < gridWidth.Value * gridHeight.Value)
