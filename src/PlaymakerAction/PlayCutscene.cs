@@ -50,11 +50,11 @@ namespace SOLRETOR.PlaymakerAction
 				return;
 			}
 			bool mouseButtonUp = Input.GetMouseButtonUp(0) || Input.GetMouseButtonUp(1);
-			bool flag = KeyBindingManager.GetKeyUp(KeyAction.Cancel, KeyAction.CancelAlt);
+			bool cancelKeyUp = KeyBindingManager.GetKeyUp(KeyAction.Cancel, KeyAction.CancelAlt);
 			Animator animator = cutsceneInstance.Animator;
 			// A missing animator counts as finished, so the cutscene closes on the first update.
-			bool flag2 = animator == null || animator.GetCurrentAnimatorStateInfo(0).IsName("finished");
-			if (mouseButtonUp || flag || flag2)
+			bool animationFinished = animator == null || animator.GetCurrentAnimatorStateInfo(0).IsName("finished");
+			if (mouseButtonUp || cancelKeyUp || animationFinished)
 			{
 				Object.Destroy(cutsceneInstance.gameObject);
 				Finish();
