@@ -26,9 +26,9 @@ namespace SOLRETOR.PlaymakerAction
 		{
 			Finish();
 
-			foreach( var val in gosWithHealth.Values )
+			foreach( var item in gosWithHealth.Values )
 			{
-				var go = val as GameObject;
+				var go = item as GameObject;
 				if( go != null )
 				{
 					var how_ = (How)how.Value;
