@@ -20,32 +20,31 @@ namespace SOLRETOR
 
     private void OnEnable()
     {
-      UnityEngine.Rigidbody2D rigidbody2D = this.Rigidbody2D;
+      UnityEngine.Rigidbody2D body = this.Rigidbody2D;
       // Forces and rotation go through the body, so a kinematic or static body is switched to
       // dynamic on enable.
-      if ((UnityEngine.Object) rigidbody2D != (UnityEngine.Object) null && rigidbody2D.bodyType != UnityEngine.RigidbodyType2D.Dynamic)
-        rigidbody2D.bodyType = UnityEngine.RigidbodyType2D.Dynamic;
+      if (body != null && body.bodyType != UnityEngine.RigidbodyType2D.Dynamic)
+        body.bodyType = UnityEngine.RigidbodyType2D.Dynamic;
     }
 
     private void Update()
     {
-      UnityEngine.Rigidbody2D rigidbody2D1 = this.Rigidbody2D;
+      UnityEngine.Rigidbody2D body = this.Rigidbody2D;
       // A zero targetPos counts as no target, so the world origin cannot be homed on by position
       // alone.
-      if ((UnityEngine.Object) rigidbody2D1 == (UnityEngine.Object) null || (UnityEngine.Object) this.target == (UnityEngine.Object) null && this.targetPos.sqrMagnitude <= 0.0f)
+      if (body == null || this.target == null && this.targetPos.sqrMagnitude <= 0.0f)
         return;
-      UnityEngine.Vector2 vector2_1 = (UnityEngine.Object) this.target == (UnityEngine.Object) null ? this.targetPos : (UnityEngine.Vector2) this.target.transform.position;
-      Vector2 vector2_2 = (UnityEngine.Vector2) this.transform.position;
-      UnityEngine.Vector2 vector2_3 = vector2_1 - vector2_2;
+      UnityEngine.Vector2 goal = this.target == null ? this.targetPos : (UnityEngine.Vector2) this.target.transform.position;
+      UnityEngine.Vector2 toGoal = goal - (UnityEngine.Vector2) this.transform.position;
       // 57.29578 converts radians to degrees. With Forward.Y the local up axis should face the
       // goal, so 90 is subtracted: a target straight above gives 90 - 90 = 0.
-      float num1 = UnityEngine.Mathf.Atan2(vector2_3.y, vector2_3.x) * 57.29578f + (this.forward == HomingMovement.Forward.Y ? -90f : 0.0f);
-      rigidbody2D1.rotation = UnityEngine.Mathf.LerpAngle(rigidbody2D1.rotation, num1, UnityEngine.Time.deltaTime * this.turnSpeed);
+      float targetAngle = UnityEngine.Mathf.Atan2(toGoal.y, toGoal.x) * UnityEngine.Mathf.Rad2Deg + (this.forward == HomingMovement.Forward.Y ? -90f : 0.0f);
+      body.rotation = UnityEngine.Mathf.LerpAngle(body.rotation, targetAngle, UnityEngine.Time.deltaTime * this.turnSpeed);
       // Forward.None thrusts along X, like Forward.X.
-      UnityEngine.Vector2 vector2_4 = this.forward == HomingMovement.Forward.Y ? new UnityEngine.Vector2(0.0f, this.force) : new UnityEngine.Vector2(this.force, 0.0f);
+      UnityEngine.Vector2 thrust = this.forward == HomingMovement.Forward.Y ? new UnityEngine.Vector2(0.0f, this.force) : new UnityEngine.Vector2(this.force, 0.0f);
       // Scaling by deltaTime * 60 keeps the push per second about equal to force per frame at 60
       // fps.
-      rigidbody2D1.AddRelativeForce(vector2_4 * UnityEngine.Time.deltaTime * 60f);
+      body.AddRelativeForce(thrust * UnityEngine.Time.deltaTime * 60f);
     }
 
     public void Save(ES2Writer w)
@@ -77,7 +76,7 @@ namespace SOLRETOR
         return;
       this.target = this.goLinker.LinkGoRef("HomingMovement.target");
       // Dropping the linker makes a second Link call do nothing.
-      this.goLinker = (GoLinker) null;
+      this.goLinker = null;
     }
 
     public enum Forward
