@@ -36,7 +36,7 @@ namespace SOLRETOR
         return;
       UnityEngine.Vector2 goal = this.target == null ? this.targetPos : (UnityEngine.Vector2) this.target.transform.position;
       UnityEngine.Vector2 toGoal = goal - (UnityEngine.Vector2) this.transform.position;
-      // 57.29578 converts radians to degrees. With Forward.Y the local up axis should face the
+      // Rad2Deg converts radians to degrees. With Forward.Y the local up axis should face the
       // goal, so 90 is subtracted: a target straight above gives 90 - 90 = 0.
       float targetAngle = UnityEngine.Mathf.Atan2(toGoal.y, toGoal.x) * UnityEngine.Mathf.Rad2Deg + (this.forward == HomingMovement.Forward.Y ? -90f : 0.0f);
       body.rotation = UnityEngine.Mathf.LerpAngle(body.rotation, targetAngle, UnityEngine.Time.deltaTime * this.turnSpeed);
