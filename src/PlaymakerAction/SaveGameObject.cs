@@ -23,12 +23,12 @@ namespace SOLRETOR.PlaymakerAction
 		/// </summary>
 		public override void OnEnter()
 		{
-			((FsmStateAction)this).Finish();
-			GameObject ownerDefaultTarget = ((FsmStateAction)this).Fsm.GetOwnerDefaultTarget(gameObject);
-			IPrimaryLoadSave primaryLoadSave = ((!((Object)ownerDefaultTarget != (Object)null)) ? null : (ownerDefaultTarget.GetComponent(typeof(IPrimaryLoadSave)) as IPrimaryLoadSave));
+			Finish();
+			GameObject ownerDefaultTarget = Fsm.GetOwnerDefaultTarget(gameObject);
+			IPrimaryLoadSave primaryLoadSave = ((!(ownerDefaultTarget != null)) ? null : (ownerDefaultTarget.GetComponent(typeof(IPrimaryLoadSave)) as IPrimaryLoadSave));
 			if (primaryLoadSave == null || string.IsNullOrEmpty(savegameKey.Value))
 			{
-				((FsmStateAction)this).Fsm.Event(notSavable);
+				Fsm.Event(notSavable);
 				return;
 			}
 			// Earlier data under this key is deleted first so values the object no longer writes
@@ -37,12 +37,12 @@ namespace SOLRETOR.PlaymakerAction
 			SavegameManager.BeginSaving();
 			if (!primaryLoadSave.Save(savegameKey.Value))
 			{
-				((FsmStateAction)this).Fsm.Event(notSavable);
+				Fsm.Event(notSavable);
 			}
 			else
 			{
 				SavegameManager.FinishSaving(savegameKey.Value + ".es2");
-				((FsmStateAction)this).Fsm.Event(done);
+				Fsm.Event(done);
 			}
 		}
 	}
