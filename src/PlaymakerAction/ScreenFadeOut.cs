@@ -19,7 +19,7 @@ namespace SOLRETOR.PlaymakerAction
 
 		public override void OnEnter()
 		{
-			time = ((!((Object)VisualSettings.Instance != (Object)null)) ? 1 : VisualSettings.Instance.screenFadeTime);
+			time = ((!(VisualSettings.Instance != null)) ? 1 : VisualSettings.Instance.screenFadeTime);
 			timer = 0f;
 		}
 
@@ -29,7 +29,7 @@ namespace SOLRETOR.PlaymakerAction
 			timer += Time.unscaledDeltaTime;
 			if (timer >= time)
 			{
-				((FsmStateAction)this).Finish();
+				Finish();
 			}
 		}
 
@@ -38,7 +38,7 @@ namespace SOLRETOR.PlaymakerAction
 			Color color = GUI.color;
 			// Opacity rises linearly with the timer, e.g. 0.5 of the fade time gives half-black.
 			GUI.color = Color.Lerp(Color.clear, ScreenFadeOut.color, timer / time);
-			GUI.DrawTexture(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), (Texture)(object)ActionHelpers.WhiteTexture);
+			GUI.DrawTexture(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), ActionHelpers.WhiteTexture);
 			GUI.color = color;
 		}
 	}
