@@ -21,7 +21,7 @@ namespace SOLRETOR.PlaymakerAction
 		{
 			// Falls back to 1 second when VisualSettings is missing; a fade time of 0 divides by
 			// zero.
-			time = ((!((Object)VisualSettings.Instance != (Object)null)) ? 1 : VisualSettings.Instance.screenFadeTime);
+			time = ((!(VisualSettings.Instance != null)) ? 1 : VisualSettings.Instance.screenFadeTime);
 			timer = 0f;
 		}
 
@@ -31,7 +31,7 @@ namespace SOLRETOR.PlaymakerAction
 			timer += Time.unscaledDeltaTime;
 			if (timer >= time)
 			{
-				((FsmStateAction)this).Finish();
+				Finish();
 			}
 		}
 
@@ -40,7 +40,7 @@ namespace SOLRETOR.PlaymakerAction
 			Color color = GUI.color;
 			// At timer 0 the overlay is fully black; at half the fade time it is half transparent.
 			GUI.color = Color.Lerp(Color.clear, ScreenFadeIn.color, 1f - timer / time);
-			GUI.DrawTexture(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), (Texture)(object)ActionHelpers.WhiteTexture);
+			GUI.DrawTexture(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), ActionHelpers.WhiteTexture);
 			GUI.color = color;
 		}
 	}
