@@ -12,7 +12,7 @@ namespace SOLRETOR
         public override void UpdateHoverText()
         {
             Ship ship = Ship;
-            if ((UnityEngine.Object)ship == (UnityEngine.Object)null)
+            if (ship == null)
                 return;
             StringBuilder stringBuilder = SolretorShared.StringBuilder;
             Ownership.Owner owner = ship.Ownership.GetOwner();
@@ -23,23 +23,23 @@ namespace SOLRETOR
                 stringBuilder.Append(TT("Enemy ship:")).Append(' ');
             stringBuilder.Append(ship.displayName).Append('\n').Append(TT("HP")).Append(": ").Append(VisualSettings.GetColoredHealth(ship));
             if (ship.IsSelfDestructing)
-                stringBuilder.Append("\n<color=red>").AppendFormat(TT("Self destructs in {0}s"), (object)(int)ship.selfDestructTimer.value).Append("</color>");
+                stringBuilder.Append("\n<color=red>").AppendFormat(TT("Self destructs in {0}s"), (int)ship.selfDestructTimer.value).Append("</color>");
             // Radar bonuses are listed only for the player's own ship.
             if (owner == Ownership.Owner.Me)
             {
                 if (ship.sectorRadarRangeAdd != 0)
-                    stringBuilder.Append('\n').AppendFormat(TT("Sector radar range bonus: +{0}ru"), (object)ship.sectorRadarRangeAdd);
+                    stringBuilder.Append('\n').AppendFormat(TT("Sector radar range bonus: +{0}ru"), ship.sectorRadarRangeAdd);
                 if (ship.starmapRadarRangeAdd != 0)
-                    stringBuilder.Append('\n').AppendFormat(TT("Starmap radar range bonus: +{0}ru"), (object)ship.starmapRadarRangeAdd);
+                    stringBuilder.Append('\n').AppendFormat(TT("Starmap radar range bonus: +{0}ru"), ship.starmapRadarRangeAdd);
                 if (ship.sectorRadarRangeAdd != 0 || ship.starmapRadarRangeAdd != 0)
                 {
                     // The bonuses are flagged as having no effect unless some non-null Sensor
                     // module is turned on and working.
-                    if (!ship.Modules.Exists(m => (UnityEngine.Object)m != (UnityEngine.Object)null && m.type == ShipModule.Type.Sensor && m.TurnedOnAndIsWorking))
+                    if (!ship.Modules.Exists(m => m != null && m.type == ShipModule.Type.Sensor && m.TurnedOnAndIsWorking))
                         stringBuilder.Append('\n').Append(TT("(radar bonuses have no effect, because there is no working Sensor module)"));
                 }
             }
-            hoverText = ((object)stringBuilder).ToString();
+            hoverText = stringBuilder.ToString();
         }
     }
 }
