@@ -10,7 +10,7 @@ namespace SOLRETOR
     public override void UpdateHoverText()
     {
       DamageToken damageToken = this.DamageToken;
-      if ((UnityEngine.Object) damageToken == (UnityEngine.Object) null)
+      if (damageToken == null)
         return;
       StringBuilder stringBuilder = SolretorShared.StringBuilder;
       stringBuilder.Append(damageToken.DisplayNameLocalized).Append('\n');
@@ -18,9 +18,9 @@ namespace SOLRETOR
       {
         // Permanent damage is shown negated, so a damage of 5 reads as -5 max hp.
         if (damageToken.isPermanent)
-          stringBuilder.AppendFormat(HoverableDamageToken.TT("Represents permanent damage to ship max hp: {0}"), (object) -damageToken.damage).Append('\n');
+          stringBuilder.AppendFormat(HoverableDamageToken.TT("Represents permanent damage to ship max hp: {0}"), -damageToken.damage).Append('\n');
         else
-          stringBuilder.AppendFormat(HoverableDamageToken.TT("Ship damage: {0}"), (object) damageToken.damage).Append('\n');
+          stringBuilder.AppendFormat(HoverableDamageToken.TT("Ship damage: {0}"), damageToken.damage).Append('\n');
       }
       // Repair lines are added only for temporary tokens, because permanent ones cannot be
       // repaired.
@@ -33,9 +33,9 @@ namespace SOLRETOR
         else
           stringBuilder.Append(HoverableDamageToken.TT("Note: repairs are cheaper in stations")).Append('\n');
       }
-      SOLRETOR.UI.CrewPanel instance = SOLRETOR.UI.CrewPanel.Instance;
+      SOLRETOR.UI.CrewPanel crewPanel = SOLRETOR.UI.CrewPanel.Instance;
       // This warning is skipped when no crew panel exists.
-      if ((UnityEngine.Object) instance != (UnityEngine.Object) null && !instance.allowShipRepair.isOn)
+      if (crewPanel != null && !crewPanel.allowShipRepair.isOn)
         stringBuilder.Append("<color=red>").Append(HoverableDamageToken.TT("Ship HP repair via automatic repair assignment is currently switched off\n(damage tokens can be still repaired by giving manual repair commands to crew)")).Append("</color>\n");
       string statusStringLocalized = damageToken.GetStatusStringLocalized();
       if (!string.IsNullOrEmpty(statusStringLocalized))
