@@ -10,7 +10,7 @@ namespace SOLRETOR
         public override void UpdateHoverText()
         {
             Crewmember crewmember = Crewmember;
-            if ((UnityEngine.Object)crewmember == (UnityEngine.Object)null)
+            if (crewmember == null)
                 return;
             // Every appended line ends in '\n', and the last one is cut off below.
             StringBuilder stringBuilder = SolretorShared.StringBuilder;
@@ -20,7 +20,7 @@ namespace SOLRETOR
             if (!string.IsNullOrEmpty(statusStringLocalized))
                 stringBuilder.Append(statusStringLocalized).Append('\n');
             // Shown only while a held weapon's reload timer is still running.
-            if ((UnityEngine.Object)crewmember.HandWeapon != (UnityEngine.Object)null && !crewmember.weaponReloadTimer.ReachedZero)
+            if (crewmember.HandWeapon != null && !crewmember.weaponReloadTimer.ReachedZero)
                 stringBuilder.Append(TT("Loading weapon")).Append('\n');
             if (crewmember.Hungry)
                 stringBuilder.Append("<color=red>").Append(TT("hungry")).Append("</color>\n");
