@@ -19,7 +19,7 @@ namespace SOLRETOR.PlaymakerAction
 		public override void OnEnter()
 		{
 			SolretorTime.timeScale = timeScale.Value;
-			((FsmStateAction)this).Finish();
+			Finish();
 		}
 	}
 }
