@@ -20,7 +20,7 @@ namespace SOLRETOR.PlaymakerAction
 		public override void OnEnter()
 		{
 			// An unset variable re-enables the controls rather than keeping their current state.
-			if (!((NamedVariable)lastTimeControlsDisabled).IsNone)
+			if (!lastTimeControlsDisabled.IsNone)
 			{
 				TimePanelControls.ControlsDisabled = lastTimeControlsDisabled.Value;
 			}
@@ -28,7 +28,7 @@ namespace SOLRETOR.PlaymakerAction
 			{
 				TimePanelControls.ControlsDisabled = false;
 			}
-			if (!((NamedVariable)lastTimeScale).IsNone)
+			if (!lastTimeScale.IsNone)
 			{
 				SolretorTime.timeScale = lastTimeScale.Value;
 			}
@@ -36,7 +36,7 @@ namespace SOLRETOR.PlaymakerAction
 			{
 				SolretorTime.timeScale = 1f;
 			}
-			((FsmStateAction)this).Finish();
+			Finish();
 		}
 	}
 }
