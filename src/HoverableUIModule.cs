@@ -12,7 +12,7 @@ namespace SOLRETOR
     /// </summary>
     public override void UpdateHoverText()
     {
-      if ((UnityEngine.Object) this.DataSource != (UnityEngine.Object) null)
+      if (this.DataSource != null)
       {
         this.DataSource.UpdateHoverText();
         this.hoverText = this.DataSource.hoverText;
