@@ -12,12 +12,12 @@ namespace SOLRETOR
     public override void UpdateHoverText()
     {
       SpacePod spacePod = this.SpacePod;
-      if ((UnityEngine.Object) spacePod == (UnityEngine.Object) null)
+      if (spacePod == null)
         return;
       StringBuilder stringBuilder = SolretorShared.StringBuilder;
       stringBuilder.Append(spacePod.DisplayNameLocalized);
       stringBuilder.Append('\n').Append(HoverableSpacePod.TT("HP")).Append(": ").Append(VisualSettings.GetColoredHealth(spacePod));
-      this.hoverText = ((object) stringBuilder).ToString();
+      this.hoverText = stringBuilder.ToString();
     }
   }
 }
