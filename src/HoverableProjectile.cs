@@ -13,12 +13,12 @@ namespace SOLRETOR
     public override void UpdateHoverText()
     {
       Projectile projectile = this.Projectile;
-      if ((UnityEngine.Object) projectile == (UnityEngine.Object) null)
+      if (projectile == null)
         return;
       StringBuilder stringBuilder = SolretorShared.StringBuilder;
       stringBuilder.Append(projectile.DisplayNameLocalized).Append('\n');
       stringBuilder.Append(HoverableProjectile.TT("HP")).Append(": ").Append(VisualSettings.GetColoredHealth(projectile));
-      this.hoverText = ((object) stringBuilder).ToString();
+      this.hoverText = stringBuilder.ToString();
     }
   }
 }
