@@ -9,18 +9,16 @@ namespace SOLRETOR
     public override void UpdateHoverText()
     {
       ShipModule module = this.Module;
-      if ((UnityEngine.Object) module == (UnityEngine.Object) null)
+      if (module == null)
         return;
       StringBuilder stringBuilder = SolretorShared.StringBuilder;
       stringBuilder.Append(module.DisplayNameLocalized);
       // Storage modules get no HP line.
       if (module.type != ShipModule.Type.Storage)
         stringBuilder.Append('\n').Append(HoverableModule.TT("HP")).Append(": ").Append(VisualSettings.GetColoredHealth(module));
-      string str1 = ((object) stringBuilder).ToString();
       // The extended status always follows a newline, even when it is empty, so the text can end
       // in "\n".
-      string str2 = str1 + "\n" + module.GetExtStatusStringLocalized();
-      this.hoverText = str2;
+      this.hoverText = stringBuilder.ToString() + "\n" + module.GetExtStatusStringLocalized();
     }
   }
 }
