@@ -11,14 +11,14 @@ namespace SOLRETOR
     public override void UpdateHoverText()
     {
       Door door = this.Door;
-      if ((UnityEngine.Object) door == (UnityEngine.Object) null)
+      if (door == null)
         return;
       StringBuilder stringBuilder = SolretorShared.StringBuilder;
       // Lines here start with '\n' rather than end with it, so there is no final newline to trim.
       stringBuilder.Append(HoverableDoor.TT("Door")).Append('\n').Append(HoverableDoor.TT("HP")).Append(": ").Append(VisualSettings.GetColoredHealth(door));
       if (this.Door.IsLocked)
         stringBuilder.Append('\n').Append(HoverableDoor.TT("locked"));
-      this.hoverText = ((object) stringBuilder).ToString();
+      this.hoverText = stringBuilder.ToString();
     }
   }
 }
