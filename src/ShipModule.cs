@@ -1115,7 +1115,7 @@ namespace SOLRETOR
                 bool active = false;
                 if (anyShipOption)
                 {
-                    if (ship == null || !AnySpecificAppearanceMatches(ship))
+                    if (ship == null || !Array.Exists(appearanceOptions, o => o.ifInstalledOnShipPrefab != null && ship.IsInstanceOf(o.ifInstalledOnShipPrefab)))
                         active = true;
                 }
                 // An option with a ship prefab shows only on an instance of that ship.
@@ -1125,14 +1125,6 @@ namespace SOLRETOR
                 if (option.thenActivate.activeSelf != active)
                     option.thenActivate.SetActive(active);
             }
-        }
-
-        private bool AnySpecificAppearanceMatches(Ship ship)
-        {
-            foreach (var o in appearanceOptions)
-                if (o.ifInstalledOnShipPrefab != null && ship.IsInstanceOf(o.ifInstalledOnShipPrefab))
-                    return true;
-            return false;
         }
 
         /// <summary>
