@@ -256,8 +256,7 @@ namespace SOLRETOR
 			}
 			else
 			{
-				// This reads the quaternion's z component, not an angle in degrees.
-				deflectAngle = transform.rotation.z;
+				deflectAngle = transform.rotation.eulerAngles.z;
 			}
 
 			transform.rotation = Quaternion.Euler(0f, 0f, deflectAngle + SolretorRandom.Range(-deflectAngleRandom, deflectAngleRandom));
